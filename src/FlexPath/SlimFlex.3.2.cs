@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace FlexPath
+{
+    public partial class SlimFlex
+    {
+    }
+}

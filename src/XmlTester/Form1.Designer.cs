@@ -1,0 +1,7 @@
+namespace XmlTester
+{
+    partial class Form1
+    {
+        private System.ComponentModel.IContainer components = null;
+    }
+}
