@@ -129,10 +129,6 @@ namespace XmlTester
         {
             Xslt, LeftXml, RightXml, Param
         }
-        public enum XsdDisplayType
-        {
-            Type, Annotation
-        };
 
  
         
