@@ -57,9 +57,9 @@ namespace XmlTester
         #region public static bool GetZipFileDetails(string fullPath, ref string zipFileName, ref string innerPath)
         public static bool GetZipFileDetails(string fullPath, ref string zipFileName, ref string innerPath)
         {
-            // The path is split at its first '/'; everything after it becomes innerPath.
-            int length = fullPath.IndexOf("/");
-            if (length < 0)
+            // The path is split at its "\/" marker; everything after it becomes innerPath.
+            int length = fullPath.IndexOf("\\/") + 1;
+            if (length < 1)
             {
                 return false;
             }
