@@ -7,5 +7,5 @@ dotnet build "$here/OnlyXml.csproj" -nologo -v q >/dev/null
 export MONO_IOMAP=all
 export PATH="$here/stubs/bin:$PATH"
 exe="$here/bin/Debug/net48/OnlyXml.exe"
-if [ -z "$DISPLAY" ]; then exec xvfb-run -a -s "-screen 0 1280x1024x24" mono "$exe" "$@"; fi
-exec mono "$exe" "$@"
+if [ -z "$DISPLAY" ]; then exec xvfb-run -a -s "-screen 0 1280x1024x24" mono --debug "$exe" "$@"; fi
+exec mono --debug "$exe" "$@"

@@ -3,11 +3,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Xml.XPath;
-using XmlQuire;
-using XMLQuire;
 using XmlTester;
-using FlexPathFunctions;
-using AutoCompleteXPaths;
 
 namespace FlexPath
 {

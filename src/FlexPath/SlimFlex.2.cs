@@ -950,11 +950,11 @@ namespace FlexPath
             // The caret position is kept across the clear, which moves the selection.
             if (this.cacheLength > 0)
             {
-                this.freezeControl(rtb);
+                freezeControl(rtb);
                 int k = rtb.SelectionStart;
                 ClearYellowHighlighting(rtb);
                 rtb.SelectionStart = k;
-                this.unFreezeControl(rtb);
+                unFreezeControl(rtb);
                 rtb.Refresh();
             }
         }
@@ -1198,6 +1198,16 @@ namespace FlexPath
             {
                 newPrefix.Add(prefix, Uri);
             }
+        }
+
+        private string schemaFileLocations = "";
+
+        /// <summary>
+        /// Sets the folders, separated by ';' or CR, in which this instance looks for schemas.
+        /// </summary>
+        public void UpdateSchemaFileLocations(string pathlist)
+        {
+            schemaFileLocations = pathlist;
         }
 
         public static void updateAllSchemaFileLocations(string pathlist)

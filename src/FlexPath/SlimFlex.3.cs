@@ -14,7 +14,6 @@ using System.Xml;
 using System.Xml.XPath;
 using XmlTester;
 
-using CD;
 using System.Diagnostics;
 
 namespace FlexPath
@@ -994,7 +993,7 @@ namespace FlexPath
                 // Painting is held off while the old highlight is cleared and the new one drawn;
                 // both holds are released afterwards.
                 mi.InhibitPaint = true;
-                this.freezeControl(richXmlEditorBox3);
+                freezeControl(richXmlEditorBox3);
                 this.ClearYellowHighlighting();
 
                 if (cLen > 0)
@@ -1030,7 +1029,7 @@ namespace FlexPath
             cancelled = false;
             try
             {
-                this.freezeControl(dgvAttributes4.Parent);
+                freezeControl(dgvAttributes4.Parent);
                 attributes = new AttributeProperties(dtdEntityResolver, true, holdingElement, richXmlEditorBox3.Text, ref xpHandler, dgvAttributes4, this.dtdEntityResolver, nodesList, this.xmlEditor, out cancelled);
 
                 // If construction was cancelled, null is returned.
@@ -1052,7 +1051,7 @@ namespace FlexPath
                 }
                 this.HighlightAttributesGridRow(attributePropsIndex);
 
-                this.unFreezeControl(dgvAttributes4.Parent);
+                unFreezeControl(dgvAttributes4.Parent);
                 dgvAttributes4.Parent.Refresh();
             }
             catch

@@ -5,11 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Xml.XPath;
-using XmlQuire;
-using XMLQuire;
 using XmlTester;
-using FlexPathFunctions;
-using AutoCompleteXPaths;
 
 namespace FlexPath
 {

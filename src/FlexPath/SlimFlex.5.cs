@@ -2,11 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Xml.XPath;
-using XmlQuire;
-using XMLQuire;
 using XmlTester;
-using FlexPathFunctions;
-using AutoCompleteXPaths;
 
 namespace FlexPath
 {

@@ -254,7 +254,7 @@ namespace FlexPath
             // On failure the previous dictionary is kept.
             try
             {
-                InternalVariablesCollector forCollectr = new InternalVariablesCollector(strIntXPath, this);
+                ExpressionCompleter forCollectr = new ExpressionCompleter(strIntXPath, this);
                 forVarD = forCollectr.GetVariables();
             }
             catch { }
@@ -2379,7 +2379,7 @@ namespace FlexPath
             return -1;
         }
 
-        public int GetFirstStringPos(string targetStr, string[] findStrings)
+        public int GetFirstStringPos(string targetStr, params string[] findStrings)
         {
             int tempPos = -1;
             int posVal = -1;

@@ -235,8 +235,8 @@ namespace OnlyXml
 			if (typeOfZipExtract == ResourceExtractType.All)
 			{
 				InvokeExtractor();
-				//Trigger a refresh of XmlSchemaSet
-				prevForm.XmlEditorForm.XmlEditorClass.GetXmlSchemaSetFromMainForm();  
+				//Trigger a refresh of XmlSchemaSet (forced: a load before the unpack left an error)
+				prevForm.XmlEditorForm.XmlEditorClass.GetXmlSchemaSetFromMainForm(true);  
 
 			}
 			else

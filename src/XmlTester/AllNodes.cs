@@ -1369,7 +1369,14 @@ namespace XmlTester
             DTD,
             EmptyElement,
             CDATA,
-            IsNull
+            IsNull,
+            // an element's start tag
+            Tag = Element
+        }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
         }
     }
 }

@@ -20,10 +20,7 @@ using System.ComponentModel;
 using System.Globalization;
 using FlexPath;
 using ionic.utils.zip;
-using CustomFlexEditor;
 using System.Management;
-using XmlHelper;
-using XmlRanger;
 using net.xmlcatalog;
 using System.Drawing.Printing;
 
@@ -2828,6 +2825,8 @@ namespace XmlTester
             {
                 currentOnlyRecentFile.BackColor = Color.Gainsboro;
             }
+            // A file given at start-up is added before FrmOnlyXml has loaded the list.
+            if (onlyRecentFiles == null) LoadList();
             ListView recentList = xmlEditor1.xForm.RecentFilesList;
             if (!recentList.Items.ContainsKey(path))
             {
@@ -3681,6 +3680,8 @@ namespace XmlTester
             catch (Exception)
             {
             }
+            // GetSchemaSet gives null while an earlier compile error stands.
+            if (rawResults == null) return null;
             cachedSubGroup = rawResults.SubstitutionGroups;
             return rawResults.SchemaSet;
         }

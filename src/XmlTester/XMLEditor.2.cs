@@ -1255,7 +1255,7 @@ namespace XmlTester
         /// tick casts them unchecked. onSelectionTimer stays true until the tick has handled the
         /// change.
         /// </summary>
-        public void initSelectionTimer(object[] changeArg)
+        public void initSelectionTimer(params object[] changeArg)
         {
             if (selectionTimer == null)
             {

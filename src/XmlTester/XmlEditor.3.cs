@@ -4,15 +4,12 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using FlexPath;
-using FlexPath.XmlObjects;
 using System.Xml;
 using System.Xml.Schema;
 using System.Security.Cryptography;
-using AutoUpdated;
 using System.Diagnostics;
 using System.Drawing;
 using Microsoft.Win32;
-using DotNetSpeedTester;
 using System.Management;
 using System.IO;
 

@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Xml.Schema;
 
 using FlexPath;
-using FlexPath.Types;
-using VirtualControls;
 
 namespace XmlTester
 {
@@ -250,7 +248,7 @@ namespace XmlTester
                 case (Keys.ShiftKey):
                 case (Keys.ControlKey):
                 case (Keys.Menu):
-                case (Keys.ContextMenu):
+                case (Keys.Apps):
                 case (Keys.ShiftKey | Keys.Control):
                 default:
                     retval = false;
@@ -376,9 +374,9 @@ namespace XmlTester
                 }
                 else
                 {
-                    if (this.debugBuilder == null)
+                    if (debugBuilder == null)
                     {
-                        this.debugBuilder = new System.Text.StringBuilder();
+                        debugBuilder = new System.Text.StringBuilder();
                     }
                     debugBuilderAppendLine("----------------------------------- KEYDOWN " + kdSW.ElapsedMilliseconds + " -----------------------------------------");
                     kdSW.Reset();
@@ -509,7 +507,7 @@ namespace XmlTester
                             this.repeatDelKey = 0;
                             this.repeatBackKey = 0;
                             KeydownCharType keyDownType;
-                            keyDownType = this.CategorizeKeyDownType(e);
+                            keyDownType = CategorizeKeyDownType(e);
                             if (this.selectedNode != null)
                             {
                                 bool colorNodeName = false;

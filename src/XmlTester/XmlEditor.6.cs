@@ -9,7 +9,6 @@ using FlexPath;
 using System.Security.Cryptography;
 using System.Data;
 using System.Xml.Schema;
-using XMLFlexFind;
 
 
 namespace XmlTester

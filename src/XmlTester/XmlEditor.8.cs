@@ -4,7 +4,6 @@ using System.Drawing.Imaging;
 using System.Collections;
 using System.Windows.Forms;
 using System.Xml.Xsl;
-using System.Xml.Xsl.Runtime;
 using System.Xml.Schema;
 using System.Xml.XPath;
 using Microsoft.Win32;

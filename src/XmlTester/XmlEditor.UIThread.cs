@@ -6,12 +6,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using FlexPath;
-using FlexPath.TabUtils;
-using FlexPath.AttributeProperties;
+using XmlAttItem = FlexPath.AttributeProperties.XmlAttItem;
 using System.Xml;
 using System.Xml.Schema;
 
-using FlexPath.XmlUtils;
 using XmlTester;
 
 namespace XmlTester

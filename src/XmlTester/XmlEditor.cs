@@ -16,7 +16,7 @@ namespace XmlTester
 {
     public partial class XmlEditor
     {
-        public string LoadXmlFile(string filePath, AppContext appContext, List<string> pathList, int sflexNum, FlexPath.SlimFlex.XPathType xpType, LoadXmlType typeOfLoad)
+        public string LoadXmlFile(string filePath, AppContext appContext, List<string> pathList, int sflexNum, FlexPath.SlimFlex.XPathType xpType, LoadXmlType typeOfLoad = LoadXmlType.NewFile)
         {
             initialising = true;
             realSelectionChangeOnly = true;

@@ -8,8 +8,6 @@ using System.IO;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Text.RegularExpressions;
-using PropertyWindow;
-using EvolutionFTP;
 using System.Security.Cryptography;
 using System.Management;
 using System.Threading;

@@ -1060,7 +1060,7 @@ namespace   XmlTester
             this.flexController.updateFindTableWithXPath((System.Data.DataTable)dataGridView5.DataSource, replaceStr);
             // A new array is sized to the updated row count, giving one slot per result row.
             xmlEditor.ReplacedValues = new string[dataGridView5.Rows.Count];
-            textBox2.Text = this.findXPathResultsText;
+            textBox2.Text = findXPathResultsText;
             textBox2.SelectionLength = 0;
             textBox2.BackColor = Color.LightGoldenrodYellow;
 

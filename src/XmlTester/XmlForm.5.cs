@@ -13,7 +13,6 @@ using System.Drawing.Imaging;
 using ionic.utils.zip;
 using System.Web;
 using System.Windows.Forms.Design;
-using AttributeProperties;
 
 using System.Xml.Xsl;
 using System.Xml.Schema;

@@ -26,7 +26,7 @@ namespace XmlTester
             }
         }
 
-        private void richTextBox1_DoubleClick(object sender, EventArgs e)
+        internal void richTextBox1_DoubleClick(object sender, EventArgs e)
         {
             //check for search areas being visible
             Boolean xpathEditVisible = false;

@@ -1372,7 +1372,7 @@ namespace XmlTester
             zipFileName = "";
             innerPath = "";
 			try{
-				int indexOfBackSlashFwdSlash = fullPath.IndexOf("/");
+				int indexOfBackSlashFwdSlash = fullPath.IndexOf("\\/") + 1;
 				zipFileName = fullPath.Remove(indexOfBackSlashFwdSlash - 1);
 				innerPath = fullPath.Substring(indexOfBackSlashFwdSlash + 1);
 			}
@@ -1435,7 +1435,7 @@ namespace XmlTester
 
         private bool DoesPathContainZipFile(string fullPath)
         {
-            int indexFromBackSlash = fullPath.IndexOf("/");
+            int indexFromBackSlash = fullPath.IndexOf("\\/");
             int indexFromFrontSlash = fullPath.IndexOf("\\");
             bool isWebFile = (fullPath.StartsWith("ftp:") || fullPath.StartsWith("http:"));
 
@@ -1772,7 +1772,7 @@ namespace XmlTester
                 }
                 else
                 {
-                    if (!fileLocation.Contains("/"))
+                    if (!fileLocation.Contains("\\/"))
                     {
                         d = new StreamReader(fileLocation, enc, autoDetectBom);
                     }

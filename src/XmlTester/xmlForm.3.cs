@@ -767,7 +767,7 @@ namespace XmlTester
         {
             if (formGotoLineNumber == null)
             {
-                formGotoLineNumber = new GotoLineNumber();
+                formGotoLineNumber = new XmlTester.GotoLineNumber();
                 lineCounter = new LineCounter();
             }
             formGotoLineNumber.DisableButton();

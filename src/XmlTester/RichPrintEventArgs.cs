@@ -1,0 +1,11 @@
+using System;
+
+namespace XmlTester
+{
+    /// <summary>
+    /// Print details passed to a RichPrintEventHandler.
+    /// </summary>
+    public class RichPrintEventArgs : EventArgs
+    {
+    }
+}
