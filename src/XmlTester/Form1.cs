@@ -2694,7 +2694,8 @@ namespace XmlTester
 
         private string GetRecentFilesName()
         {
-            string recentPath = Path.GetDirectoryName(Application.UserAppDataPath);
+            // Beside the other stored files, in the lower-cased folder.
+            string recentPath = GetAdjustedAppDataDirectory();
             recentPath += @"\recentfiles.txt";
             return recentPath;
         }

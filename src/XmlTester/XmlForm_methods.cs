@@ -81,11 +81,11 @@ namespace XmlTester
                 try
                 {
                     String dir = Path.GetDirectoryName(flexController.SourceXmlFilePath);
-                    // GetTempPath ends with a backslash and GetDirectoryName does not, so one is
+                    // GetTempPath ends with a separator and GetDirectoryName does not, so one is
                     // appended before comparing. For example, "C:\Temp\new1.xml" gives "C:\Temp",
                     // which becomes "C:\Temp\" and matches. A file in the temp folder counts as
                     // untitled, and the dialog is not pointed there.
-                    if (dir + '\\' != Path.GetTempPath())
+                    if (dir + Path.DirectorySeparatorChar != Path.GetTempPath())
                     {
                         dlg.InitialDirectory = dir;
                     }
@@ -143,7 +143,7 @@ namespace XmlTester
             String oldPath = flexController.SourceXmlFilePath;
             dlg.FileName = Path.GetFileName(flexController.SourceXmlFilePath);
             String dir = Path.GetDirectoryName(flexController.SourceXmlFilePath);
-            if (Path.GetTempPath() != dir + '\\')
+            if (Path.GetTempPath() != dir + Path.DirectorySeparatorChar)
             {
                 dlg.InitialDirectory = dir;
             }
@@ -325,7 +325,7 @@ namespace XmlTester
             // timed save.
             String tempDir = Path.GetDirectoryName(xmlEditor.LoadedFilePath);
 
-            if (tempDir + '\\' == Path.GetTempPath())
+            if (tempDir + Path.DirectorySeparatorChar == Path.GetTempPath())
             {
                 SaveFileAs();
             }
@@ -373,7 +373,7 @@ namespace XmlTester
                 String tempDir = Path.GetDirectoryName(xmlEditor.LoadedFilePath);
 
                 //check for untitled, if so do save as
-                if (tempDir + '\\' == Path.GetTempPath())
+                if (tempDir + Path.DirectorySeparatorChar == Path.GetTempPath())
                 {
                     SaveFileAs();
                 }
