@@ -93,6 +93,7 @@ namespace XmlTester {
 					currentXPathLocation = pathString;
 					string predicate = "";
 					if (sFlex.TreeInstance != null) {
+						sFlex.TreeInstance.ElementPath = pathString;
 						predicate = sFlex.TreeInstance.PredicateText;
 					}
 					// The predicate is appended for display only. currentXPathLocation keeps the

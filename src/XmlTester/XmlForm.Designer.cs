@@ -1067,6 +1067,8 @@ namespace XmlTester
             this.splitContainer7.Panel2Collapsed = true;
             this.splitContainer7.Name = "splitContainer7";
             this.splitContainer7.Panel1.Controls.Add(this.splitContainer9);
+            this.splitContainer7.Panel1.Controls.Add(this.panel35);
+            this.splitContainer7.Panel1.Controls.Add(this.panel9);
             this.splitContainer7.Panel2.Controls.Add(this.dataGridView7);
             this.splitContainer7.Panel2.Controls.Add(this.panel39);
             this.splitContainer7.Size = new System.Drawing.Size(536, 709);
@@ -1078,8 +1080,6 @@ namespace XmlTester
             this.splitContainer9.Panel2Collapsed = true;
             this.splitContainer9.BackColor = System.Drawing.Color.White;
             this.splitContainer9.Name = "splitContainer9";
-            this.splitContainer9.Panel1.Controls.Add(this.panel35);
-            this.splitContainer9.Panel1.Controls.Add(this.panel9);
             this.splitContainer9.Panel1.Controls.Add(this.panel24);
             this.splitContainer9.Panel1.Controls.Add(this.panel23);
             this.splitContainer9.Panel1.Controls.Add(this.panel8);
@@ -1113,7 +1113,7 @@ namespace XmlTester
             // 
             this.panel27.BackColor = System.Drawing.Color.Gainsboro;
             this.panel27.Dock = System.Windows.Forms.DockStyle.Right;
-            this.panel27.Size = new System.Drawing.Size(8, 1);
+            this.panel27.Size = new System.Drawing.Size(3, 1);
             this.panel27.Visible = false;
             this.panel27.Name = "panel27";
             this.panel27.MouseLeave += new System.EventHandler(this.panel27_MouseLeave);
@@ -2424,9 +2424,7 @@ namespace XmlTester
             this.dataGridView4.RowHeadersVisible = false;
             this.dataGridView4.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dataGridView4.Size = new System.Drawing.Size(200, 150);
-            this.dataGridView4.AllowUserToAddRows = false;
             this.dataGridView4.AllowUserToDeleteRows = false;
-            this.dataGridView4.ReadOnly = true;
             this.dataGridView4.BackgroundColor = System.Drawing.Color.WhiteSmoke;
             this.dataGridView4.Name = "dataGridView4";
             this.dataGridView4.SelectionChanged += new System.EventHandler(this.dataGridView4_SelectionChanged);
