@@ -349,9 +349,10 @@ namespace FlexPath
                     inBox.SelectionStart = aMatch.Index + 1;
 
                     // tests to validate regular expression matching
-                    if ((aMatch.Value == "*" || inBox.SelectionFont.Bold || (inBox.SelectionColor == Color.Blue && aMatch.Value == "(")
-                        || inBox.SelectionColor == Color.Fuchsia || inBox.SelectionColor == Color.Maroon
-                        || inBox.SelectionColor == Color.Green || inBox.SelectionColor == Color.Red)
+                    int selArgb = inBox.SelectionColor.ToArgb();
+                    if ((aMatch.Value == "*" || inBox.SelectionFont.Bold || (selArgb == Color.Blue.ToArgb() && aMatch.Value == "(")
+                        || selArgb == Color.Fuchsia.ToArgb() || selArgb == Color.Maroon.ToArgb()
+                        || selArgb == Color.Green.ToArgb() || selArgb == Color.Red.ToArgb())
                         && aMatch.Value != "-")
                     {
                         // A '*' only counts as a name wildcard after '/', '@' or '::'; in any
@@ -385,7 +386,7 @@ namespace FlexPath
                             xpathTraces2Pos.Add(matchStart);
 
                         }
-                        else if (inBox.SelectionColor == Color.Fuchsia)
+                        else if (selArgb == Color.Fuchsia.ToArgb())
                         {
                             // local variable.
                             xpathTraces.Add(new object[]{ xpathTraces.Count + 1, "$"+aMatch.Value,

@@ -281,7 +281,7 @@ namespace FlexPath
                 if (lastPos < 0) break;
 
                 richXPathEditorBox1.SelectionStart = lastPos;
-                if (richXPathEditorBox1.SelectionColor == System.Drawing.Color.DarkGray)
+                if (richXPathEditorBox1.SelectionColor.ToArgb() == System.Drawing.Color.DarkGray.ToArgb())
                     movePos = s.Length - lastPos;
                 else
                 {
@@ -310,7 +310,7 @@ namespace FlexPath
 
                 richXPathEditorBox1.SelectionStart = lastPos;
 
-                if (richXPathEditorBox1.SelectionColor == System.Drawing.Color.DarkGray
+                if (richXPathEditorBox1.SelectionColor.ToArgb() == System.Drawing.Color.DarkGray.ToArgb()
                     || IsClosedAutoFunction(richText, lastPos))
 
                 {
@@ -343,7 +343,7 @@ namespace FlexPath
 
                 richXPathEditorBox1.SelectionStart = lastPos;
 
-                if (richXPathEditorBox1.SelectionColor == System.Drawing.Color.DarkGray 
+                if (richXPathEditorBox1.SelectionColor.ToArgb() == System.Drawing.Color.DarkGray.ToArgb() 
                     || IsClosedFunction(richText, lastPos))
                     
                 {

@@ -577,8 +577,9 @@ namespace FlexPath
 			// The syntax colour of the character before the caret decides the token kind, and
 			// Fuchsia marks text inside quotes.
 			stepColor = GetColorOfLastChar(selectionStart, ref final);
-			if (stepColor == Color.Maroon || stepColor == Color.Fuchsia ||
-				stepColor == Color.Red || stepColor == Color.Blue)
+			int stepArgb = stepColor.ToArgb();
+			if (stepArgb == Color.Maroon.ToArgb() || stepArgb == Color.Fuchsia.ToArgb() ||
+				stepArgb == Color.Red.ToArgb() || stepArgb == Color.Blue.ToArgb())
 			{
 				if (selectionStart == 1)
 				{
@@ -615,12 +616,12 @@ namespace FlexPath
 					boxInsertLen = expressionstep.Length;
 					boxInsertPos = num;
 				}
-				if (stepColor == System.Drawing.Color.Fuchsia)
+				if (stepArgb == System.Drawing.Color.Fuchsia.ToArgb())
 				{
 					isWithinQuotes = true;
 				}
 			}
-			else if (stepColor == System.Drawing.Color.Black)
+			else if (stepArgb == System.Drawing.Color.Black.ToArgb())
 			{
 				string allText = richXPathEditorBox1.Text;
 				if (richXPathEditorBox1.SelectionStart < richXPathEditorBox1.TextLength)

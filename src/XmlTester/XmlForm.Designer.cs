@@ -178,7 +178,6 @@ namespace XmlTester
             this.toolStripButton10 = new System.Windows.Forms.ToolStripLabel();
             this.toolStripLabel22 = new System.Windows.Forms.ToolStripLabel();
             this.toolStripButton9 = new System.Windows.Forms.ToolStripLabel();
-            this.toolStripButton27 = new System.Windows.Forms.ToolStripLabel();
             this.panel3 = new System.Windows.Forms.Panel();
             this.dataGridView3 = new System.Windows.Forms.DataGridView();
             this.panel13 = new System.Windows.Forms.Panel();
@@ -1707,6 +1706,7 @@ namespace XmlTester
             // 
             this.richTextBox3.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.richTextBox3.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.richTextBox3.AcceptsTab = true;
             this.richTextBox3.DetectUrls = false;
             this.richTextBox3.Font = new System.Drawing.Font("Courier New", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.richTextBox3.Size = new System.Drawing.Size(200, 28);
@@ -1921,8 +1921,7 @@ namespace XmlTester
             this.toolStripButton8,
             this.toolStripButton10,
             this.toolStripLabel22,
-            this.toolStripButton9,
-            this.toolStripButton27});
+            this.toolStripButton9});
             this.toolStrip6.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
             this.toolStrip6.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
             this.toolStrip6.Size = new System.Drawing.Size(150, 25);
@@ -1966,6 +1965,9 @@ namespace XmlTester
             this.toolStripLabel22.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
             this.toolStripLabel22.ForeColor = System.Drawing.Color.White;
             this.toolStripLabel22.Name = "toolStripLabel22";
+            this.toolStripLabel22.Click += new System.EventHandler(this.toolStripButton27_Click);
+            this.toolStripLabel22.MouseEnter += new System.EventHandler(this.toolStripButton27_MouseEnter);
+            this.toolStripLabel22.MouseLeave += new System.EventHandler(this.toolStripButton27_MouseLeave);
             // 
             // toolStripButton9
             // 
@@ -1976,16 +1978,6 @@ namespace XmlTester
             this.toolStripButton9.Click += new System.EventHandler(this.toolStripButton9_Click);
             this.toolStripButton9.MouseEnter += new System.EventHandler(this.toolStripButton9_MouseEnter);
             this.toolStripButton9.MouseLeave += new System.EventHandler(this.toolStripButton9_MouseLeave);
-            // 
-            // toolStripButton27
-            // 
-            this.toolStripButton27.Text = "Other";
-            this.toolStripButton27.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
-            this.toolStripButton27.ForeColor = System.Drawing.Color.White;
-            this.toolStripButton27.Name = "toolStripButton27";
-            this.toolStripButton27.Click += new System.EventHandler(this.toolStripButton27_Click);
-            this.toolStripButton27.MouseEnter += new System.EventHandler(this.toolStripButton27_MouseEnter);
-            this.toolStripButton27.MouseLeave += new System.EventHandler(this.toolStripButton27_MouseLeave);
             // 
             // panel3
             // 
@@ -2653,7 +2645,6 @@ namespace XmlTester
             this.dataGridView1.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dataGridView1.Size = new System.Drawing.Size(200, 150);
             this.dataGridView1.AllowUserToDeleteRows = false;
-            this.dataGridView1.EditMode = System.Windows.Forms.DataGridViewEditMode.EditOnEnter;
             this.dataGridView1.Name = "dataGridView1";
             this.dataGridView1.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dataGridView1_DataError);
             this.dataGridView1.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);
@@ -3424,7 +3415,6 @@ namespace XmlTester
         internal System.Windows.Forms.ToolStripLabel toolStripButton10;
         internal System.Windows.Forms.ToolStripLabel toolStripLabel22;
         internal System.Windows.Forms.ToolStripLabel toolStripButton9;
-        internal System.Windows.Forms.ToolStripLabel toolStripButton27;
         internal System.Windows.Forms.Panel panel3;
         internal System.Windows.Forms.DataGridView dataGridView3;
         internal System.Windows.Forms.Panel panel13;
