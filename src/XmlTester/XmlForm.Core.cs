@@ -256,6 +256,38 @@ namespace XmlTester
 
         #endregion
 
+        #region variables grid
+
+        private System.ComponentModel.IBindingList boundVariables;
+
+        /// <summary>
+        /// .NET raises DataBindingComplete after every change of the bound list, which rebuilds the
+        /// $variable tables; Mono raises it only when the grid binds anew, so there the other
+        /// changes (a row saved, moved, renamed or deleted) are passed on here.
+        /// </summary>
+        private void dataGridView3_DataSourceChanged(object sender, EventArgs e)
+        {
+            if (boundVariables != null)
+            {
+                boundVariables.ListChanged -= variables_ListChanged;
+            }
+            boundVariables = dataGridView3.DataSource as System.ComponentModel.IBindingList;
+            if (boundVariables != null && Type.GetType("Mono.Runtime") != null)
+            {
+                boundVariables.ListChanged += variables_ListChanged;
+            }
+        }
+
+        private void variables_ListChanged(object sender, System.ComponentModel.ListChangedEventArgs e)
+        {
+            if (e.ListChangedType != System.ComponentModel.ListChangedType.Reset)
+            {
+                dataGridView3_DataBindingComplete(dataGridView3, new DataGridViewBindingCompleteEventArgs(e.ListChangedType));
+            }
+        }
+
+        #endregion
+
         #region error grid
 
         /// <summary>
