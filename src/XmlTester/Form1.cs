@@ -753,8 +753,10 @@ namespace XmlTester
         }
         public static string GetAdjustedAppDataPath()
         {
-            // The path is lower-cased, and stripAppDataFromPath compares against this form.
-            string ap = Application.UserAppDataPath.ToLower();
+            // The path is lower-cased, and stripAppDataFromPath compares against this form. Only
+            // where case is ignored: elsewhere the lower-cased path is a second folder.
+            string ap = Application.UserAppDataPath;
+            if (Path.DirectorySeparatorChar == '\\') ap = ap.ToLower();
             return ap;
         }
         public static string GetAdjustedAppDataDirectory()
@@ -2680,7 +2682,8 @@ namespace XmlTester
                 string helpPath = ResourceHelpPath();
                 if (File.Exists(helpPath))
                 {
-                    Process.Start("explorer.exe", helpPath);
+                    // Quoted: Mono reads an unquoted argument string as a shell would, dropping backslashes.
+                    Process.Start("explorer.exe", "\"" + helpPath + "\"");
                 }
                 else
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
@@ -8,7 +9,9 @@ namespace XmlTester
 {
     /// <summary>
     /// Print preview of the current editor's text (Ctrl+P). Form1 creates it once and reuses it;
-    /// the text is printed plain in the editor's font, long lines wrapped at the margin.
+    /// the text is printed plain in the editor's font, long lines wrapped at the margin. The
+    /// preview pages are drawn here by the document's own page handler: PreviewPrintController
+    /// (and so PrintPreviewControl) will not start without a valid printer, Mono's as .NET's.
     /// </summary>
     public partial class FormPrintPreview : Form
     {
@@ -16,6 +19,8 @@ namespace XmlTester
         private int printLineIndex;
         private int pageCount;
         private Font printFont;
+        private List<Image> pageImages = new List<Image>();
+        private int shownPage;
 
         public FormPrintPreview(Form1 mainForm)
         {
@@ -29,22 +34,54 @@ namespace XmlTester
         }
 
         /// <summary>
-        /// Takes the editor's text as it is now and shows its first page. Without a valid printer
-        /// the window is hidden and InvalidPrinterException thrown, which the caller reports.
+        /// Takes the editor's text as it is now and shows its first page.
         /// </summary>
         public void showPreviewPage()
         {
-            if (!printDocument1.PrinterSettings.IsValid)
-            {
-                this.Hide();
-                throw new InvalidPrinterException(printDocument1.PrinterSettings);
-            }
             string text = Form1.CurrentXmlEditor.XmlEditorClass.RichXmlBox.Text;
             printLines = text.Replace("\r\n", "\n").Replace("\t", "    ").Split('\n');
-            // The document is set only now, so the control never previews without a printer.
-            printPreviewControl1.Document = printDocument1;
-            printPreviewControl1.StartPage = 0;
-            printPreviewControl1.InvalidatePreview();
+            RenderPreviewPages();
+            shownPage = 0;
+            ShowPage();
+        }
+
+        /// <summary>
+        /// Draws every page into an image, in hundredths of an inch as on the printer: the
+        /// printer's paper and margins where it has one, else A4 with 1 inch margins.
+        /// </summary>
+        private void RenderPreviewPages()
+        {
+            foreach (Image old in pageImages)
+            {
+                old.Dispose();
+            }
+            pageImages.Clear();
+            Rectangle paper = new Rectangle(0, 0, 827, 1169);
+            Margins margins = new Margins(100, 100, 100, 100);
+            if (printDocument1.PrinterSettings.IsValid)
+            {
+                PaperSize size = printDocument1.DefaultPageSettings.PaperSize;
+                paper = new Rectangle(0, 0, size.Width, size.Height);
+                margins = printDocument1.DefaultPageSettings.Margins;
+            }
+            Rectangle marginBounds = new Rectangle(margins.Left, margins.Top,
+                paper.Width - margins.Left - margins.Right, paper.Height - margins.Top - margins.Bottom);
+            printDocument1_BeginPrint(this, new PrintEventArgs());
+            PrintPageEventArgs pageArgs;
+            do
+            {
+                Bitmap page = new Bitmap(paper.Width, paper.Height);
+                page.SetResolution(100, 100);
+                using (Graphics g = Graphics.FromImage(page))
+                {
+                    g.Clear(Color.White);
+                    pageArgs = new PrintPageEventArgs(g, marginBounds, paper, null);
+                    printDocument1_PrintPage(this, pageArgs);
+                }
+                pageImages.Add(page);
+            }
+            while (pageArgs.HasMorePages);
+            printDocument1_EndPrint(this, new PrintEventArgs());
         }
 
         private void printDocument1_BeginPrint(object sender, PrintEventArgs e)
@@ -82,12 +119,12 @@ namespace XmlTester
         private void printDocument1_EndPrint(object sender, PrintEventArgs e)
         {
             printFont.Dispose();
-            ShowPageNumber();
         }
 
-        private void ShowPageNumber()
+        private void ShowPage()
         {
-            toolStripLabel1.Text = "Page " + (printPreviewControl1.StartPage + 1) + " of " + pageCount;
+            pictureBox1.Image = pageImages[shownPage];
+            toolStripLabel1.Text = "Page " + (shownPage + 1) + " of " + pageCount;
         }
 
         private void toolStripButton1_Click(object sender, EventArgs e)
@@ -104,26 +141,28 @@ namespace XmlTester
 
         private void toolStripButton2_Click(object sender, EventArgs e)
         {
-            if (printPreviewControl1.StartPage > 0)
+            if (shownPage > 0)
             {
-                printPreviewControl1.StartPage--;
-                ShowPageNumber();
+                shownPage--;
+                ShowPage();
             }
         }
 
         private void toolStripButton3_Click(object sender, EventArgs e)
         {
-            if (printPreviewControl1.StartPage + 1 < pageCount)
+            if (shownPage + 1 < pageCount)
             {
-                printPreviewControl1.StartPage++;
-                ShowPageNumber();
+                shownPage++;
+                ShowPage();
             }
         }
 
         private void toolStripComboBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
             printDocument1.PrinterSettings.PrinterName = toolStripComboBox1.Text;
-            printPreviewControl1.InvalidatePreview();
+            RenderPreviewPages();
+            shownPage = 0;
+            ShowPage();
         }
 
         /// <summary>
