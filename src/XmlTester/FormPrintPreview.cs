@@ -51,6 +51,7 @@ namespace XmlTester
         /// </summary>
         private void RenderPreviewPages()
         {
+            pictureBox1.Image = null;
             foreach (Image old in pageImages)
             {
                 old.Dispose();
