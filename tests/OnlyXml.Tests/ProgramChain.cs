@@ -16,6 +16,8 @@ namespace OnlyXml.Tests
 
 		public ProgramChain()
 		{
+			// One window a process: the XPath controllers of earlier windows are let go.
+			FlexPath.SlimFlex.FlexList.Clear();
 			Host = new FrmOnlyXml();
 			Host.Show();
 			Pump(300);
@@ -57,6 +59,7 @@ namespace OnlyXml.Tests
 		{
 			Host.Hide();
 			Host.Dispose();
+			FlexPath.SlimFlex.FlexList.Clear();
 		}
 	}
 }
