@@ -273,6 +273,7 @@ namespace FlexPath
             }
             TreeNode indexNode = GetTreeNode(index, tNode);
             indexNode.Checked = true;
+            indexNode.StateImageIndex = 1;
 
             contextIndex = index;
             contextName = indexNode.Text;

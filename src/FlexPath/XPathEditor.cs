@@ -1801,6 +1801,8 @@ namespace FlexPath
             {
                 TreeNode tempNode = treeController.GetTreeNode((int)elementCount, xmlTreeView.Nodes[0]);
                 tempNode.Checked = false;
+                // Unchecked shows state image 0 on Windows; Mono draws only StateImageIndex.
+                tempNode.StateImageIndex = 0;
                 // Only the first 100 hits are scrolled into view, which bounds scrolling on large
                 // result sets.
                 if (bookmarkCount < 100)

@@ -339,11 +339,14 @@ namespace XmlTester
         }
 
         /// <summary>
-        /// Toggles XPath 1.0 / 2.0 and evaluates the current expression again.
+        /// Toggles the XPath 1.0 / 2.0 lists and button label and evaluates the current expression
+        /// again (evaluation itself is always XPath 1.0).
         /// </summary>
         public void ChangeXPathType()
         {
-            sFlex.SwithXPathSetting(sFlex.GetNewXPathType(), true);
+            FlexPath.SlimFlex.XPathType newType = sFlex.GetNewXPathType();
+            sFlex.SwithXPathSetting(newType, true);
+            xForm.SetXPathVersionLabel(newType == FlexPath.SlimFlex.XPathType.version1 ? "1.0" : "2.0");
         }
 
         /// <summary>

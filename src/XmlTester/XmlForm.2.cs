@@ -1029,6 +1029,8 @@ namespace XmlTester
         {
             if (!disableGrids && !skipNamespaceGridChange)
             {
+                // The handler rebinds the grid, which under Mono commits the edit again.
+                skipNamespaceGridChange = true;
                 try
                 {
                     flexController.DgvNamespace1_CellValueChanged(sender, e);
@@ -1037,6 +1039,7 @@ namespace XmlTester
                 {
                     MessageBox.Show("Error: " + ex.Message, "Cell Value Changed Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
+                skipNamespaceGridChange = false;
             }
         }
 

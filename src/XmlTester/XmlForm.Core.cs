@@ -87,6 +87,8 @@ namespace XmlTester
             dataGridView1SelectionOnLeave = new int[0];
             navigateToOtherPaneRowIndex = -1;
             xmlPanelState = new PanelManagement.PanelState[4];
+            // The results view, with its count, is the first one shown.
+            EnsureXPathResultsShown(true);
         }
 
         #region accessors
@@ -206,12 +208,13 @@ namespace XmlTester
         }
 
         /// <summary>
-        /// Swaps view into panel2 for whichever of the find, namespace, results and help views is
-        /// there, hides the find and replace controls and marks tabLabel as the active tab.
+        /// Swaps view into panel2 for whichever of the find, results and help views is there, hides
+        /// the namespace view (it stays in panel2, where its grid is bound), hides the find and
+        /// replace controls and marks tabLabel as the active tab.
         /// </summary>
         private void ShowPanel2View(Control view, Label tabLabel)
         {
-            foreach (Control c in new Control[] { panel1, panel12, dataGridView2, dataGridView8 })
+            foreach (Control c in new Control[] { panel1, dataGridView2, dataGridView8 })
             {
                 if (c != view && panel2.Controls.Contains(c))
                 {

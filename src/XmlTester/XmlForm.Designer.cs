@@ -2595,7 +2595,6 @@ namespace XmlTester
             // 
             // panel2
             // 
-            this.panel2.Controls.Add(this.dataGridView2);
             this.panel2.Controls.Add(this.panel12);
             this.panel2.Controls.Add(this.panel18);
             this.panel2.Controls.Add(this.panel17);
