@@ -219,12 +219,16 @@ namespace XmlTester
             bool firstRun = (sFlex == null);
             if (firstRun)
             {
-                if (FlexPath.SlimFlex.InstanceExists(sflexNum))
+                // An instance left by a closed window (another editor started in the same
+                // process) leaves the shared list; only this window's own one is reused.
+                FlexPath.SlimFlex oldFlex = FlexPath.SlimFlex.GetFlexItem(sflexNum);
+                if (oldFlex != null && oldFlex.XForm == xForm)
                 {
-                    sFlex = FlexPath.SlimFlex.GetFlexItem(sflexNum);
+                    sFlex = oldFlex;
                 }
                 else
                 {
+                    FlexPath.SlimFlex.FlexList.Remove(oldFlex);
                     sFlex = new FlexPath.SlimFlex(sflexNum, xForm, richTextBox1, null);
                     sFlex.XmlEditorFontSize = xmlEditorFontSize;
                     sFlex.XPathEditorFontSize = xPathEditorFontSize;
