@@ -219,12 +219,16 @@ namespace XmlTester
             bool firstRun = (sFlex == null);
             if (firstRun)
             {
-                if (FlexPath.SlimFlex.InstanceExists(sflexNum))
+                // An instance left by a closed window (another editor started in the same
+                // process) leaves the shared list; only this window's own one is reused.
+                FlexPath.SlimFlex oldFlex = FlexPath.SlimFlex.GetFlexItem(sflexNum);
+                if (oldFlex != null && oldFlex.XForm == xForm)
                 {
-                    sFlex = FlexPath.SlimFlex.GetFlexItem(sflexNum);
+                    sFlex = oldFlex;
                 }
                 else
                 {
+                    FlexPath.SlimFlex.FlexList.Remove(oldFlex);
                     sFlex = new FlexPath.SlimFlex(sflexNum, xForm, richTextBox1, null);
                     sFlex.XmlEditorFontSize = xmlEditorFontSize;
                     sFlex.XPathEditorFontSize = xPathEditorFontSize;
@@ -339,11 +343,14 @@ namespace XmlTester
         }
 
         /// <summary>
-        /// Toggles XPath 1.0 / 2.0 and evaluates the current expression again.
+        /// Toggles the XPath 1.0 / 2.0 lists and button label and evaluates the current expression
+        /// again (evaluation itself is always XPath 1.0).
         /// </summary>
         public void ChangeXPathType()
         {
-            sFlex.SwithXPathSetting(sFlex.GetNewXPathType(), true);
+            FlexPath.SlimFlex.XPathType newType = sFlex.GetNewXPathType();
+            sFlex.SwithXPathSetting(newType, true);
+            xForm.SetXPathVersionLabel(newType == FlexPath.SlimFlex.XPathType.version1 ? "1.0" : "2.0");
         }
 
         /// <summary>
