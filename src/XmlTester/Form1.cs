@@ -2697,8 +2697,7 @@ namespace XmlTester
 
         private string GetRecentFilesName()
         {
-            // Beside the other stored files, in the lower-cased folder.
-            string recentPath = GetAdjustedAppDataDirectory();
+            string recentPath = Path.GetDirectoryName(Application.UserAppDataPath);
             recentPath += @"\recentfiles.txt";
             return recentPath;
         }
