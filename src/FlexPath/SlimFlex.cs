@@ -1032,7 +1032,7 @@ namespace FlexPath
                 string prefixValue = dt.Rows[i].ItemArray[1].ToString();
 
                 // The first row with an empty value is the default namespace; its value becomes
-                // "dft". The empty value is still cached, and "dft" is added to the cache once.
+                // "dft", and so does its cached original unless "dft" is already a cached prefix.
                 if (defaultIndex < 0)
                 {
                     if (prefixValue == string.Empty)
@@ -1053,7 +1053,7 @@ namespace FlexPath
                 dt.Rows[defaultIndex][1] = "dft";
                 if (!cachedSourceNamespaceAl.Contains("dft"))
                 {
-                    cachedSourceNamespaceAl.Add("dft");
+                    cachedSourceNamespaceAl[defaultIndex] = "dft";
                 }
             }
 

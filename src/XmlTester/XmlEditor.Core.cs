@@ -283,6 +283,12 @@ namespace XmlTester
         private void richTextBox1_MouseUp(object sender, MouseEventArgs e)
         {
             realSelectionChangeOnly = true;
+            // Each caret place clicked is a step of the selection history (Ctrl+, and Ctrl+.).
+            int clicked = richTextBox1.SelectionStart;
+            if (selStack != null && (selStack.Count == 0 || selStack.Peek().Start != clicked))
+            {
+                selStack.Push(new ChangedText(clicked, "", ChangedText.Action.none));
+            }
             initSelectionTimer(false, false, -1);
         }
 

@@ -1031,7 +1031,7 @@ namespace XmlTester
             {
                 try
                 {
-                    flexController.DgvNamespace1_CellValueChanged(sender, e);
+                    DeferNamespaceGridChange(sender, e);
                 }
                 catch (Exception ex)
                 {

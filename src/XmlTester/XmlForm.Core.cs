@@ -68,6 +68,7 @@ namespace XmlTester
         // Created on first use.
         private System.Windows.Forms.Timer eprnTimer;
         private System.Windows.Forms.Timer gridTimer;
+        private System.Windows.Forms.Timer namespaceGridTimer;
         private System.Windows.Forms.Timer regexTimer;
         private System.Windows.Forms.Timer sc4timer;
         private System.Windows.Forms.Timer selectionTimer;
@@ -80,6 +81,9 @@ namespace XmlTester
             this.mainForm = mainForm;
             InitializeComponent();
             initLabels();
+            // Mono regenerates a bound grid's columns when its handle is created, which would undo
+            // the namespace grid's column set-up; the grid is shown only later, on its tab.
+            IntPtr namespaceGridHandle = dataGridView1.Handle;
             // The selection handlers act only on an empty Tag ("x" marks changes made by code).
             dataGridView5.Tag = "";
             dataGridView7.Tag = "";
@@ -252,6 +256,33 @@ namespace XmlTester
         private void hideFunctionPopupBtn()
         {
             toolStripButton42.Visible = false;
+        }
+
+        #endregion
+
+        #region namespace grid
+
+        /// <summary>
+        /// Hands an edit of the namespace grid to the controller once the grid has finished
+        /// committing it. The controller's AcceptChanges rebinds the grid, which under Mono
+        /// re-enters the commit, or, on Enter, the move to the next row.
+        /// </summary>
+        private void DeferNamespaceGridChange(object sender, DataGridViewCellEventArgs e)
+        {
+            if (namespaceGridTimer == null)
+            {
+                namespaceGridTimer = new System.Windows.Forms.Timer();
+                namespaceGridTimer.Interval = 200;
+                namespaceGridTimer.Tick += delegate
+                {
+                    namespaceGridTimer.Stop();
+                    object[] change = (object[])namespaceGridTimer.Tag;
+                    flexController.DgvNamespace1_CellValueChanged(change[0], (DataGridViewCellEventArgs)change[1]);
+                };
+            }
+            namespaceGridTimer.Stop();
+            namespaceGridTimer.Tag = new object[] { sender, e };
+            namespaceGridTimer.Start();
         }
 
         #endregion
