@@ -251,7 +251,8 @@ namespace XmlTester
 
         /// <summary>
         /// Puts the editor box into the editor area of the form and hands it to the form.  The
-        /// markers sharing that area stay in front of it.
+        /// markers sharing that area stay in front of it; they are placed in the box's own
+        /// coordinates, so nothing else is docked in that area.
         /// </summary>
         private void InsertNewInkEdit(XmlForm xForm)
         {

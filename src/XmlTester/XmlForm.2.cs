@@ -1129,6 +1129,8 @@ namespace XmlTester
             }
             else
             {
+                // The rows go into the XPath library, which is set up when its tab is first shown.
+                label44_Click(label44, null);
                 flexController.ExprHandler.ExpressionTable.AcceptChanges();
                 // Pending edits in this instance's expression table and in every other instance's
                 // table are committed before any rows are added. Another instance's failure to
