@@ -178,7 +178,6 @@ namespace XmlTester
             this.toolStripButton10 = new System.Windows.Forms.ToolStripLabel();
             this.toolStripLabel22 = new System.Windows.Forms.ToolStripLabel();
             this.toolStripButton9 = new System.Windows.Forms.ToolStripLabel();
-            this.toolStripButton27 = new System.Windows.Forms.ToolStripLabel();
             this.panel3 = new System.Windows.Forms.Panel();
             this.dataGridView3 = new System.Windows.Forms.DataGridView();
             this.panel13 = new System.Windows.Forms.Panel();
@@ -1707,6 +1706,7 @@ namespace XmlTester
             // 
             this.richTextBox3.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.richTextBox3.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.richTextBox3.AcceptsTab = true;
             this.richTextBox3.DetectUrls = false;
             this.richTextBox3.Font = new System.Drawing.Font("Courier New", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.richTextBox3.Size = new System.Drawing.Size(200, 28);
@@ -1921,8 +1921,7 @@ namespace XmlTester
             this.toolStripButton8,
             this.toolStripButton10,
             this.toolStripLabel22,
-            this.toolStripButton9,
-            this.toolStripButton27});
+            this.toolStripButton9});
             this.toolStrip6.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
             this.toolStrip6.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
             this.toolStrip6.Size = new System.Drawing.Size(150, 25);
@@ -1966,6 +1965,9 @@ namespace XmlTester
             this.toolStripLabel22.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
             this.toolStripLabel22.ForeColor = System.Drawing.Color.White;
             this.toolStripLabel22.Name = "toolStripLabel22";
+            this.toolStripLabel22.Click += new System.EventHandler(this.toolStripButton27_Click);
+            this.toolStripLabel22.MouseEnter += new System.EventHandler(this.toolStripButton27_MouseEnter);
+            this.toolStripLabel22.MouseLeave += new System.EventHandler(this.toolStripButton27_MouseLeave);
             // 
             // toolStripButton9
             // 
@@ -1976,16 +1978,6 @@ namespace XmlTester
             this.toolStripButton9.Click += new System.EventHandler(this.toolStripButton9_Click);
             this.toolStripButton9.MouseEnter += new System.EventHandler(this.toolStripButton9_MouseEnter);
             this.toolStripButton9.MouseLeave += new System.EventHandler(this.toolStripButton9_MouseLeave);
-            // 
-            // toolStripButton27
-            // 
-            this.toolStripButton27.Text = "Other";
-            this.toolStripButton27.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
-            this.toolStripButton27.ForeColor = System.Drawing.Color.White;
-            this.toolStripButton27.Name = "toolStripButton27";
-            this.toolStripButton27.Click += new System.EventHandler(this.toolStripButton27_Click);
-            this.toolStripButton27.MouseEnter += new System.EventHandler(this.toolStripButton27_MouseEnter);
-            this.toolStripButton27.MouseLeave += new System.EventHandler(this.toolStripButton27_MouseLeave);
             // 
             // panel3
             // 
@@ -1999,6 +1991,7 @@ namespace XmlTester
             // 
             // dataGridView3
             // 
+            this.dataGridView3.AllowUserToAddRows = false;
             this.dataGridView3.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dataGridView3.BackgroundColor = System.Drawing.Color.White;
             this.dataGridView3.BorderStyle = System.Windows.Forms.BorderStyle.None;
@@ -2011,6 +2004,7 @@ namespace XmlTester
             this.dataGridView3.DoubleClick += new System.EventHandler(this.dataGridView3_DoubleClick);
             this.dataGridView3.CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView3_CellDoubleClick);
             this.dataGridView3.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView3_CellValueChanged);
+            this.dataGridView3.DataSourceChanged += new System.EventHandler(this.dataGridView3_DataSourceChanged);
             this.dataGridView3.DataBindingComplete += new System.Windows.Forms.DataGridViewBindingCompleteEventHandler(this.dataGridView3_DataBindingComplete);
             this.dataGridView3.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dataGridView3_DataError);
             this.dataGridView3.KeyUp += new System.Windows.Forms.KeyEventHandler(this.dataGridView3_KeyUp);
@@ -2603,7 +2597,6 @@ namespace XmlTester
             // 
             // panel2
             // 
-            this.panel2.Controls.Add(this.dataGridView2);
             this.panel2.Controls.Add(this.panel12);
             this.panel2.Controls.Add(this.panel18);
             this.panel2.Controls.Add(this.panel17);
@@ -3423,7 +3416,6 @@ namespace XmlTester
         internal System.Windows.Forms.ToolStripLabel toolStripButton10;
         internal System.Windows.Forms.ToolStripLabel toolStripLabel22;
         internal System.Windows.Forms.ToolStripLabel toolStripButton9;
-        internal System.Windows.Forms.ToolStripLabel toolStripButton27;
         internal System.Windows.Forms.Panel panel3;
         internal System.Windows.Forms.DataGridView dataGridView3;
         internal System.Windows.Forms.Panel panel13;
