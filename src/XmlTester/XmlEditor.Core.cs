@@ -393,7 +393,8 @@ namespace XmlTester
             AllNodes al = selectedHoldingElement;
             if (al == null || al.Type != AllNodes.NodeType.Element)
                 return;
-            int contentStart = al.StartTagEnd + 1;
+            // StartTagEnd is the position just after the start tag's ">".
+            int contentStart = al.StartTagEnd;
             int contentEnd = richTextBox1.Text.LastIndexOf('<', al.End - 1);
             if (contentEnd < contentStart)
                 return;
