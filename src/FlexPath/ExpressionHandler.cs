@@ -441,7 +441,7 @@ namespace FlexPath
                     dc.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                     dc.MinimumWidth = 60;
                     dc.FillWeight = 30;
-                    dc.Width = 20;
+                    dc.Width = Math.Max( 20, dc.MinimumWidth ); // .NET raises it to the minimum, Mono throws
                 }
                 else
                 {
@@ -616,7 +616,7 @@ namespace FlexPath
                 dc.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                 dc.MinimumWidth = 60;
                 dc.FillWeight = 30;
-                dc.Width = 20;
+                dc.Width = Math.Max( 20, dc.MinimumWidth ); // .NET raises it to the minimum, Mono throws
             }
 
             if ( ( columnFlags & XmlTester.XmlForm.ExpressionTableFlags.Group ) ==

@@ -837,7 +837,7 @@ namespace FlexPath
                 xpHandler.ExpressionTable.BeginLoadData();
                 for (int i = 0; i < numRows; i++)
                 {
-                    dgvVariables3.Rows.RemoveAt(lp);
+                    ((DataRowView)dgvVariables3.Rows[lp].DataBoundItem).Delete();
                     lp -= 1;
                 }
                 xpHandler.ExpressionTable.EndLoadData();
@@ -875,7 +875,7 @@ namespace FlexPath
                         foreach (int i in selIndex)
                         {
                             test = i;
-                            dgvVariables3.Rows.RemoveAt(test);
+                            ((DataRowView)dgvVariables3.Rows[test].DataBoundItem).Delete();
 
                         }
                     }

@@ -188,6 +188,8 @@ namespace   XmlTester
                 // coordinates rather than screen coordinates.
                 contextMenuStrip3.TopLevel = false;
                 contextMenuStrip3.Parent = this;
+                // Mono leaves a child control where Controls.Add put it, behind the panels.
+                contextMenuStrip3.BringToFront();
                 // Adds each ancestor's Location up to the form. For example, button22 at (10,5) in
                 // a panel at (100,40) gives (110,45), and adding a 23 px height gives (110,68).
                 // The loop ends only on reaching this form, so button22 must sit inside it.

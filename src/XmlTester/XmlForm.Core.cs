@@ -263,16 +263,23 @@ namespace XmlTester
         /// <summary>
         /// .NET raises DataBindingComplete after every change of the bound list, which rebuilds the
         /// $variable tables; Mono raises it only when the grid binds anew, so there the other
-        /// changes (a row saved, moved, renamed or deleted) are passed on here.
+        /// changes (a row saved, moved, renamed or deleted) are passed on here. .NET also keeps the
+        /// column styles when a library is bound in place of another; Mono makes plain columns, so
+        /// there they are styled again.
         /// </summary>
         private void dataGridView3_DataSourceChanged(object sender, EventArgs e)
         {
+            bool isMono = Type.GetType("Mono.Runtime") != null;
             if (boundVariables != null)
             {
                 boundVariables.ListChanged -= variables_ListChanged;
+                if (isMono)
+                {
+                    OptimisVarToolbarsStretch(false);
+                }
             }
             boundVariables = dataGridView3.DataSource as System.ComponentModel.IBindingList;
-            if (boundVariables != null && Type.GetType("Mono.Runtime") != null)
+            if (boundVariables != null && isMono)
             {
                 boundVariables.ListChanged += variables_ListChanged;
             }

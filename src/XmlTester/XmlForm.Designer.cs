@@ -506,6 +506,7 @@ namespace XmlTester
             // contextMenuStrip3
             // 
             this.contextMenuStrip3.ShowImageMargin = false;
+            this.contextMenuStrip3.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(95)))), ((int)(((byte)(105)))), ((int)(((byte)(125)))));
             this.contextMenuStrip3.Size = new System.Drawing.Size(36, 4);
             this.contextMenuStrip3.Name = "contextMenuStrip3";
             this.contextMenuStrip3.MouseEnter += new System.EventHandler(this.contextMenuStrip3_MouseEnter);
@@ -2000,6 +2001,7 @@ namespace XmlTester
             // dataGridView3
             // 
             this.dataGridView3.AllowUserToAddRows = false;
+            this.dataGridView3.AllowUserToDeleteRows = false;
             this.dataGridView3.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dataGridView3.BackgroundColor = System.Drawing.Color.White;
             this.dataGridView3.BorderStyle = System.Windows.Forms.BorderStyle.None;
