@@ -255,7 +255,8 @@ namespace XmlTester
 
         /// <summary>
         /// Puts the editor box into the editor area of the form and hands it to the form.  The
-        /// markers sharing that area stay in front of it.
+        /// markers sharing that area stay in front of it; they are placed in the box's own
+        /// coordinates, so nothing else is docked in that area.
         /// </summary>
         private void InsertNewInkEdit(XmlForm xForm)
         {
@@ -287,6 +288,12 @@ namespace XmlTester
         private void richTextBox1_MouseUp(object sender, MouseEventArgs e)
         {
             realSelectionChangeOnly = true;
+            // Each caret place clicked is a step of the selection history (Ctrl+, and Ctrl+.).
+            int clicked = richTextBox1.SelectionStart;
+            if (selStack != null && (selStack.Count == 0 || selStack.Peek().Start != clicked))
+            {
+                selStack.Push(new ChangedText(clicked, "", ChangedText.Action.none));
+            }
             initSelectionTimer(false, false, -1);
         }
 
@@ -386,7 +393,8 @@ namespace XmlTester
             AllNodes al = selectedHoldingElement;
             if (al == null || al.Type != AllNodes.NodeType.Element)
                 return;
-            int contentStart = al.StartTagEnd + 1;
+            // StartTagEnd is the position just after the start tag's ">".
+            int contentStart = al.StartTagEnd;
             int contentEnd = richTextBox1.Text.LastIndexOf('<', al.End - 1);
             if (contentEnd < contentStart)
                 return;

@@ -505,6 +505,7 @@ namespace XmlTester
             // contextMenuStrip3
             // 
             this.contextMenuStrip3.ShowImageMargin = false;
+            this.contextMenuStrip3.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(95)))), ((int)(((byte)(105)))), ((int)(((byte)(125)))));
             this.contextMenuStrip3.Size = new System.Drawing.Size(36, 4);
             this.contextMenuStrip3.Name = "contextMenuStrip3";
             this.contextMenuStrip3.MouseEnter += new System.EventHandler(this.contextMenuStrip3_MouseEnter);
@@ -1992,6 +1993,7 @@ namespace XmlTester
             // dataGridView3
             // 
             this.dataGridView3.AllowUserToAddRows = false;
+            this.dataGridView3.AllowUserToDeleteRows = false;
             this.dataGridView3.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dataGridView3.BackgroundColor = System.Drawing.Color.White;
             this.dataGridView3.BorderStyle = System.Windows.Forms.BorderStyle.None;
@@ -2418,7 +2420,9 @@ namespace XmlTester
             this.dataGridView4.RowHeadersVisible = false;
             this.dataGridView4.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dataGridView4.Size = new System.Drawing.Size(200, 150);
+            this.dataGridView4.AllowUserToAddRows = false;
             this.dataGridView4.AllowUserToDeleteRows = false;
+            this.dataGridView4.ReadOnly = true;
             this.dataGridView4.BackgroundColor = System.Drawing.Color.WhiteSmoke;
             this.dataGridView4.Name = "dataGridView4";
             this.dataGridView4.SelectionChanged += new System.EventHandler(this.dataGridView4_SelectionChanged);
