@@ -290,6 +290,42 @@ namespace OnlyXml.Tests
 			}
 		}
 
+		// Job 10: Ctrl+M and the New Window button each start this executable again (under the
+		// tests that is the runner, which only prints its usage and ends).
+		[Fact]
+		public void NewInstance_CtrlMAndButtonStartThisExecutableAgain()
+		{
+			using (ProgramChain app = new ProgramChain())
+			{
+				List<string> seen = Children();
+				app.Window.XmlForm_KeyDown(app.Window, new KeyEventArgs(Keys.Control | Keys.M));
+				List<string> started = Children().Except(seen).ToList();
+				Assert.Single(started);
+				seen.AddRange(started);
+				Call(app.Window, "button64_Click", null, EventArgs.Empty);
+				Assert.Single(Children().Except(seen));
+			}
+		}
+
+		// Processes this one started that run Application.ExecutablePath, read from /proc.
+		static List<string> Children()
+		{
+			string self = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
+			List<string> found = new List<string>();
+			foreach (string dir in Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit)))
+			{
+				try
+				{
+					string[] stat = File.ReadAllText(Path.Combine(dir, "stat")).Split(')')[1].Split(' ');
+					string cmd = File.ReadAllText(Path.Combine(dir, "cmdline"));
+					if (stat[2] == self && cmd.Contains(Application.ExecutablePath))
+						found.Add(dir);
+				}
+				catch (IOException) { } // ended meanwhile
+			}
+			return found;
+		}
+
 		static void Key(ProgramChain app, Keys keys)
 		{
 			app.Window.XmlForm_KeyDown(app.Window, new KeyEventArgs(keys));
