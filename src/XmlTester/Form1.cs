@@ -3497,10 +3497,10 @@ namespace XmlTester
                         string path = "";
                         string name = "";
                         bool isFound = false;
-                        // A UNC path or one containing ':' is used as given; anything else is
+                        // A UNC path, one containing ':' or a rooted '/' path (Linux) is used as given; anything else is
                         // taken relative to the xsds folder. Missing files are still added, with
                         // the first column false.
-                        if (fileOrPath.StartsWith("\\\\") || fileOrPath.IndexOf(':') > -1)
+                        if (fileOrPath.StartsWith("\\\\") || fileOrPath.IndexOf(':') > -1 || (Path.DirectorySeparatorChar == '/' && fileOrPath.StartsWith("/")))
                         {
                             path = fileOrPath;
                             name = Path.GetFileName(path);

@@ -276,6 +276,12 @@ namespace XmlTester
             }
         }
 
+        // Mono rebuilds the bound columns when the window is first shown: style them again.
+        private void dataGridView7_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
+        {
+            ExpressionHandler.StyleXmlErrorGrid(dataGridView7);
+        }
+
         public void ClearXmlErrorGrid()
         {
             System.Data.DataTable errorTable = dataGridView7.DataSource as System.Data.DataTable;

@@ -1064,13 +1064,14 @@ namespace XmlTester
             this.splitContainer7.Dock = System.Windows.Forms.DockStyle.Fill;
             this.splitContainer7.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainer7.FixedPanel = System.Windows.Forms.FixedPanel.Panel2;
-            this.splitContainer7.Panel2Collapsed = true;
             this.splitContainer7.Name = "splitContainer7";
             this.splitContainer7.Panel1.Controls.Add(this.splitContainer9);
             this.splitContainer7.Panel2.Controls.Add(this.dataGridView7);
             this.splitContainer7.Panel2.Controls.Add(this.panel39);
             this.splitContainer7.Size = new System.Drawing.Size(536, 709);
             this.splitContainer7.SplitterDistance = 550;
+            // Collapsed after the distance is set: Mono keeps a fixed panel's size from before.
+            this.splitContainer7.Panel2Collapsed = true;
             // 
             // splitContainer9
             // 
@@ -1577,6 +1578,7 @@ namespace XmlTester
             this.dataGridView7.Click += new System.EventHandler(this.dataGridView7_Click);
             this.dataGridView7.KeyDown += new System.Windows.Forms.KeyEventHandler(this.dataGridView7_KeyDown);
             this.dataGridView7.SelectionChanged += new System.EventHandler(this.dataGridView7_SelectionChanged);
+            this.dataGridView7.DataBindingComplete += new System.Windows.Forms.DataGridViewBindingCompleteEventHandler(this.dataGridView7_DataBindingComplete);
             // 
             // panel39
             // 
