@@ -178,7 +178,6 @@ namespace XmlTester
             this.toolStripButton10 = new System.Windows.Forms.ToolStripLabel();
             this.toolStripLabel22 = new System.Windows.Forms.ToolStripLabel();
             this.toolStripButton9 = new System.Windows.Forms.ToolStripLabel();
-            this.toolStripButton27 = new System.Windows.Forms.ToolStripLabel();
             this.panel3 = new System.Windows.Forms.Panel();
             this.dataGridView3 = new System.Windows.Forms.DataGridView();
             this.panel13 = new System.Windows.Forms.Panel();
@@ -1066,6 +1065,8 @@ namespace XmlTester
             this.splitContainer7.FixedPanel = System.Windows.Forms.FixedPanel.Panel2;
             this.splitContainer7.Name = "splitContainer7";
             this.splitContainer7.Panel1.Controls.Add(this.splitContainer9);
+            this.splitContainer7.Panel1.Controls.Add(this.panel35);
+            this.splitContainer7.Panel1.Controls.Add(this.panel9);
             this.splitContainer7.Panel2.Controls.Add(this.dataGridView7);
             this.splitContainer7.Panel2.Controls.Add(this.panel39);
             this.splitContainer7.Size = new System.Drawing.Size(536, 709);
@@ -1079,8 +1080,6 @@ namespace XmlTester
             this.splitContainer9.Panel2Collapsed = true;
             this.splitContainer9.BackColor = System.Drawing.Color.White;
             this.splitContainer9.Name = "splitContainer9";
-            this.splitContainer9.Panel1.Controls.Add(this.panel35);
-            this.splitContainer9.Panel1.Controls.Add(this.panel9);
             this.splitContainer9.Panel1.Controls.Add(this.panel24);
             this.splitContainer9.Panel1.Controls.Add(this.panel23);
             this.splitContainer9.Panel1.Controls.Add(this.panel8);
@@ -1114,7 +1113,7 @@ namespace XmlTester
             // 
             this.panel27.BackColor = System.Drawing.Color.Gainsboro;
             this.panel27.Dock = System.Windows.Forms.DockStyle.Right;
-            this.panel27.Size = new System.Drawing.Size(8, 1);
+            this.panel27.Size = new System.Drawing.Size(3, 1);
             this.panel27.Visible = false;
             this.panel27.Name = "panel27";
             this.panel27.MouseLeave += new System.EventHandler(this.panel27_MouseLeave);
@@ -1709,6 +1708,7 @@ namespace XmlTester
             // 
             this.richTextBox3.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.richTextBox3.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.richTextBox3.AcceptsTab = true;
             this.richTextBox3.DetectUrls = false;
             this.richTextBox3.Font = new System.Drawing.Font("Courier New", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.richTextBox3.Size = new System.Drawing.Size(200, 28);
@@ -1923,8 +1923,7 @@ namespace XmlTester
             this.toolStripButton8,
             this.toolStripButton10,
             this.toolStripLabel22,
-            this.toolStripButton9,
-            this.toolStripButton27});
+            this.toolStripButton9});
             this.toolStrip6.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
             this.toolStrip6.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
             this.toolStrip6.Size = new System.Drawing.Size(150, 25);
@@ -1968,6 +1967,9 @@ namespace XmlTester
             this.toolStripLabel22.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
             this.toolStripLabel22.ForeColor = System.Drawing.Color.White;
             this.toolStripLabel22.Name = "toolStripLabel22";
+            this.toolStripLabel22.Click += new System.EventHandler(this.toolStripButton27_Click);
+            this.toolStripLabel22.MouseEnter += new System.EventHandler(this.toolStripButton27_MouseEnter);
+            this.toolStripLabel22.MouseLeave += new System.EventHandler(this.toolStripButton27_MouseLeave);
             // 
             // toolStripButton9
             // 
@@ -1978,16 +1980,6 @@ namespace XmlTester
             this.toolStripButton9.Click += new System.EventHandler(this.toolStripButton9_Click);
             this.toolStripButton9.MouseEnter += new System.EventHandler(this.toolStripButton9_MouseEnter);
             this.toolStripButton9.MouseLeave += new System.EventHandler(this.toolStripButton9_MouseLeave);
-            // 
-            // toolStripButton27
-            // 
-            this.toolStripButton27.Text = "Other";
-            this.toolStripButton27.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(80)))), ((int)(((byte)(113)))), ((int)(((byte)(167)))));
-            this.toolStripButton27.ForeColor = System.Drawing.Color.White;
-            this.toolStripButton27.Name = "toolStripButton27";
-            this.toolStripButton27.Click += new System.EventHandler(this.toolStripButton27_Click);
-            this.toolStripButton27.MouseEnter += new System.EventHandler(this.toolStripButton27_MouseEnter);
-            this.toolStripButton27.MouseLeave += new System.EventHandler(this.toolStripButton27_MouseLeave);
             // 
             // panel3
             // 
@@ -2001,6 +1993,7 @@ namespace XmlTester
             // 
             // dataGridView3
             // 
+            this.dataGridView3.AllowUserToAddRows = false;
             this.dataGridView3.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dataGridView3.BackgroundColor = System.Drawing.Color.White;
             this.dataGridView3.BorderStyle = System.Windows.Forms.BorderStyle.None;
@@ -2013,6 +2006,7 @@ namespace XmlTester
             this.dataGridView3.DoubleClick += new System.EventHandler(this.dataGridView3_DoubleClick);
             this.dataGridView3.CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView3_CellDoubleClick);
             this.dataGridView3.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView3_CellValueChanged);
+            this.dataGridView3.DataSourceChanged += new System.EventHandler(this.dataGridView3_DataSourceChanged);
             this.dataGridView3.DataBindingComplete += new System.Windows.Forms.DataGridViewBindingCompleteEventHandler(this.dataGridView3_DataBindingComplete);
             this.dataGridView3.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dataGridView3_DataError);
             this.dataGridView3.KeyUp += new System.Windows.Forms.KeyEventHandler(this.dataGridView3_KeyUp);
@@ -2426,9 +2420,7 @@ namespace XmlTester
             this.dataGridView4.RowHeadersVisible = false;
             this.dataGridView4.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dataGridView4.Size = new System.Drawing.Size(200, 150);
-            this.dataGridView4.AllowUserToAddRows = false;
             this.dataGridView4.AllowUserToDeleteRows = false;
-            this.dataGridView4.ReadOnly = true;
             this.dataGridView4.BackgroundColor = System.Drawing.Color.WhiteSmoke;
             this.dataGridView4.Name = "dataGridView4";
             this.dataGridView4.SelectionChanged += new System.EventHandler(this.dataGridView4_SelectionChanged);
@@ -2605,7 +2597,6 @@ namespace XmlTester
             // 
             // panel2
             // 
-            this.panel2.Controls.Add(this.dataGridView2);
             this.panel2.Controls.Add(this.panel12);
             this.panel2.Controls.Add(this.panel18);
             this.panel2.Controls.Add(this.panel17);
@@ -2655,7 +2646,6 @@ namespace XmlTester
             this.dataGridView1.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dataGridView1.Size = new System.Drawing.Size(200, 150);
             this.dataGridView1.AllowUserToDeleteRows = false;
-            this.dataGridView1.EditMode = System.Windows.Forms.DataGridViewEditMode.EditOnEnter;
             this.dataGridView1.Name = "dataGridView1";
             this.dataGridView1.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dataGridView1_DataError);
             this.dataGridView1.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellValueChanged);
@@ -3426,7 +3416,6 @@ namespace XmlTester
         internal System.Windows.Forms.ToolStripLabel toolStripButton10;
         internal System.Windows.Forms.ToolStripLabel toolStripLabel22;
         internal System.Windows.Forms.ToolStripLabel toolStripButton9;
-        internal System.Windows.Forms.ToolStripLabel toolStripButton27;
         internal System.Windows.Forms.Panel panel3;
         internal System.Windows.Forms.DataGridView dataGridView3;
         internal System.Windows.Forms.Panel panel13;
