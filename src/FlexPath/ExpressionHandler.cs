@@ -1344,7 +1344,8 @@ namespace FlexPath
             {
                 if ( dr.Index < datagrid.Rows.Count - 1 )
                 {
-                    if ( dr.Cells[5].Value == null )
+                    // A row the grid has begun under Mono holds DBNull
+                    if ( dr.Cells[5].Value == null || dr.Cells[5].Value is DBNull )
                     {
                         continue;
                     }

@@ -1115,14 +1115,14 @@ namespace XmlTester
             if (this.cachedExpectedType == expectedListType.attribute && !endsWithColon)
             {
                 // The caret is moved back between the added quotes, and autoTypeUndoOffset records
-                // the one auto-typed character.
-                richTextBox1.SelectionStart--;
+                // the one auto-typed character. (Select: Mono's SelectionStart moves only the start.)
+                richTextBox1.Select(richTextBox1.SelectionStart - 1, 0);
                 this.autoTypeUndoOffset = 1;
             }
             else if (this.cachedExpectedType == expectedListType.attributeValue)
             {
                 // After an attribute value the caret moves one further right.
-                richTextBox1.SelectionStart++;
+                richTextBox1.Select(richTextBox1.SelectionStart + 1, 0);
             }
             SlimFlex.unFreezeControl(richTextBox1);
             richTextBox1.Refresh();

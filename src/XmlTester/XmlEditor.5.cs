@@ -471,11 +471,11 @@ namespace XmlTester
             if (sTxt == string.Empty)
             {
                 length -= elEnd.Length - 1; // The new txt should be counted after the '>'
-                richTextBox1.SelectionStart = selNdex + elStart.Length;  
+                richTextBox1.Select(selNdex + elStart.Length, 0); // Select: Mono's SelectionStart moves only the start
             }
             else
             {
-                richTextBox1.SelectionStart = selNdex;
+                richTextBox1.Select(selNdex, 0);
             }
             richTextBox1_TextChanged(length);
         }
