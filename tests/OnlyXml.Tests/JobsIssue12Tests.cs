@@ -54,7 +54,10 @@ namespace OnlyXml.Tests
 		{
 			string loader = Resources() + "/xsds/xsd-loader.txt";
 			string kept = File.ReadAllText(loader);
-			File.WriteAllText(loader, kept.TrimEnd() + "\nurn:test:orders, " + ProgramChain.WriteFile("orders.xsd", OrdersXsd) + "\n");
+			// The program leaves its schema readers open, so an earlier window may still hold the file.
+			string xsd = Path.Combine(Path.GetTempPath(), "onlyxml-tests", "orders.xsd");
+			if (!File.Exists(xsd) || File.ReadAllText(xsd) != OrdersXsd) ProgramChain.WriteFile("orders.xsd", OrdersXsd);
+			File.WriteAllText(loader, kept.TrimEnd() + "\nurn:test:orders, " + xsd + "\n");
 			try
 			{
 				using (ProgramChain app = new ProgramChain()) { body(app); }
