@@ -3392,7 +3392,7 @@ namespace FlexPath
                     // includes the header, which SelectedRtf accepts.
                     rtbSource.Select(localSelStart, localSelEnd - localSelStart);
 
-                    rtbSource.SelectedRtf = sb1.ToString() + sb.ToString();
+                    XmlTester.RtbCalls.SetSelectedRtf(rtbSource, sb1.ToString() + sb.ToString());
                     if (localSelEnd == rtbSource.TextLength)
                     {
                         cachedNextTagIndex = -1; // i.e. all tags have been checked

@@ -627,7 +627,7 @@ namespace XmlTester
                                     this.LastKeydownChar = keyDownType;
                                     foundMatch = true;
                                 }
-                                else if (this.keyDownColor == TextColor.red && e.KeyValue == 187)
+                                else if (this.keyDownColor == TextColor.red && (int)e.KeyCode == 187)
                                 {
                                     this.LastKeydownChar = KeydownCharType.attributeEquals;
                                     foundMatch = true;

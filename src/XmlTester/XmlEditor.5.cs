@@ -27,7 +27,7 @@ namespace XmlTester
             // For .Net, shift-comma gives '<', and shift-period gives '>'. 
             if (e.Shift)
             {
-                switch (e.KeyValue) 
+                switch ((int)e.KeyCode) 
                 {
                 case (int)188: // comma
                     type = KeydownCharType.startTag;
@@ -975,6 +975,8 @@ namespace XmlTester
             }
             // Color.Name is the known name for named colors and a hex ARGB string for others, so
             // each match depends on how the color was created. Unmatched colors give other.
+            // FromOle gives the known color, as the Windows box does; Mono's box gives plain ARGB.
+            clr = ColorTranslator.FromOle(ColorTranslator.ToOle(clr));
             if (clr.Name == "Black")
             {
                 keyType = TextColor.black;

@@ -51,7 +51,7 @@ namespace XmlTester
             catch
             {
             }
-            richTextBox1 = rtb;
+            richTextBox1 = (MyInkedit)rtb;
             
             #region something useful
             

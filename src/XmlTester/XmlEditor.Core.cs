@@ -27,7 +27,7 @@ namespace XmlTester
         private FlexPath.XmlColorer xmlColorer;     // colouriser and node index of the box
         private FlexPath.XmlColorer xmlColorer2;    // newest colouriser from InitiateRtfUpdate
         private XmlHandler xh;                      // parser/validator, made per load
-        private RichTextBox richTextBox1;           // the editor box, always a MyInkedit
+        private MyInkedit richTextBox1;             // the editor box
         private Intellisense intForm;               // suggestion popup
         private ToolStripLabel statusBox;           // "Ln x Col y"
         private TreeView treeView1;                 // element tree (xForm.ElementTree)
@@ -274,6 +274,8 @@ namespace XmlTester
             richTextBox1.DoubleClick += new EventHandler(richTextBox1_DoubleClick);
             richTextBox1.DoubleClick += new EventHandler(xForm.richTextBox1_DoubleClick);
             richTextBox1.MouseUp += new MouseEventHandler(richTextBox1_MouseUp);
+            richTextBox1.DragEnter += new DragEventHandler(richTextBox1_DragEnter);
+            richTextBox1.DragDrop += new DragEventHandler(richTextBox1_DragDrop);
         }
 
         /// <summary>
@@ -284,6 +286,38 @@ namespace XmlTester
         {
             realSelectionChangeOnly = true;
             initSelectionTimer(false, false, -1);
+        }
+
+        /// <summary>
+        /// A drag coming in records what it would move: the box's own selection when the dragged
+        /// text is that selection, otherwise text from elsewhere.
+        /// </summary>
+        private void richTextBox1_DragEnter(object sender, DragEventArgs e)
+        {
+            string dragged = e.Data.GetData(DataFormats.UnicodeText) as string;
+            cachedDragData = new DragData();
+            cachedDragData.isInternal = richTextBox1.Focused && richTextBox1.SelectionLength > 0
+                && dragged == richTextBox1.SelectedText;
+            cachedDragData.start = richTextBox1.SelectionStart;
+            cachedDragData.length = richTextBox1.SelectionLength;
+            cachedDragData.text = dragged;
+        }
+
+        /// <summary>
+        /// The drop is made here rather than by the box, so it is recoloured, checked and undone
+        /// like any edit: a move inside the box, or a paste of the dropped text at the drop point.
+        /// </summary>
+        private void richTextBox1_DragDrop(object sender, DragEventArgs e)
+        {
+            if (cachedDragData.isInternal)
+            {
+                DoMove(e);
+            }
+            else
+            {
+                DoPaste(true, e);
+            }
+            e.Effect = DragDropEffects.None;
         }
 
         #endregion
