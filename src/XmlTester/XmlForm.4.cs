@@ -591,6 +591,8 @@ namespace   XmlTester
                 }
                 pt.Offset(0, ctrl.Height);
                 currentContextMenu.Show(pt);
+                // Mono does not raise a child drop-down above its siblings as Windows does.
+                currentContextMenu.BringToFront();
             }
         }
 

@@ -527,6 +527,9 @@ namespace XmlTester
             this.contextMenuStrip5.ShowImageMargin = false;
             this.contextMenuStrip5.Size = new System.Drawing.Size(36, 4);
             this.contextMenuStrip5.Name = "contextMenuStrip5";
+            this.contextMenuStrip5.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.contextMenuStrip4_ItemClicked);
+            this.contextMenuStrip5.MouseEnter += new System.EventHandler(this.contextMenuStrip4_MouseEnter);
+            this.contextMenuStrip5.MouseLeave += new System.EventHandler(this.contextMenuStrip4_MouseLeave);
             // 
             // toolStrip1
             // 
@@ -2894,6 +2897,7 @@ namespace XmlTester
             this.panel19.Controls.Add(this.button39);
             this.panel19.Dock = System.Windows.Forms.DockStyle.Fill;
             this.panel19.Size = new System.Drawing.Size(150, 26);
+            this.panel19.Visible = false;
             this.panel19.Name = "panel19";
             // 
             // textBox2
@@ -2902,6 +2906,9 @@ namespace XmlTester
             this.textBox2.Dock = System.Windows.Forms.DockStyle.Fill;
             this.textBox2.Size = new System.Drawing.Size(130, 20);
             this.textBox2.Name = "textBox2";
+            this.textBox2.Multiline = true;
+            this.textBox2.AcceptsTab = true;
+            this.textBox2.WordWrap = false;
             this.textBox2.KeyDown += new System.Windows.Forms.KeyEventHandler(this.toolStripComboBox2_KeyDown);
             this.textBox2.Enter += new System.EventHandler(this.toolStripComboBox2_Enter);
             // 
@@ -2933,6 +2940,7 @@ namespace XmlTester
             this.ckbCaseSensitiveOn.Size = new System.Drawing.Size(38, 24);
             this.ckbCaseSensitiveOn.Text = "Aa";
             this.ckbCaseSensitiveOn.Appearance = System.Windows.Forms.Appearance.Button;
+            this.ckbCaseSensitiveOn.Visible = false;
             this.ckbCaseSensitiveOn.Name = "ckbCaseSensitiveOn";
             this.ckbCaseSensitiveOn.Click += new System.EventHandler(this.ckbCaseSensitiveOn_Click);
             // 
@@ -2943,6 +2951,7 @@ namespace XmlTester
             this.button36.Size = new System.Drawing.Size(24, 24);
             this.button36.Text = "\\";
             this.button36.UseVisualStyleBackColor = false;
+            this.button36.Visible = false;
             this.button36.Name = "button36";
             this.button36.Click += new System.EventHandler(this.button36_Click);
             // 
@@ -2953,6 +2962,7 @@ namespace XmlTester
             this.button53.Size = new System.Drawing.Size(30, 24);
             this.button53.Text = "{ }";
             this.button53.UseVisualStyleBackColor = false;
+            this.button53.Visible = false;
             this.button53.Name = "button53";
             this.button53.Click += new System.EventHandler(this.button53_Click);
             // 
@@ -2963,6 +2973,7 @@ namespace XmlTester
             this.ckbShowReplace.Text = "Rpl";
             this.ckbShowReplace.Appearance = System.Windows.Forms.Appearance.Button;
             this.ckbShowReplace.ImageList = this.imageList2;
+            this.ckbShowReplace.Visible = false;
             this.ckbShowReplace.Name = "ckbShowReplace";
             this.ckbShowReplace.Click += new System.EventHandler(this.ckbShowReplace_Click);
             // 
@@ -2983,6 +2994,7 @@ namespace XmlTester
             this.label30.Size = new System.Drawing.Size(50, 22);
             this.label30.Text = "Matches";
             this.label30.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.label30.Visible = false;
             this.label30.Name = "label30";
             // 
             // label18
@@ -2992,6 +3004,7 @@ namespace XmlTester
             this.label18.Size = new System.Drawing.Size(30, 22);
             this.label18.Text = "0";
             this.label18.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.label18.Visible = false;
             this.label18.Name = "label18";
             // 
             // label19
@@ -3021,6 +3034,9 @@ namespace XmlTester
             this.textBox3.Dock = System.Windows.Forms.DockStyle.Fill;
             this.textBox3.Size = new System.Drawing.Size(220, 20);
             this.textBox3.Name = "textBox3";
+            this.textBox3.Multiline = true;
+            this.textBox3.AcceptsTab = true;
+            this.textBox3.WordWrap = false;
             this.textBox3.KeyDown += new System.Windows.Forms.KeyEventHandler(this.toolStripTextBox1_KeyDown);
             this.textBox3.Enter += new System.EventHandler(this.toolStripTextBox1_Enter);
             // 
@@ -3031,6 +3047,7 @@ namespace XmlTester
             this.toolStripLabel13});
             this.toolStrip9.Dock = System.Windows.Forms.DockStyle.Right;
             this.toolStrip9.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
+            this.toolStrip9.LayoutStyle = System.Windows.Forms.ToolStripLayoutStyle.HorizontalStackWithOverflow;
             this.toolStrip9.Size = new System.Drawing.Size(150, 25);
             this.toolStrip9.Name = "toolStrip9";
             // 

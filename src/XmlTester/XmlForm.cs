@@ -189,6 +189,8 @@ namespace XmlTester
                 {
                     items.Add(findXPathResultsText);
                 }
+                // While both lists were null they compared equal, so the menu is chosen again.
+                cms = (items == findItems) ? contextMenuStrip4 : contextMenuStrip5;
             }
             // A duplicate is ignored and leaves the menu unchanged.
             if (items.Contains(textValue))
