@@ -46,12 +46,24 @@ namespace OnlyXml.Tests
 
 		// The XPath controller sits in a static list, one window a process: each chain starts from
 		// an empty list, as a new process would, and leaves it empty.
-		static ProgramChain Start(string name, string text)
+		// An edited file would make closing ask to save it first, so the window is left saved.
+		static void Run(string name, string text, Action<ProgramChain> body)
 		{
 			ClearFlexList();
 			ProgramChain app = new ProgramChain();
-			app.Open(ProgramChain.WriteFile(name, text));
-			return app;
+			try
+			{
+				app.Open(ProgramChain.WriteFile(name, text));
+				body(app);
+			}
+			finally
+			{
+				if (!app.Host.IsDisposed)
+				{
+					app.Editor.SetXmlIsSaved(true);
+					app.Dispose();
+				}
+			}
 		}
 
 		static void ClearFlexList()
@@ -73,7 +85,7 @@ namespace OnlyXml.Tests
 		[Fact]
 		public void Find_CtrlFDocksPanelAndEnterListsMatchesThatRowsGoTo()
 		{
-			using (ProgramChain app = Start("find.xml", Books))
+			Run("find.xml", Books, app =>
 			{
 				XmlForm w = app.Window;
 				// the find controls, the XPath-results button among them, come with the find view
@@ -97,13 +109,13 @@ namespace OnlyXml.Tests
 				On(w, "dataGridView5_Click", g, EventArgs.Empty);
 				ProgramChain.Pump(100);
 				Assert.Equal(Convert.ToInt32(t.Rows[3][2]), app.Box.SelectionStart);
-			}
+			});
 		}
 
 		[Fact]
 		public void Find_CaseEscapeAndABadPatternGiveTheirRows()
 		{
-			using (ProgramChain app = Start("findrules.xml", Books.Replace("beta", "b(e)ta")))
+			Run("findrules.xml", Books.Replace("beta", "b(e)ta"), app =>
 			{
 				XmlForm w = app.Window;
 				On(w, "lblTabRegex_Click", w.lblTabRegex, EventArgs.Empty);
@@ -126,13 +138,13 @@ namespace OnlyXml.Tests
 				Assert.Equal(@"b\(e", w.textBox2.Text);
 				Key(w, "toolStripComboBox2_KeyDown", w.textBox2, Keys.Enter);
 				Assert.Equal("b(e", Matches(w).Rows[0][1]);
-			}
+			});
 		}
 
 		[Fact]
 		public void FindHistory_MenusListSortedEntriesAndUpDownWalksThem()
 		{
-			using (ProgramChain app = Start("history.xml", Books))
+			Run("history.xml", Books, app =>
 			{
 				XmlForm w = app.Window;
 				On(w, "lblTabRegex_Click", w.lblTabRegex, EventArgs.Empty);
@@ -164,13 +176,13 @@ namespace OnlyXml.Tests
 				On(w, "button39_Click", w.button37, EventArgs.Empty);
 				Assert.Equal("{ XPath Results }", w.contextMenuStrip5.Items[0].Name);
 				Assert.Equal(3, menu.Items.Count);
-			}
+			});
 		}
 
 		[Fact]
 		public void Find_NarrowRightPaneOpensTheFloatingWindowWhereCtrlFTogglesReplace()
 		{
-			using (ProgramChain app = Start("narrow.xml", Books))
+			Run("narrow.xml", Books, app =>
 			{
 				XmlForm w = app.Window;
 				w.splitContainer2.Panel2Collapsed = true;
@@ -194,13 +206,13 @@ namespace OnlyXml.Tests
 				{
 					host.Dispose();
 				}
-			}
+			});
 		}
 
 		[Fact]
 		public void Replace_OneMatchMarksAndReindexesRowsThenReplaceAllIsOneUndoStep()
 		{
-			using (ProgramChain app = Start("replace.xml", Books))
+			Run("replace.xml", Books, app =>
 			{
 				XmlForm w = app.Window;
 				string original = app.Box.Text;
@@ -243,13 +255,13 @@ namespace OnlyXml.Tests
 				On(w, "button13_Click", w.button13, EventArgs.Empty);
 				ProgramChain.Pump(200);
 				SameText(once, app.Box.Text);
-			}
+			});
 		}
 
 		[Fact]
 		public void XPathFind_NodesBecomeMatchesAndPairModeTakesEachNextResultAsReplacement()
 		{
-			using (ProgramChain app = Start("xpathfind.xml", "<r>\n  <a>one</a><b>ONE</b>\n  <a>two</a><b>TWO</b>\n</r>"))
+			Run("xpathfind.xml", "<r>\n  <a>one</a><b>ONE</b>\n  <a>two</a><b>TWO</b>\n</r>", app =>
 			{
 				XmlForm w = app.Window;
 				string text = app.Box.Text;
@@ -287,7 +299,7 @@ namespace OnlyXml.Tests
 				On(w, "toolStripLabel13_Click_1", w.toolStripLabel13, EventArgs.Empty);
 				ProgramChain.Pump(300);
 				SameText(text.Replace("one", "ONE").Replace("two", "TWO"), app.Box.Text);
-			}
+			});
 		}
 	}
 }
