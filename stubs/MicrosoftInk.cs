@@ -1,10 +1,13 @@
 // Stand-in for Microsoft.Ink (Tablet PC SDK, Microsoft.Ink.dll), which exists only on Windows.
 // Only what the program calls: InkEdit, the base of the editor box MyInkedit, and InkMode.
 // A RichTextBox does the real work; it takes no ink, so it always behaves as InkMode.Disabled.
-// The colour of typed text and of the caret, the selection length and dragging the selection
-// (EnableAutoDragDrop) follow the Windows box, which the editor relies on.
+// Under Mono, whose box differs from the Windows one the editor was written for, the colour of
+// the caret and of typed text, the selection start and length, the RTF of the whole box and dragging the
+// selection (EnableAutoDragDrop) are made to behave as in the Windows box.
+using System;
 using System.Drawing;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 
 namespace Microsoft.Ink
@@ -19,6 +22,9 @@ namespace Microsoft.Ink
     public class InkEdit : RichTextBox
     {
         private const int WM_CHAR = 0x102;
+        private const BindingFlags Inner = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        private static readonly bool onMono = Type.GetType("Mono.Runtime") != null;
+
         private InkMode inkMode = InkMode.Disabled;
         private Color? insertColor;     // set where nothing is selected, for the text put there next
         private int insertAt = -1;
@@ -33,10 +39,10 @@ namespace Microsoft.Ink
         }
 
         /// <summary>
-        /// As in the Windows box, the caret has the colour of the character before it (after it at
-        /// the start of a line), a colour set where nothing is selected is taken by the text next
-        /// typed or put there, and typed text otherwise takes the caret's colour. Mono's box does
-        /// none of these, and can throw when the colour is set with no selection.
+        /// The caret has the colour of the character before it (after it at the start of a line);
+        /// a colour set where nothing is selected is taken by the text next typed or put there, and
+        /// typed text otherwise takes the caret's colour. Mono's box does none of these, and can
+        /// throw when the colour is set with no selection.
         /// </summary>
         public new Color SelectionColor
         {
@@ -48,7 +54,7 @@ namespace Microsoft.Ink
                     return color.Value;
                 }
                 int caret = SelectionStart;
-                if (SelectionLength > 0 || TextLength == 0)
+                if (!onMono || SelectionLength > 0 || TextLength == 0)
                 {
                     return base.SelectionColor;
                 }
@@ -57,7 +63,7 @@ namespace Microsoft.Ink
             }
             set
             {
-                if (SelectionLength > 0)
+                if (!onMono || SelectionLength > 0)
                 {
                     base.SelectionColor = value;
                     return;
@@ -68,15 +74,35 @@ namespace Microsoft.Ink
         }
 
         /// <summary>
-        /// A new length keeps the start, as in the Windows box; Mono's box measures it from where a
-        /// selection made backwards was begun.
+        /// A new start keeps the length of the selection; Mono's box takes a length it had before.
+        /// </summary>
+        public new int SelectionStart
+        {
+            get { return base.SelectionStart; }
+            set
+            {
+                if (onMono)
+                {
+                    Select(value, SelectionLength);
+                    return;
+                }
+                base.SelectionStart = value;
+            }
+        }
+
+        /// <summary>
+        /// A new length keeps the start; Mono's box measures it from where a selection made
+        /// backwards was begun.
         /// </summary>
         public override int SelectionLength
         {
             get { return base.SelectionLength; }
             set
             {
-                base.SelectionStart = SelectionStart;
+                if (onMono)
+                {
+                    base.SelectionStart = SelectionStart;
+                }
                 base.SelectionLength = value;
             }
         }
@@ -96,9 +122,52 @@ namespace Microsoft.Ink
             }
         }
 
+        /// <summary>
+        /// Mono's RTF of the box leaves out the indents of the lines and ends with one paragraph
+        /// more than the text has, so setting it back would not give the same box.
+        /// </summary>
+        public new string Rtf
+        {
+            get
+            {
+                string rtf = base.Rtf;
+                if (!onMono)
+                {
+                    return rtf;
+                }
+                int end = rtf.LastIndexOf(@"\par");
+                if (end > -1)
+                {
+                    rtf = rtf.Remove(end, 4);
+                }
+                string[] paragraphs = rtf.Split(new string[] { "\\par\n" }, StringSplitOptions.None);
+                StringBuilder sb = new StringBuilder();
+                string text = Text;
+                float dpi;
+                using (Graphics g = CreateGraphics())
+                {
+                    dpi = g.DpiX;
+                }
+                int lineStart = 0;
+                for (int i = 0; i < paragraphs.Length; i++)
+                {
+                    int twips = lineStart < text.Length ? (int)(LineIndent(lineStart) * 1440 / dpi + 0.5) : 0;
+                    sb.Append(i == 0 ? paragraphs[0].Replace(@"\pard", @"\pard\li" + twips)
+                        : "\\par\n\\pard\\li" + twips + " " + paragraphs[i]);
+                    lineStart = text.IndexOf('\n', lineStart) + 1;
+                    if (lineStart == 0)
+                    {
+                        lineStart = text.Length;
+                    }
+                }
+                return sb.ToString();
+            }
+            set { base.Rtf = value; }
+        }
+
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg != WM_CHAR || (int)m.WParam < 32 || SelectionLength > 0)
+            if (!onMono || m.Msg != WM_CHAR || (int)m.WParam < 32 || SelectionLength > 0)
             {
                 base.WndProc(ref m);
                 return;
@@ -117,17 +186,21 @@ namespace Microsoft.Ink
         /// (its text, to move or copy), letting go puts the caret there. The box takes drops, and
         /// the caret is at the drop point when DragDrop is raised; text is put there unless a
         /// handler sets the effect to None. A selection dropped on itself stays where it is.
+        /// Mono's box drags nothing.
         /// </summary>
-        protected override void OnHandleCreated(System.EventArgs e)
+        protected override void OnHandleCreated(EventArgs e)
         {
-            AllowDrop = EnableAutoDragDrop;
+            if (onMono)
+            {
+                AllowDrop = EnableAutoDragDrop;
+            }
             base.OnHandleCreated(e);
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
             int index = GetCharIndexFromPosition(e.Location);
-            dragPending = EnableAutoDragDrop && e.Button == MouseButtons.Left && SelectionLength > 0
+            dragPending = onMono && EnableAutoDragDrop && e.Button == MouseButtons.Left && SelectionLength > 0
                 && index >= SelectionStart && index < SelectionStart + SelectionLength;
             dragFrom = e.Location;
             if (dragPending)
@@ -146,7 +219,7 @@ namespace Microsoft.Ink
                 return;
             }
             Size drag = SystemInformation.DragSize;
-            if (System.Math.Abs(e.X - dragFrom.X) > drag.Width / 2 || System.Math.Abs(e.Y - dragFrom.Y) > drag.Height / 2)
+            if (Math.Abs(e.X - dragFrom.X) > drag.Width / 2 || Math.Abs(e.Y - dragFrom.Y) > drag.Height / 2)
             {
                 dragPending = false;
                 dragging = true;
@@ -177,22 +250,13 @@ namespace Microsoft.Ink
             base.OnDragOver(e);
         }
 
-        // Text is moved, or copied with Ctrl held or where it cannot be moved.
-        private static DragDropEffects DropEffect(DragEventArgs e)
-        {
-            if (!e.Data.GetDataPresent(DataFormats.UnicodeText))
-            {
-                return DragDropEffects.None;
-            }
-            if ((e.KeyState & 8) == 0 && (e.AllowedEffect & DragDropEffects.Move) != 0)
-            {
-                return DragDropEffects.Move;
-            }
-            return e.AllowedEffect & DragDropEffects.Copy;
-        }
-
         protected override void OnDragDrop(DragEventArgs e)
         {
+            if (!onMono)
+            {
+                base.OnDragDrop(e);
+                return;
+            }
             int index = GetCharIndexFromPosition(PointToClient(new Point(e.X, e.Y)));
             if (dragging && index >= SelectionStart && index <= SelectionStart + SelectionLength)
             {
@@ -207,7 +271,21 @@ namespace Microsoft.Ink
             }
         }
 
-        protected override void OnSelectionChanged(System.EventArgs e)
+        // Text is moved, or copied with Ctrl held or where it cannot be moved.
+        private static DragDropEffects DropEffect(DragEventArgs e)
+        {
+            if (!e.Data.GetDataPresent(DataFormats.UnicodeText))
+            {
+                return DragDropEffects.None;
+            }
+            if ((e.KeyState & 8) == 0 && (e.AllowedEffect & DragDropEffects.Move) != 0)
+            {
+                return DragDropEffects.Move;
+            }
+            return e.AllowedEffect & DragDropEffects.Copy;
+        }
+
+        protected override void OnSelectionChanged(EventArgs e)
         {
             PendingColor();
             base.OnSelectionChanged(e);
@@ -223,27 +301,6 @@ namespace Microsoft.Ink
             return null;
         }
 
-        // The colour of the run that holds the character at index. Mono's getter takes the run
-        // that ends or starts there, often an empty one the box keeps from the RTF.
-        private Color CharColour(int index)
-        {
-            BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-            int lineNo = GetLineFromCharIndex(index);
-            int pos = index - GetFirstCharIndexFromLine(lineNo) + 1;
-            object doc = typeof(TextBoxBase).GetField("document", flags).GetValue(this);
-            object line = doc.GetType().GetMethod("GetLine", flags).Invoke(doc, new object[] { lineNo + 1 });
-            object tag = line.GetType().GetField("tags", flags).GetValue(line);
-            for (; tag != null; tag = tag.GetType().GetProperty("Next", flags).GetValue(tag, null))
-            {
-                int start = (int)tag.GetType().GetProperty("Start", flags).GetValue(tag, null);
-                if (start <= pos && pos < start + (int)tag.GetType().GetProperty("Length", flags).GetValue(tag, null))
-                {
-                    return (Color)tag.GetType().GetProperty("Color", flags).GetValue(tag, null);
-                }
-            }
-            return base.SelectionColor;
-        }
-
         private void Colour(int start, int length, Color color)
         {
             insertColor = null;
@@ -253,6 +310,42 @@ namespace Microsoft.Ink
                 base.SelectionColor = color;
                 Select(start + length, 0);
             }
+        }
+
+        // The line of Mono's box that holds the character at index.
+        private object LineAt(int index, out int lineStart)
+        {
+            int lineNo = GetLineFromCharIndex(index);
+            lineStart = GetFirstCharIndexFromLine(lineNo);
+            object doc = typeof(TextBoxBase).GetField("document", Inner).GetValue(this);
+            return doc.GetType().GetMethod("GetLine", Inner).Invoke(doc, new object[] { lineNo + 1 });
+        }
+
+        // The indent in pixels of the line holding index.
+        private int LineIndent(int index)
+        {
+            int lineStart;
+            object line = LineAt(index, out lineStart);
+            return (int)line.GetType().GetProperty("Indent", Inner).GetValue(line, null);
+        }
+
+        // The colour of the run that holds the character at index. Mono's getter takes the run
+        // that ends or starts there, often an empty one the box keeps from the RTF.
+        private Color CharColour(int index)
+        {
+            int lineStart;
+            object line = LineAt(index, out lineStart);
+            int pos = index - lineStart + 1;
+            object tag = line.GetType().GetField("tags", Inner).GetValue(line);
+            for (; tag != null; tag = tag.GetType().GetProperty("Next", Inner).GetValue(tag, null))
+            {
+                int start = (int)tag.GetType().GetProperty("Start", Inner).GetValue(tag, null);
+                if (start <= pos && pos < start + (int)tag.GetType().GetProperty("Length", Inner).GetValue(tag, null))
+                {
+                    return (Color)tag.GetType().GetProperty("Color", Inner).GetValue(tag, null);
+                }
+            }
+            return base.SelectionColor;
         }
     }
 }

@@ -129,6 +129,7 @@ namespace XmlTester
             ReadyForMove();
             ChangedText ct = new ChangedText(0, richTextBox1.Rtf, ChangedText.Action.refresh);
             this.undoStack.Push(ct);
+            UpdateUndoButtons();
 
             this.rtbScroller.SaveScroll(this);
             FlexPath.SlimFlex.freezeControl(xForm);

@@ -296,8 +296,7 @@ namespace XmlTester
         {
             string dragged = e.Data.GetData(DataFormats.UnicodeText) as string;
             cachedDragData = new DragData();
-            cachedDragData.isInternal = richTextBox1.Focused && richTextBox1.SelectionLength > 0
-                && dragged == richTextBox1.SelectedText;
+            cachedDragData.isInternal = richTextBox1.SelectionLength > 0 && dragged == richTextBox1.SelectedText;
             cachedDragData.start = richTextBox1.SelectionStart;
             cachedDragData.length = richTextBox1.SelectionLength;
             cachedDragData.text = dragged;
