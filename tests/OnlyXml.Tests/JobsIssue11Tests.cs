@@ -11,24 +11,12 @@ namespace OnlyXml.Tests
 	// as the box raises it; a key it lets through is then applied as the box would: a character
 	// arrives as WM_CHAR, Backspace and Delete remove a character. Key codes are those of the
 	// layout the handler was written for (Shift+2 gives '"').
-	public class JobsIssue11Tests : IDisposable
+	public class JobsIssue11Tests
 	{
 		private const string Library =
 			"<?xml version=\"1.0\"?>\n<library>\n    <book id=\"1\">\n        <title>Alpha</title>\n" +
 			"        <author>Ann</author>\n    </book>\n    <book id=\"2\">\n        <title>Beta</title>\n" +
 			"    </book>\n    <!-- a comment -->\n</library>\n";
-
-		// Each test is a fresh start of the program: the XPath controller of a closed window, which
-		// the program keeps for its life, goes with it.
-		public JobsIssue11Tests()
-		{
-			FlexPath.SlimFlex.FlexList.Clear();
-		}
-
-		public void Dispose()
-		{
-			FlexPath.SlimFlex.FlexList.Clear();
-		}
 
 		private static ProgramChain Open(string text)
 		{

@@ -9,7 +9,7 @@ namespace OnlyXml.Tests
 {
 	// Jobs 29-31: find, replace, and find and replace on the nodes an XPath selects, driven through
 	// the window's own handlers as its keys, buttons and menus call them.
-	public class JobsIssue14Tests : IDisposable
+	public class JobsIssue14Tests
 	{
 		const string Books = "<library>\n  <book id=\"1\"><title>Alpha Book</title></book>\n"
 			+ "  <book id=\"2\"><title>beta book</title></book>\n</library>";
@@ -44,12 +44,9 @@ namespace OnlyXml.Tests
 			return (DataTable)w.GridRegexResults.DataSource;
 		}
 
-		// The XPath controller sits in a static list, one window a process: each chain starts from
-		// an empty list, as a new process would, and leaves it empty.
 		// An edited file would make closing ask to save it first, so the window is left saved.
 		static void Run(string name, string text, Action<ProgramChain> body)
 		{
-			ClearFlexList();
 			ProgramChain app = new ProgramChain();
 			try
 			{
@@ -64,16 +61,6 @@ namespace OnlyXml.Tests
 					app.Dispose();
 				}
 			}
-		}
-
-		static void ClearFlexList()
-		{
-			((System.Collections.IList)typeof(FlexPath.SlimFlex).GetField("flexList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		}
-
-		public void Dispose()
-		{
-			ClearFlexList();
 		}
 
 		// A whole-text undo goes through the RTF, which may end the text with one more line break.

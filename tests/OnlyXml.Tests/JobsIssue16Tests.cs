@@ -12,20 +12,8 @@ namespace OnlyXml.Tests
 {
 	// Jobs 37-39: the XPath library (saved expressions as $variables, groups, the recycle bin, the
 	// visible columns, and the .cwbx files written and read through the bundled stylesheets).
-	public class JobsIssue16Tests : IDisposable
+	public class JobsIssue16Tests
 	{
-		// The program keeps one editor a process and finds it in the static SlimFlex.FlexList,
-		// which nothing empties: each test starts and leaves it empty.
-		public JobsIssue16Tests()
-		{
-			SlimFlex.FlexList.Clear();
-		}
-
-		public void Dispose()
-		{
-			SlimFlex.FlexList.Clear();
-		}
-
 		const string Books = "<library>\n  <book id=\"b1\"><title>Alpha</title><price>10</price></book>\n  <book id=\"b2\"><title>Beta</title><price>20</price></book>\n</library>";
 
 		// The window's own handlers are private: they are called as their controls call them.
@@ -292,7 +280,6 @@ namespace OnlyXml.Tests
 
 			loaded.SetValue(null, false);
 			ExpressionHandler.StaticExpressionTable.Clear();
-			SlimFlex.FlexList.Clear();
 			using (ProgramChain next = new ProgramChain())
 			{
 				next.Open(ProgramChain.WriteFile("books16.xml", Books));

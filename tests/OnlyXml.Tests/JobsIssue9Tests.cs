@@ -11,7 +11,7 @@ namespace OnlyXml.Tests
 {
 	// Start, environment check, first-run resources, closing (jobs 1-4); editor options, help and
 	// print preview (jobs 40-42).
-	public class JobsIssue9Tests : IDisposable
+	public class JobsIssue9Tests
 	{
 		static string OptionsPath { get { return Form1.GetAdjustedAppDataDirectory() + @"\settings\options.txt"; } }
 
@@ -40,21 +40,6 @@ namespace OnlyXml.Tests
 
 			public void Dispose() { timer.Dispose(); }
 		}
-
-		// The program keeps its XPath controller in a static list, one window a process: a new
-		// chain starts from an empty list, as a new process would, and leaves it empty.
-		static ProgramChain NewChain()
-		{
-			ClearFlexList();
-			return new ProgramChain();
-		}
-
-		static void ClearFlexList()
-		{
-			((System.Collections.IList)typeof(FlexPath.SlimFlex).GetField("flexList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		}
-
-		public void Dispose() { ClearFlexList(); }
 
 		static string WaitForFileText(string path, Func<string, bool> done, int milliseconds)
 		{
@@ -114,7 +99,7 @@ namespace OnlyXml.Tests
 		public void OpenedFileShowsTitleAndStaysInReloadedRecentList()
 		{
 			string path = ProgramChain.WriteFile("issue9-start.xml", "<shelf>\n  <box/>\n</shelf>");
-			using (ProgramChain app = NewChain())
+			using (ProgramChain app = new ProgramChain())
 			{
 				app.Open(path);
 				app.Main.LoadList();
@@ -140,7 +125,7 @@ namespace OnlyXml.Tests
 			Form1.TestInkEdit(out inkError, out stack, out msg);
 			Assert.False(inkError);
 			Assert.Equal("", msg);
-			using (ProgramChain app = NewChain())
+			using (ProgramChain app = new ProgramChain())
 			{
 				Assert.NotNull(app.Editor.RichXmlBox);
 				Assert.DoesNotContain(app.Host.Controls[0].Controls.Cast<Control>(), c => c.Text.Contains("Initialisation Error"));
@@ -156,7 +141,7 @@ namespace OnlyXml.Tests
 			string help = Form1.ResourceHelpPath();
 			if (Directory.Exists(res)) Directory.Delete(res, true);
 			if (Directory.Exists(Path.GetDirectoryName(help))) Directory.Delete(Path.GetDirectoryName(help), true);
-			using (ProgramChain app = NewChain())
+			using (ProgramChain app = new ProgramChain())
 			{
 				ProgramChain.Pump(1500);
 				Assert.True(File.Exists(res + @"\xsds\xmlschema.xsd"));
@@ -174,7 +159,7 @@ namespace OnlyXml.Tests
 			File.Delete(import);
 			try
 			{
-				using (ProgramChain app = NewChain())
+				using (ProgramChain app = new ProgramChain())
 				{
 					ProgramChain.Pump(1500);
 					Assert.StartsWith("%PDF", File.ReadAllText(help));
@@ -193,7 +178,7 @@ namespace OnlyXml.Tests
 		public void ClosingAsksFirstAndThenStoresOptions()
 		{
 			if (File.Exists(OptionsPath)) File.Delete(OptionsPath);
-			ProgramChain app = NewChain();
+			ProgramChain app = new ProgramChain();
 			try
 			{
 				app.Open(ProgramChain.WriteFile("issue9-close.xml", "<a/>"));
@@ -235,7 +220,7 @@ namespace OnlyXml.Tests
 			File.WriteAllText(OptionsPath, "EnableWordWrap,True\r\nShowXPathFileButtons,True\r\nNoSuchOption,True\r\nIncludeXaml,True\r\n");
 			try
 			{
-				using (ProgramChain app = NewChain())
+				using (ProgramChain app = new ProgramChain())
 				{
 					XmlForm w = app.Window;
 					w.button19.PerformClick();
@@ -296,7 +281,7 @@ namespace OnlyXml.Tests
 			Environment.SetEnvironmentVariable("PATH", bin + ":" + oldPath);
 			try
 			{
-				using (ProgramChain app = NewChain())
+				using (ProgramChain app = new ProgramChain())
 				{
 					typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
 						.Invoke(app.Host, new object[] { new KeyEventArgs(Keys.F1) });
@@ -314,7 +299,7 @@ namespace OnlyXml.Tests
 		public void PrintPreviewShowsTextInPagesWithoutPrinter()
 		{
 			string text = "<list>\n" + string.Concat(Enumerable.Range(1, 150).Select(i => "  <n>" + i + "</n>\n")) + "</list>";
-			using (ProgramChain app = NewChain())
+			using (ProgramChain app = new ProgramChain())
 			using (BoxAnswerer box = new BoxAnswerer(DialogResult.OK))
 			{
 				app.Open(ProgramChain.WriteFile("issue9-print.xml", text));
