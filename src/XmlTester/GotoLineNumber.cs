@@ -36,7 +36,7 @@ namespace XmlTester
         /// <summary>
         /// The last line is the one after the final '\n', so "a\nb" has 2 lines.
         /// </summary>
-        public static int LastLine(Dictionary<int, int> lineNumberChar)
+        private static int LastLine(Dictionary<int, int> lineNumberChar)
         {
             return lineNumberChar.Count + 1;
         }
@@ -45,7 +45,7 @@ namespace XmlTester
         /// Line 1 starts at 0; line N starts after the '\n' that ends line N-1. For "ab\ncd",
         /// line 2 starts at 3.
         /// </summary>
-        public static int LineStart(Dictionary<int, int> lineNumberChar, int line)
+        private static int LineStart(Dictionary<int, int> lineNumberChar, int line)
         {
             return line == 1 ? 0 : lineNumberChar[line - 1] + 1;
         }
