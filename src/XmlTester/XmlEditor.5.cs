@@ -348,9 +348,13 @@ namespace XmlTester
             int length = commNode.End - commNode.Start;
             string origText = richTextBox1.Text;
             // "<!--" is 4 characters and "-->" is 3, so the inner text starts 4 in and is 7
-            // shorter: "<!--x-->" has length 8 and gives "x". Any newlines next to the delimiters
-            // stay in the text.
+            // shorter: "<!--x-->" has length 8 and gives "x". The newlines that Comment puts next to
+            // the delimiters go with them.
             string commStr = origText.Substring(start + 4, length - 7) ;
+            if (commStr.Length > 1 && commStr.StartsWith("\n") && commStr.EndsWith("\n"))
+            {
+                commStr = commStr.Substring(1, commStr.Length - 2);
+            }
             
             ReadyForTextChange(start, origText.Substring(start, length));
             // uncomment the comment
@@ -359,9 +363,8 @@ namespace XmlTester
             
             // Changing a '-\-' back to a '--' may change str length
             int origSpaceCount = uncommStr.Length - commStr.Length; 
-            // Places the change start at the end of the uncommented text, which is 7 shorter than
-            // the comment plus the escape difference.
-            undoStack.Peek().ChangeStart = start + length + origSpaceCount - 7;
+            // Places the change start at the end of the uncommented text.
+            undoStack.Peek().ChangeStart = start + commStr.Length + origSpaceCount;
             string textStr = origText.Substring(0, start) + uncommStr +
                              origText.Substring(start + length);
             XmlColorer.WhiteSpaceBlock block = new XmlColorer.WhiteSpaceBlock(-1, -1);

@@ -1085,8 +1085,6 @@ namespace   XmlTester
             label35.BackColor = Color.FromArgb(120, 140, 180);
         }
 
-        public enum XsdDisplayType { Type, Documentation, Annotation }
-
         public XsdDisplayType SelectedXsdDisplay { 
             get
             {
@@ -1101,7 +1099,7 @@ namespace   XmlTester
         {
             int indx = Convert.ToInt32(label35.Tag);
             XsdDisplayType xdt = (XsdDisplayType)indx;
-            // The display cycles Type, then Documentation, then Annotation, then back to Type.
+            // The display cycles Type, then Annotation, then back to Type.
             if (xdt == XsdDisplayType.Annotation)
             {
                 xdt = XsdDisplayType.Type;

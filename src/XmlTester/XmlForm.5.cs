@@ -128,6 +128,10 @@ namespace XmlTester
         {
             Xslt, LeftXml, RightXml, Param
         }
+        public enum XsdDisplayType
+        {
+            Type, Annotation
+        };
 
  
         

@@ -91,6 +91,8 @@ namespace XmlTester
             dataGridView1SelectionOnLeave = new int[0];
             navigateToOtherPaneRowIndex = -1;
             xmlPanelState = new PanelManagement.PanelState[4];
+            // splitContainer9.Panel2 (toolStripButton4) starts hidden.
+            xmlPanelState[1] = PanelManagement.PanelState.Panel2;
             // The results view, with its count, is the first one shown.
             EnsureXPathResultsShown(true);
         }
@@ -429,6 +431,27 @@ namespace XmlTester
             {
                 ((ToolStripItem)ti).BackColor = backColor;
             }
+        }
+
+        // The top strip's buttons toggle the panels that their MouseEnter handlers highlight.
+        private void toolStripButton1_Click(object sender, EventArgs e)
+        {
+            toggleLeftXmlPanel(toolStripButton1, splitContainer9);
+        }
+
+        private void toolStripButton2_Click(object sender, EventArgs e)
+        {
+            toggleRightXmlPanel(toolStripButton2, splitContainer2, splitContainer3, 0, true);
+        }
+
+        private void toolStripButton3_Click(object sender, EventArgs e)
+        {
+            toggleLeftXmlPanel(toolStripButton3, splitContainer3);
+        }
+
+        private void toolStripButton4_Click(object sender, EventArgs e)
+        {
+            toggleRightXmlPanel(toolStripButton4, splitContainer7, splitContainer9, 1, true);
         }
 
         #endregion

@@ -555,6 +555,7 @@ namespace XmlTester
             this.toolStripButton3.Name = "toolStripButton3";
             this.toolStripButton3.MouseEnter += new System.EventHandler(this.toolStripButton3_MouseEnter);
             this.toolStripButton3.MouseLeave += new System.EventHandler(this.toolStripButton3_MouseLeave);
+            this.toolStripButton3.Click += new System.EventHandler(this.toolStripButton3_Click);
             // 
             // toolStripButton2
             // 
@@ -563,6 +564,7 @@ namespace XmlTester
             this.toolStripButton2.Name = "toolStripButton2";
             this.toolStripButton2.MouseEnter += new System.EventHandler(this.toolStripButton2_MouseEnter);
             this.toolStripButton2.MouseLeave += new System.EventHandler(this.toolStripButton2_MouseLeave);
+            this.toolStripButton2.Click += new System.EventHandler(this.toolStripButton2_Click);
             // 
             // toolStripButton1
             // 
@@ -571,6 +573,7 @@ namespace XmlTester
             this.toolStripButton1.Name = "toolStripButton1";
             this.toolStripButton1.MouseEnter += new System.EventHandler(this.toolStripButton1_MouseEnter);
             this.toolStripButton1.MouseLeave += new System.EventHandler(this.toolStripButton1_MouseLeave);
+            this.toolStripButton1.Click += new System.EventHandler(this.toolStripButton1_Click);
             // 
             // toolStripButton4
             // 
@@ -579,6 +582,7 @@ namespace XmlTester
             this.toolStripButton4.Name = "toolStripButton4";
             this.toolStripButton4.MouseEnter += new System.EventHandler(this.toolStripButton4_MouseEnter);
             this.toolStripButton4.MouseLeave += new System.EventHandler(this.toolStripButton4_MouseLeave);
+            this.toolStripButton4.Click += new System.EventHandler(this.toolStripButton4_Click);
             // 
             // toolStripButton37
             // 
@@ -1189,6 +1193,7 @@ namespace XmlTester
             this.button10.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(95)))), ((int)(((byte)(105)))), ((int)(((byte)(125)))));
             this.button10.ForeColor = System.Drawing.Color.White;
             this.button10.Name = "button10";
+            this.button10.Click += new System.EventHandler(this.NewFile_Click);
             // 
             // button9
             // 

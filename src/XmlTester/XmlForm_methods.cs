@@ -513,8 +513,8 @@ namespace XmlTester
             }
 
             // Item names hold the full file path, so the name is used both as the path and as the
-            // list key.
-            if (File.Exists(lvi.Name))
+            // list key. Zip entries ("\/") and web paths go straight to the open.
+            if (File.Exists(lvi.Name) || lvi.Name.Contains("\\/") || lvi.Name.StartsWith("http:") || lvi.Name.StartsWith("ftp:"))
             {
                 //open existing file in new tabbed window
                 mainForm.OpenNewXmlFile(lvi.Name);

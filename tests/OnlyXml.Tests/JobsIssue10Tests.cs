@@ -45,7 +45,7 @@ namespace OnlyXml.Tests
 		}
 
 		// Job 6: "archive.zip\/inner/path" is read from the package, http:// through WebClient;
-		// a missing entry or page is reported in the error table instead.
+		// a missing entry or page is reported in the error table instead; the recent list opens an entry.
 		[Fact]
 		public void ZipEntryAndUrl_LoadAsFilesAndReportWhatIsMissing()
 		{
@@ -66,13 +66,16 @@ namespace OnlyXml.Tests
 				app.Main.OpenNewXmlFile(web.Url + "u.xml");
 				Assert.Contains("<page/>", app.Box.Text);
 				Assert.Equal("web", app.Window.ElementTree.Nodes[0].Text.Trim());
+				Select(app.Window.RecentFilesList, zip + "\\/dir/entry.xml");
+				Call(app.Window, "listView2_DoubleClick", app.Window.RecentFilesList, EventArgs.Empty);
+				Assert.Equal("pkg", app.Window.ElementTree.Nodes[0].Text.Trim());
 
 				app.Main.OpenNewXmlFile(web.Url + "gone.xml");
 				Assert.Contains("404", FirstError(app));
 			}
 		}
 
-		// Job 7: Ctrl+N loads the temp file new-file.xml holding only the declaration.
+		// Job 7: Ctrl+N and the New button load the temp file new-file.xml holding only the declaration.
 		[Fact]
 		public void NewFile_LoadsUntitledTempFileWithDeclarationOnly()
 		{
@@ -85,6 +88,10 @@ namespace OnlyXml.Tests
 				Assert.Equal(Declaration, app.Box.Text.Trim());
 				Assert.Equal(" New File", app.Window.XPathLocationBox.Text);
 				Assert.True(app.Editor.XmlIsSaved);
+
+				app.Main.OpenNewXmlFile(a);
+				app.Window.button10.PerformClick();
+				Assert.Equal(Declaration, app.Box.Text.Trim());
 			}
 		}
 

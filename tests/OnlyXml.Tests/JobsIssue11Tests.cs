@@ -326,7 +326,7 @@ namespace OnlyXml.Tests
 				CaretAfter(app, "<author>A");
 				Assert.True(app.Window.UnCommentStuffBtn.Enabled);
 				Click(app.Window.UnCommentStuffBtn);
-				Assert.Equal("        <author>Ann</author>", Line(app, 5));
+				Assert.Equal("        <author>Ann</author>", Line(app, 4));
 				Assert.DoesNotContain("<!--\n", app.Box.Text);
 				Assert.Equal(2, app.Window.ElementTree.Nodes[0].Nodes[0].Nodes.Count);
 			}

@@ -350,7 +350,6 @@ namespace OnlyXml.Tests
 				Assert.Equal("order", Selected(w.XsdListView));
 				Label detail = (Label)F(w, "label35");
 				Call(w, "label35_Click", null, EventArgs.Empty);
-				Call(w, "label35_Click", null, EventArgs.Empty);
 				Assert.Equal(XmlForm.XsdDisplayType.Annotation, w.SelectedXsdDisplay);
 				Assert.Contains("Annotation", detail.Text);
 				Assert.Equal("One customer order.", w.XsdLabel.Text.Trim());

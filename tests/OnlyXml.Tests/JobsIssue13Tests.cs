@@ -244,6 +244,16 @@ namespace OnlyXml.Tests
 				Call(w, "button30_Click", null, EventArgs.Empty);
 				Assert.Same(w.panel31, w.XPathEditorBox.Parent);
 				Assert.True(w.splitContainer10.Panel1Collapsed);
+
+				// the top strip toggles the panels each button highlights
+				w.toolStripButton4.PerformClick();
+				w.toolStripButton1.PerformClick();
+				w.toolStripButton3.PerformClick();
+				Assert.True(w.splitContainer9.Panel1Collapsed && w.splitContainer3.Panel1Collapsed);
+				Assert.False(w.splitContainer9.Panel2Collapsed);
+				w.toolStripButton3.PerformClick();
+				w.toolStripButton2.PerformClick();
+				Assert.True(w.splitContainer3.Panel2Collapsed);
 			}
 		}
 	}
