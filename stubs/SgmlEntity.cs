@@ -9,14 +9,6 @@ namespace Sgml
         private readonly int line;
         private readonly int linePosition;
 
-        public Entity(string name, string uri, int line, int linePosition)
-        {
-            this.name = name;
-            this.uri = uri;
-            this.line = line;
-            this.linePosition = linePosition;
-        }
-
         public string Context()
         {
             return "Entity '" + name + "' in " + uri + ", line " + line + ", position " + linePosition;

@@ -430,7 +430,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Serves one page on 127.0.0.1 and 404 for anything else, until disposed.
+		// Serves one page on localhost and 404 for anything else, until disposed.
 		sealed class WebServer : IDisposable
 		{
 			readonly HttpListener listener = new HttpListener();
@@ -442,7 +442,7 @@ namespace OnlyXml.Tests
 				probe.Start();
 				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 				probe.Stop();
-				Url = "http://127.0.0.1:" + port + "/";
+				Url = "http://localhost:" + port + "/";
 				listener.Prefixes.Add(Url);
 				listener.Start();
 				Thread serve = new Thread(() =>

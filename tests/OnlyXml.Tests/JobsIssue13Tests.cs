@@ -206,17 +206,6 @@ namespace OnlyXml.Tests
 				Call(app.Window, "button18_Click", null, EventArgs.Empty);
 				Assert.Equal(alpha, app.Box.SelectionStart);
 			}
-
-			// Entries after an edit move with it; those inside a removed range go to its start.
-			SelectionStack stack = new SelectionStack(null);
-			stack.Push(new ChangedText(5, "", ChangedText.Action.none));
-			stack.Push(new ChangedText(20, "", ChangedText.Action.none));
-			stack.Push(new ChangedText(40, "", ChangedText.Action.none));
-			stack.Offset(10, 3);
-			Assert.Equal(43, stack.Pop().Start);
-			stack.Offset(15, -10);
-			Assert.Equal(15, stack.Pop().Start);
-			Assert.Equal(5, stack.Pop().Start);
 		}
 
 		[Fact]

@@ -148,7 +148,7 @@ namespace OnlyXml.Tests
 				Assert.True(File.Exists(res + @"\xsds\xsd-loader.txt"));
 				Assert.True(File.Exists(res + @"\xslt\export-xpath.xsl"));
 				Assert.True(Directory.Exists(res + @"\dtds"));
-				Assert.True(File.Exists(res + @"\help\XMLQuire.pdf"));
+				Assert.True(File.Exists(help));
 				System.Xml.Schema.XmlSchemaSet set = app.Editor.GetXmlSchemaSetFromMainForm();
 				Assert.NotNull(set);
 				Assert.True(set.Contains("http://www.w3.org/2001/XMLSchema"));

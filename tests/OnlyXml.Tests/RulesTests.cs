@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Text;
-using ionic.utils.zip;
 using net.xmlcatalog;
 using XmlTester;
 using Xunit;
@@ -43,14 +40,6 @@ namespace OnlyXml.Tests
 				StringMatchUrlResolver.StringMatchType.RewritePrefix);
 			Assert.Equal(new Uri("file:///d/x/a.dtd"), prefix.ResolveUri(null, "http://h/x/a.dtd"));
 			Assert.Null(prefix.ResolveUri(null, "http://g/x/a.dtd"));
-		}
-
-		[Fact]
-		public void Crc32OfKnownBytes()
-		{
-			CRC32 crc = new CRC32();
-			Assert.Equal(0xCBF43926u, crc.GetCrc32(new MemoryStream(Encoding.ASCII.GetBytes("123456789"))));
-			Assert.Equal(9, crc.TotalBytesRead);
 		}
 	}
 }

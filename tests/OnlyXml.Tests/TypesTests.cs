@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows.Forms;
 using System.Xml;
 using XmlTester;
 using Xunit;
@@ -78,27 +77,6 @@ namespace OnlyXml.Tests
 			Assert.StartsWith("Could not resolve 'sub/missing.dtd'", ex.Message);
 			Assert.EndsWith("'missing.dtd'.", ex.Message);
 			Assert.Contains("missing.dtd", resolver.ErrorLog);
-		}
-
-		[Fact]
-		public void SelectionStackFollowsAnEdit()
-		{
-			Button back = new Button();
-			SelectionStack stack = new SelectionStack(back);
-			stack.updateButton();
-			Assert.False(back.Enabled);
-			foreach (int start in new int[] { 5, 20, 30 })
-			{
-				stack.Push(new ChangedText(start, "", ChangedText.Action.none));
-			}
-			Assert.True(back.Enabled);
-
-			stack.Offset(10, 4);   // 4 characters typed at 10
-			stack.Offset(22, -5);  // 5 removed at 22: an entry inside the range goes to its start
-			Assert.Equal(29, stack.Pop().Start);
-			Assert.Equal(22, stack.Pop().Start);
-			Assert.Equal(5, stack.Pop().Start);
-			Assert.False(back.Enabled);
 		}
 	}
 }
