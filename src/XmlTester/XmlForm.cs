@@ -1021,6 +1021,9 @@ namespace XmlTester
         }
         private void richTextBox3_DoubleClick(object sender, EventArgs e)
         {
+            // The double-click has selected a word in the focused box. Under Mono the box paints that
+            // selection while the trace replaces its RTF, so it is collapsed to its start first.
+            richTextBox3.SelectionLength = 0;
             chkIsTrace.Checked = true;
             trackBar1.Select();
         }

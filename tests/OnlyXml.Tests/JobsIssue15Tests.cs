@@ -288,6 +288,28 @@ namespace OnlyXml.Tests
 			}
 		}
 
+		// Job 35: a double-click in the XPath box, which has selected a word there, starts the
+		// trace as the check box does, and Left steps back.
+		[Fact]
+		public void Job35_DoubleClickStartsTheTrace()
+		{
+			using (ProgramChain app = Open())
+			{
+				XmlForm w = app.Window;
+				SetExpression(w, "//book/title");
+				w.XPathEditorBox.Focus();
+				w.XPathEditorBox.Select(7, 5);
+				Handler(w, "richTextBox3_DoubleClick", w.XPathEditorBox, EventArgs.Empty);
+				Assert.True(w.chkIsTrace.Checked);
+				Assert.True(w.TraceTrackBar.Visible);
+				Assert.Equal(w.TraceTrackBar.Maximum, w.TraceTrackBar.Value);
+				Assert.Equal("Alpha", Cell(w, 0, 1));
+
+				Key(w, Keys.Left);
+				Assert.Equal("AlphaAnnfirst", Cell(w, 0, 1));
+			}
+		}
+
 		// Job 36: the version button switches its label and the function list between 1.0 and
 		// 2.0; evaluation stays XPath 1.0.
 		[Fact]
