@@ -3285,6 +3285,10 @@ namespace FlexPath
   
         private void ChangeRtbRtf(RichTextBox rtbSource, int selStartPosition, int nextTagIndex)
         {
+            // More end tags than start tags take the level below the root and its \li below 0.
+            // No line starts left of the box's edge: Mono's box would put it there, out of sight,
+            // and never end scrolling to a caret on it.
+            sb = new StringBuilder(Regex.Replace(sb.ToString(), @"(?<!\\)((\\\\)*)\\li-\d+", @"$1\li0"));
             StringBuilder sb1 = new StringBuilder();
             AppendRtfHeader(ref sb1, XmlTester.Form1.XmlEditorFontSize, XmlTester.Form1.XmlEditorFontType, leftMargin);
             if (localSelStart < 0) // otherwise update entire box

@@ -171,6 +171,23 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
+		public void Job11_TypingLeavesTheViewAndKeepsLinesInTheBox()
+		{
+			using (ProgramChain app = Open("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n"))
+			{
+				Point first = app.Box.GetPositionFromCharIndex(0);
+				CaretAfter(app, "?>");
+				// more end tags than start tags: the completed "</a>" is below the root's level
+				Type(app, "\n<a><b>x</b><b>y</b></a>");
+				Assert.Equal("<a>", Line(app, 1).Trim());
+				Assert.Equal("<b>x</b><b>y</b></a></b>", Line(app, 2).Trim());
+				Assert.Equal("</a>", Line(app, 3));
+				Assert.Equal(first, app.Box.GetPositionFromCharIndex(0));
+				Assert.True(app.Box.GetPositionFromCharIndex(app.Box.GetFirstCharIndexFromLine(3)).X >= 0);
+			}
+		}
+
+		[Fact]
 		public void Job11_DeletingKeysStopAtMarkupAndTakeWords()
 		{
 			using (ProgramChain app = Open(Library))
