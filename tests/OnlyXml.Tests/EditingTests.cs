@@ -7,11 +7,11 @@ using Xunit;
 
 namespace OnlyXml.Tests
 {
-	// Jobs 11, 12 and 14-18: editing in the editor box. Keys go to the editor's own KeyDown handler
+	// Editing in the editor box. Keys go to the editor's own KeyDown handler
 	// as the box raises it; a key it lets through is then applied as the box would: a character
 	// arrives as WM_CHAR, Backspace and Delete remove a character. Key codes are those of the
 	// layout the handler was written for (Shift+2 gives '"').
-	public class JobsIssue11Tests
+	public class EditingTests
 	{
 		private const string Library =
 			"<?xml version=\"1.0\"?>\n<library>\n    <book id=\"1\">\n        <title>Alpha</title>\n" +
@@ -21,7 +21,7 @@ namespace OnlyXml.Tests
 		private static ProgramChain Open(string text)
 		{
 			ProgramChain app = new ProgramChain();
-			app.Open(ProgramChain.WriteFile("issue11.xml", text));
+			app.Open(ProgramChain.WriteFile("editing.xml", text));
 			return app;
 		}
 
@@ -122,7 +122,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job11_TypingRecoloursAndReparsesTheDocument()
+		public void TypingRecoloursAndReparsesTheDocument()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -147,7 +147,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job11_ColourerSwapsTheBoxKeepingCaretAndScroll()
+		public void ColourerSwapsTheBoxKeepingCaretAndScroll()
 		{
 			StringBuilder list = new StringBuilder("<list>\n");
 			for (int n = 0; n < 300; n++)
@@ -171,7 +171,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job11_TypingLeavesTheViewAndKeepsLinesInTheBox()
+		public void TypingLeavesTheViewAndKeepsLinesInTheBox()
 		{
 			using (ProgramChain app = Open("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n"))
 			{
@@ -188,7 +188,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job11_DeletingKeysStopAtMarkupAndTakeWords()
+		public void DeletingKeysStopAtMarkupAndTakeWords()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -208,7 +208,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job12_GreaterThanAddsTheEndTag()
+		public void GreaterThanAddsTheEndTag()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -221,7 +221,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job12_MarkupOpenersAreClosed()
+		public void MarkupOpenersAreClosed()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -251,7 +251,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job12_StartTagRenameFollowsAndEmptyElementCloses()
+		public void StartTagRenameFollowsAndEmptyElementCloses()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -269,7 +269,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job14_UndoAndRedoWithKeysAndButtons()
+		public void UndoAndRedoWithKeysAndButtons()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -292,7 +292,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job15_CutCopyPasteAndDragMove()
+		public void CutCopyPasteAndDragMove()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -328,7 +328,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job16_CommentAndUncomment()
+		public void CommentAndUncomment()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -350,7 +350,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job17_IndentOutdentAndTheNestedIndentToggle()
+		public void IndentOutdentAndTheNestedIndentToggle()
 		{
 			using (ProgramChain app = Open(Library))
 			{
@@ -380,7 +380,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job18_ReformatThroughTheDialogIsUndoneInOneStep()
+		public void ReformatThroughTheDialogIsUndoneInOneStep()
 		{
 			using (ProgramChain app = Open(Library))
 			{

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace OnlyXml.Tests
 {
-	// Jobs 19-21 and 13: well-formedness errors, DTD and XSD validation, schema-driven completion.
-	public class JobsIssue12Tests
+	// Well-formedness errors, DTD and XSD validation, schema-driven completion.
+	public class CheckingTests
 	{
 		const string Orders = "<?xml version=\"1.0\"?>\n<orders xmlns=\"urn:test:orders\">\n  <order id=\"o1\">\n    <item>pen</item>\n    \n  </order>\n</orders>\n";
 
@@ -110,12 +110,12 @@ namespace OnlyXml.Tests
 			return list.SelectedItems.Count > 0 ? list.SelectedItems[0].Text : "";
 		}
 
-		// Job 19: a load finds the error; the button, location box, marker and grid show it, the
+		// A load finds the error; the button, location box, marker and grid show it, the
 		// button and a grid row go to it, and an edit that breaks the text is found as well.
 		[Fact]
 		public void WellFormednessError_ShownAndLocated_OnLoadAndAfterAnEdit()
 		{
-			string path = ProgramChain.WriteFile("i12-bad.xml", "<?xml version=\"1.0\"?>\n<library>\n  <book id=\"1\">\n    <title>Alpha</titel>\n  </book>\n</library>\n");
+			string path = ProgramChain.WriteFile("bad.xml", "<?xml version=\"1.0\"?>\n<library>\n  <book id=\"1\">\n    <title>Alpha</titel>\n  </book>\n</library>\n");
 			using (ProgramChain app = new ProgramChain())
 			{
 				app.Open(path);
@@ -131,7 +131,7 @@ namespace OnlyXml.Tests
 				DataTable table = (DataTable)grid.DataSource;
 				Assert.Equal(1, table.Rows.Count);
 				Assert.Contains("'titel'", (string)table.Rows[0][0]);
-				Assert.Equal(new object[] { 4, 19, "i12-bad.xml" }, new object[] { table.Rows[0][1], table.Rows[0][2], table.Rows[0][4] });
+				Assert.Equal(new object[] { 4, 19, "bad.xml" }, new object[] { table.Rows[0][1], table.Rows[0][2], table.Rows[0][4] });
 				// the grid is open at its height with its rows styled: message and file only
 				Assert.False(((SplitContainer)F(app.Window, "splitContainer7")).Panel2Collapsed);
 				Assert.True(grid.DisplayedRowCount(false) >= 1);
@@ -153,7 +153,7 @@ namespace OnlyXml.Tests
 				Assert.Equal(titel, app.Box.SelectionStart);
 
 				// an edit: a stray '<' in good text
-				app.Open(ProgramChain.WriteFile("i12-good.xml", "<library>\n  <book>Alpha</book>\n</library>\n"));
+				app.Open(ProgramChain.WriteFile("good.xml", "<library>\n  <book>Alpha</book>\n</library>\n"));
 				Assert.False(ErrorShown(app));
 				PutCaret(app, app.Box.Text.IndexOf("Alpha"), 0);
 				Type(app, "<");
@@ -163,12 +163,12 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 20: a DTD next to the document validates it; turning the option off clears the errors.
+		// A DTD next to the document validates it; turning the option off clears the errors.
 		[Fact]
 		public void DtdValidation_ErrorsListed_OptionOffClearsThem()
 		{
 			ProgramChain.WriteFile("note.dtd", NoteDtd);
-			string path = ProgramChain.WriteFile("i12-notes.xml", "<?xml version=\"1.0\"?>\n<!DOCTYPE notes SYSTEM \"note.dtd\">\n<notes>\n  <note><body>Bye</body><to>Bob</to></note>\n</notes>\n");
+			string path = ProgramChain.WriteFile("notes.xml", "<?xml version=\"1.0\"?>\n<!DOCTYPE notes SYSTEM \"note.dtd\">\n<notes>\n  <note><body>Bye</body><to>Bob</to></note>\n</notes>\n");
 			using (ProgramChain app = new ProgramChain())
 			{
 				app.Open(path);
@@ -191,9 +191,9 @@ namespace OnlyXml.Tests
 		public void MissingDtd_JoinsTheReferenceList_ThenResolvesFromTheDtdFolder()
 		{
 			string dtds = Resources() + "/dtds/";
-			string name = "i12-" + Guid.NewGuid().ToString("N") + ".dtd";
-			string path = ProgramChain.WriteFile("i12-missing.xml", "<?xml version=\"1.0\"?>\n<!DOCTYPE notes SYSTEM \"" + name + "\">\n<notes>\n  <note id=\"a\"><to>Ann</to></note>\n</notes>\n");
-			File.WriteAllText(dtds + "i12-res.dtd", NoteDtd);
+			string name = "missing-" + Guid.NewGuid().ToString("N") + ".dtd";
+			string path = ProgramChain.WriteFile("missing-dtd.xml", "<?xml version=\"1.0\"?>\n<!DOCTYPE notes SYSTEM \"" + name + "\">\n<notes>\n  <note id=\"a\"><to>Ann</to></note>\n</notes>\n");
+			File.WriteAllText(dtds + "resolved.dtd", NoteDtd);
 			try
 			{
 				using (ProgramChain app = new ProgramChain())
@@ -209,23 +209,23 @@ namespace OnlyXml.Tests
 					Assert.Equal("DTD", ErrorButton(app).Text);
 					Assert.Contains("body", app.Editor.CurrentXmlParseError.Message);
 
-					app.Open(ProgramChain.WriteFile("i12-res.xml", "<?xml version=\"1.0\"?>\n<!DOCTYPE notes SYSTEM \"i12-res.dtd\">\n<notes><note/></notes>\n"));
+					app.Open(ProgramChain.WriteFile("resolved-dtd.xml", "<?xml version=\"1.0\"?>\n<!DOCTYPE notes SYSTEM \"resolved.dtd\">\n<notes><note/></notes>\n"));
 					Assert.Equal("DTD", ErrorButton(app).Text);
 				}
 			}
 			finally
 			{
 				File.Delete(dtds + name);
-				File.Delete(dtds + "i12-res.dtd");
+				File.Delete(dtds + "resolved.dtd");
 			}
 		}
 
-		// Job 21: a schema listed in xsd-loader.txt (by a Linux full path) validates the document;
+		// A schema listed in xsd-loader.txt (by a Linux full path) validates the document;
 		// turning the option off clears the errors.
 		[Fact]
 		public void XsdValidation_LoaderSchema_ErrorsListed_OptionOffClearsThem()
 		{
-			string path = ProgramChain.WriteFile("i12-orders.xml", "<?xml version=\"1.0\"?>\n<orders xmlns=\"urn:test:orders\">\n  <order id=\"o1\" status=\"lost\"><item>pen</item><qty>0</qty></order>\n</orders>\n");
+			string path = ProgramChain.WriteFile("orders.xml", "<?xml version=\"1.0\"?>\n<orders xmlns=\"urn:test:orders\">\n  <order id=\"o1\" status=\"lost\"><item>pen</item><qty>0</qty></order>\n</orders>\n");
 			WithSchemas(app =>
 			{
 				app.Open(path);
@@ -273,8 +273,8 @@ namespace OnlyXml.Tests
 		{
 			ProgramChain.WriteFile("people.xsd", "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"urn:test:people\" elementFormDefault=\"qualified\">"
 				+ "<xs:element name=\"people\"><xs:complexType><xs:sequence><xs:element name=\"person\" type=\"xs:string\" maxOccurs=\"unbounded\"/></xs:sequence></xs:complexType></xs:element></xs:schema>");
-			string people = ProgramChain.WriteFile("i12-people.xml", "<people xmlns=\"urn:test:people\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"urn:test:people people.xsd\">\n  <robot/>\n</people>\n");
-			string xaml = ProgramChain.WriteFile("i12-xaml.xml", "<Bogus xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">\n  <Button/>\n</Bogus>\n");
+			string people = ProgramChain.WriteFile("people.xml", "<people xmlns=\"urn:test:people\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"urn:test:people people.xsd\">\n  <robot/>\n</people>\n");
+			string xaml = ProgramChain.WriteFile("xaml.xml", "<Bogus xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">\n  <Button/>\n</Bogus>\n");
 			WithSchemas(app =>
 			{
 				app.Open(people);
@@ -293,13 +293,13 @@ namespace OnlyXml.Tests
 			});
 		}
 
-		// Job 13: typed letters pick the expected element in the side list and the pop-up, with
+		// Typed letters pick the expected element in the side list and the pop-up, with
 		// its type; Tab completes it. An attribute gets ="" with the caret inside, whose values
 		// are offered and completed the same way.
 		[Fact]
 		public void Completion_PicksTypedMatch_TabInsertsElementAttributeAndValue()
 		{
-			string path = ProgramChain.WriteFile("i12-complete.xml", Orders);
+			string path = ProgramChain.WriteFile("complete.xml", Orders);
 			WithSchemas(app =>
 			{
 				app.Open(path);
@@ -335,7 +335,7 @@ namespace OnlyXml.Tests
 		[Fact]
 		public void Completion_SideListDetailAndElementWrapper()
 		{
-			string path = ProgramChain.WriteFile("i12-wrap.xml", Orders);
+			string path = ProgramChain.WriteFile("wrap.xml", Orders);
 			WithSchemas(app =>
 			{
 				app.Open(path);

@@ -8,9 +8,9 @@ using XmlTester;
 
 namespace OnlyXml.Tests
 {
-	// Jobs 22-28: element tree, current element, attributes grid, namespaces grid, go to line,
+	// Element tree, current element, attributes grid, namespaces grid, go to line,
 	// selection history and the workspace layout, each through the window's own handlers.
-	public class JobsIssue13Tests
+	public class ViewTests
 	{
 		const string Books = "<library xmlns=\"urn:lib\">\n  <book id=\"1\" lang=\"en\">\n    <title>Alpha</title>\n    <author>Ann</author>\n  </book>\n  <book id=\"2\">\n    <title>Beta</title>\n  </book>\n</library>";
 
@@ -27,7 +27,7 @@ namespace OnlyXml.Tests
 		static ProgramChain OpenBooks()
 		{
 			ProgramChain app = new ProgramChain();
-			app.Open(ProgramChain.WriteFile("issue13.xml", Books));
+			app.Open(ProgramChain.WriteFile("views.xml", Books));
 			return app;
 		}
 

@@ -13,25 +13,25 @@ using Xunit;
 
 namespace OnlyXml.Tests
 {
-	// Jobs 5-10: open, zip entries and URLs, new, save, the recent-files list. Dialogs and prompts
+	// Open, zip entries and URLs, new, save, the recent-files list. Dialogs and prompts
 	// are answered as a person would, by a timer that closes the modal form the code shows.
-	public class JobsIssue10Tests
+	public class FileTests
 	{
 		const string Declaration = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
 
-		// Job 5: the file chosen in the Open dialog goes to Form1.OpenNewXmlFile; the caret of a
+		// The file chosen in the Open dialog goes to Form1.OpenNewXmlFile; the caret of a
 		// file left is restored when it is opened again.
 		[Fact]
 		public void Open_ShowsFileWithTreeAndRestoresCaretOnReopen()
 		{
-			string a = ProgramChain.WriteFile("j5a.xml", "<library>\n  <book id=\"1\"><title>Alpha</title></book>\n</library>");
-			string b = ProgramChain.WriteFile("j5b.xml", "<catalog><item/></catalog>");
+			string a = ProgramChain.WriteFile("open-a.xml", "<library>\n  <book id=\"1\"><title>Alpha</title></book>\n</library>");
+			string b = ProgramChain.WriteFile("open-b.xml", "<catalog><item/></catalog>");
 			using (ProgramChain app = new ProgramChain())
 			{
 				app.Main.OpenNewXmlFile(a);
 				Assert.Contains("<title>Alpha</title>", app.Box.Text);
 				Assert.Equal("library", app.Window.ElementTree.Nodes[0].Text.Trim());
-				Assert.Equal("j5a.xml", app.Host.Text);
+				Assert.Equal("open-a.xml", app.Host.Text);
 				Assert.False(app.Window.SaveButton.Enabled);
 				int caret = app.Box.Text.IndexOf("Alpha");
 				app.Box.SelectionStart = caret;
@@ -44,12 +44,12 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 6: "archive.zip\/inner/path" is read from the package, http:// through WebClient;
+		// "archive.zip\/inner/path" is read from the package, http:// through WebClient;
 		// a missing entry or page is reported in the error table instead; the recent list opens an entry.
 		[Fact]
 		public void ZipEntryAndUrl_LoadAsFilesAndReportWhatIsMissing()
 		{
-			string zip = Path.Combine(Path.GetDirectoryName(ProgramChain.WriteFile("j6.txt", "")), "j6.zip");
+			string zip = Path.Combine(Path.GetDirectoryName(ProgramChain.WriteFile("package.txt", "")), "package.zip");
 			using (ZipArchive archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
 			using (StreamWriter w = new StreamWriter(archive.CreateEntry("dir/entry.xml").Open()))
 				w.Write("<pkg>\n  <part n=\"1\"/>\n</pkg>");
@@ -75,11 +75,11 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 7: Ctrl+N and the New button load the temp file new-file.xml holding only the declaration.
+		// Ctrl+N and the New button load the temp file new-file.xml holding only the declaration.
 		[Fact]
 		public void NewFile_LoadsUntitledTempFileWithDeclarationOnly()
 		{
-			string a = ProgramChain.WriteFile("j7.xml", "<a/>");
+			string a = ProgramChain.WriteFile("before-new.xml", "<a/>");
 			using (ProgramChain app = new ProgramChain())
 			{
 				app.Main.OpenNewXmlFile(a);
@@ -95,13 +95,13 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 8: an edit (commenting the selection) marks the file dirty and enables Save;
+		// An edit (commenting the selection) marks the file dirty and enables Save;
 		// Ctrl+S writes the editor's text, in the declared encoding, and marks it saved.
 		[Fact]
 		public void Save_WritesEditorTextAndClearsDirtyFlag()
 		{
-			string a = ProgramChain.WriteFile("j8.xml", "<a>\n  <b>x</b>\n</a>");
-			string u = ProgramChain.WriteFile("j8u.xml", "");
+			string a = ProgramChain.WriteFile("save.xml", "<a>\n  <b>x</b>\n</a>");
+			string u = ProgramChain.WriteFile("save-utf16.xml", "");
 			File.WriteAllText(u, "<?xml version=\"1.0\" encoding=\"utf-16\"?>\n<w>\u00e9</w>", Encoding.Unicode);
 			using (ProgramChain app = new ProgramChain())
 			{
@@ -128,7 +128,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 8, the untitled rule: a file in the temp folder goes to Save As (Ctrl+S and the
+		// The untitled rule: a file in the temp folder goes to Save As (Ctrl+S and the
 		// prompt's Yes), and neither dialog starts in the temp folder.
 		[Fact]
 		public void UntitledFile_GoesToSaveAsAndDialogsDoNotStartInTemp()
@@ -156,12 +156,12 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 8, the prompt before new, open and close: Cancel keeps the edited file, Yes saves it
+		// The prompt before new, open and close: Cancel keeps the edited file, Yes saves it
 		// before the action goes on.
 		[Fact]
 		public void UnsavedChangesPrompt_CancelKeepsFileAndYesSavesFirst()
 		{
-			string a = ProgramChain.WriteFile("j8p.xml", "<a>\n  <b>x</b>\n</a>");
+			string a = ProgramChain.WriteFile("prompt.xml", "<a>\n  <b>x</b>\n</a>");
 			string folder = Path.GetDirectoryName(a);
 			using (ProgramChain app = new ProgramChain())
 			{
@@ -194,13 +194,13 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 9: F2 toggles the list with the outline; an entry opens on double-click, or on a
+		// F2 toggles the list with the outline; an entry opens on double-click, or on a
 		// single click once the Clicks button is toggled.
 		[Fact]
 		public void RecentList_F2TogglesItAndEntriesOpenByClickMode()
 		{
-			string a = ProgramChain.WriteFile("j9a.xml", "<a/>");
-			string b = ProgramChain.WriteFile("j9b.xml", "<b/>");
+			string a = ProgramChain.WriteFile("recent-a.xml", "<a/>");
+			string b = ProgramChain.WriteFile("recent-b.xml", "<b/>");
 			using (ProgramChain app = new ProgramChain())
 			{
 				ListView list = app.Window.RecentFilesList;
@@ -225,14 +225,14 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 9: a missing file offers removal, Delete removes the selection; the stored list
+		// A missing file offers removal, Delete removes the selection; the stored list
 		// follows, and is read back on reload.
 		[Fact]
 		public void RecentList_RemovesMissingAndDeletedEntriesFromStoredList()
 		{
-			string a = ProgramChain.WriteFile("j9c.xml", "<a/>");
-			string gone = ProgramChain.WriteFile("j9gone.xml", "<g/>");
-			string c = ProgramChain.WriteFile("j9del.xml", "<c/>");
+			string a = ProgramChain.WriteFile("recent-c.xml", "<a/>");
+			string gone = ProgramChain.WriteFile("recent-gone.xml", "<g/>");
+			string c = ProgramChain.WriteFile("recent-del.xml", "<c/>");
 			using (ProgramChain app = new ProgramChain())
 			{
 				ListView list = app.Window.RecentFilesList;
@@ -269,15 +269,15 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 9: dropping several files adds them, dropping one opens it; a change to the stored
+		// Dropping several files adds them, dropping one opens it; a change to the stored
 		// list by another instance reloads the list.
 		[Fact]
 		public void RecentList_DropsAddOrOpenAndAnotherInstancesChangeReloads()
 		{
-			string a = ProgramChain.WriteFile("j9e.xml", "<a/>");
-			string d1 = ProgramChain.WriteFile("j9d1.xml", "<d1/>");
-			string d2 = ProgramChain.WriteFile("j9d2.xml", "<d2/>");
-			string other = ProgramChain.WriteFile("j9other.xml", "<o/>");
+			string a = ProgramChain.WriteFile("recent-e.xml", "<a/>");
+			string d1 = ProgramChain.WriteFile("drop-1.xml", "<d1/>");
+			string d2 = ProgramChain.WriteFile("drop-2.xml", "<d2/>");
+			string other = ProgramChain.WriteFile("recent-other.xml", "<o/>");
 			using (ProgramChain app = new ProgramChain())
 			{
 				ListView list = app.Window.RecentFilesList;
@@ -297,7 +297,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 10: Ctrl+M and the New Window button each start this executable again (under the
+		// Ctrl+M and the New Window button each start this executable again (under the
 		// tests that is the runner, which only prints its usage and ends).
 		[Fact]
 		public void NewInstance_CtrlMAndButtonStartThisExecutableAgain()

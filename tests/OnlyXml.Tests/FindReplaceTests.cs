@@ -7,9 +7,9 @@ using Xunit;
 
 namespace OnlyXml.Tests
 {
-	// Jobs 29-31: find, replace, and find and replace on the nodes an XPath selects, driven through
+	// Find, replace, and find and replace on the nodes an XPath selects, driven through
 	// the window's own handlers as its keys, buttons and menus call them.
-	public class JobsIssue14Tests
+	public class FindReplaceTests
 	{
 		const string Books = "<library>\n  <book id=\"1\"><title>Alpha Book</title></book>\n"
 			+ "  <book id=\"2\"><title>beta book</title></book>\n</library>";

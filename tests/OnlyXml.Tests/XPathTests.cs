@@ -6,8 +6,8 @@ using Xunit;
 
 namespace OnlyXml.Tests
 {
-	// Jobs 32-36: the XPath tools of the editor window, run through the window's own handlers.
-	public class JobsIssue15Tests
+	// The XPath tools of the editor window, run through the window's own handlers.
+	public class XPathTests
 	{
 		const string Library = "<library xmlns:x=\"urn:extra\">\n  <book id=\"1\"><title>Alpha</title><author>Ann</author><x:note>first</x:note></book>\n"
 			+ "  <book id=\"2\"><title>Beta</title><author>Bob</author></book>\n  <book id=\"3\"><title>Gamma</title><author>Cid</author></book>\n</library>";
@@ -22,7 +22,7 @@ namespace OnlyXml.Tests
 		static ProgramChain Open()
 		{
 			ProgramChain app = new ProgramChain();
-			app.Open(ProgramChain.WriteFile("xpath15.xml", Library));
+			app.Open(ProgramChain.WriteFile("xpath.xml", Library));
 			return app;
 		}
 
@@ -77,10 +77,10 @@ namespace OnlyXml.Tests
 			return Convert.ToString(w.GridResults.Rows[row].Cells[col].Value);
 		}
 
-		// Job 32: Ctrl+Enter lists the results with their count, marks them in the tree, puts the
+		// Ctrl+Enter lists the results with their count, marks them in the tree, puts the
 		// top one in the editor and the attributes grid; a row click selects its own node.
 		[Fact]
-		public void Job32_CtrlEnterListsResultsAndARowSelectsItsNode()
+		public void CtrlEnterListsResultsAndARowSelectsItsNode()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -110,7 +110,7 @@ namespace OnlyXml.Tests
 		// Evaluation as typed, the Run button, prefixes from the namespace grid, values that are
 		// not node sets, and an incomplete step that offers names instead of results.
 		[Fact]
-		public void Job32_PrefixesValuesAndIncompleteExpressions()
+		public void PrefixesValuesAndIncompleteExpressions()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -134,10 +134,10 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 33: a tree double-click makes that node the context (relative paths start there),
+		// A tree double-click makes that node the context (relative paths start there),
 		// unticking Context returns to "/", and the check box takes the current expression.
 		[Fact]
-		public void Job33_TreeNodeAndContextBoxSetTheContext()
+		public void TreeNodeAndContextBoxSetTheContext()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -168,10 +168,10 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 33: with the XPath editor shown, a double-click in the XML editor copies the
+		// With the XPath editor shown, a double-click in the XML editor copies the
 		// location path into the XPath box and evaluates it.
 		[Fact]
-		public void Job33_EditorDoubleClickEvaluatesTheLocationPath()
+		public void EditorDoubleClickEvaluatesTheLocationPath()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -185,10 +185,10 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 34: the step typed after the caret selects its name in the list (read from the
+		// The step typed after the caret selects its name in the list (read from the
 		// syntax colour), Tab inserts it; the mode tabs, including Axes, and the buttons fill in.
 		[Fact]
-		public void Job34_CompletionListTabAndModeTabs()
+		public void CompletionListTabAndModeTabs()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -216,10 +216,10 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 34: the expression editor's comment, undo/redo (buttons and keys), cut/paste and
+		// The expression editor's comment, undo/redo (buttons and keys), cut/paste and
 		// block indent/outdent.
 		[Fact]
-		public void Job34_ExpressionEditorButtons()
+		public void ExpressionEditorButtons()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -258,10 +258,10 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 35: the trace box shows the track bar at the last step; Left steps back and
+		// The trace box shows the track bar at the last step; Left steps back and
 		// evaluates that step, Esc leaves; the step buttons drop and restore the last step.
 		[Fact]
-		public void Job35_TraceStepsThroughTheLocationPath()
+		public void TraceStepsThroughTheLocationPath()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -288,10 +288,10 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 35: a double-click in the XPath box, which has selected a word there, starts the
+		// A double-click in the XPath box, which has selected a word there, starts the
 		// trace as the check box does, and Left steps back.
 		[Fact]
-		public void Job35_DoubleClickStartsTheTrace()
+		public void DoubleClickStartsTheTrace()
 		{
 			using (ProgramChain app = Open())
 			{
@@ -310,10 +310,10 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 36: the version button switches its label and the function list between 1.0 and
+		// The version button switches its label and the function list between 1.0 and
 		// 2.0; evaluation stays XPath 1.0.
 		[Fact]
-		public void Job36_VersionButtonSwitchesLabelAndLists()
+		public void VersionButtonSwitchesLabelAndLists()
 		{
 			using (ProgramChain app = Open())
 			{

@@ -10,10 +10,13 @@ using Xunit;
 
 namespace OnlyXml.Tests
 {
-	// Jobs 37-39: the XPath library (saved expressions as $variables, groups, the recycle bin, the
-	// visible columns, and the .cwbx files written and read through the bundled stylesheets).
-	public class JobsIssue16Tests
+	// The XPath library (saved expressions as $variables, groups, the recycle bin, the
+	// visible columns, and the .cwbx files written and read through the bundled stylesheets);
+	// the editor options.
+	public class LibraryAndOptionsTests
 	{
+		static string OptionsPath { get { return Form1.GetAdjustedAppDataDirectory() + @"\settings\options.txt"; } }
+
 		const string Books = "<library>\n  <book id=\"b1\"><title>Alpha</title><price>10</price></book>\n  <book id=\"b2\"><title>Beta</title><price>20</price></book>\n</library>";
 
 		// The window's own handlers are private: they are called as their controls call them.
@@ -27,7 +30,7 @@ namespace OnlyXml.Tests
 		static ProgramChain Start()
 		{
 			ProgramChain app = new ProgramChain();
-			app.Open(ProgramChain.WriteFile("books16.xml", Books));
+			app.Open(ProgramChain.WriteFile("library-books.xml", Books));
 			Call(app.Window, "label44_Click", app.Window.label44, null);
 			app.Window.flexController.ExprHandler.ExpressionTable.Clear();
 			app.Window.flexController.ExprHandler.ExpressionTable.AcceptChanges();
@@ -232,7 +235,7 @@ namespace OnlyXml.Tests
 		[Fact]
 		public void LibraryIsWrittenAndReadThroughTheBundledStylesheets()
 		{
-			string lib = ProgramChain.WriteFile("other16.cwbx", "<?xml version=\"1.0\"?>\n<xpath-library>\n"
+			string lib = ProgramChain.WriteFile("other.cwbx", "<?xml version=\"1.0\"?>\n<xpath-library>\n"
 				+ "  <expression><isvariable>true</isvariable><name>total</name><group>sums</group><fullexpression>sum(//price)</fullexpression><context>/</context></expression>\n"
 				+ "  <expression><isvariable>true</isvariable><name>first</name><group>global</group><fullexpression>//book[1]/title</fullexpression><context>/</context></expression>\n"
 				+ "</xpath-library>");
@@ -282,7 +285,7 @@ namespace OnlyXml.Tests
 			ExpressionHandler.StaticExpressionTable.Clear();
 			using (ProgramChain next = new ProgramChain())
 			{
-				next.Open(ProgramChain.WriteFile("books16.xml", Books));
+				next.Open(ProgramChain.WriteFile("library-books.xml", Books));
 				Call(next.Window, "label44_Click", next.Window.label44, null);
 				ProgramChain.Pump(200);
 				Assert.Equal("Alpha", GridRow(next, "title-1").Cells[10].Value);
@@ -292,7 +295,7 @@ namespace OnlyXml.Tests
 		[Fact]
 		public void LibraryOfAnotherExtensionIsSavedBesideItAsCwbx()
 		{
-			string lib = ProgramChain.WriteFile("plain16.xml", "<xpath-library><expression><name>n</name><group>global</group><isvariable>true</isvariable><fullexpression>1</fullexpression></expression></xpath-library>");
+			string lib = ProgramChain.WriteFile("plain.xml", "<xpath-library><expression><name>n</name><group>global</group><isvariable>true</isvariable><fullexpression>1</fullexpression></expression></xpath-library>");
 			string saved = Path.ChangeExtension(lib, ".1.cwbx");
 			File.Delete(saved);
 			using (ProgramChain app = Start())
@@ -301,6 +304,56 @@ namespace OnlyXml.Tests
 				XPathFileHandler.SaveCurrentLibrary("Standard");
 				Assert.Contains("<name>n</name>", File.ReadAllText(saved));
 				Assert.StartsWith("<xpath-library><expression><name>n</name>", File.ReadAllText(lib));
+			}
+		}
+
+		// Options are read from their file when the window is shown, up to a line that is
+		// not an option; ticking an item acts on what it names; Save writes one line per item.
+		[Fact]
+		public void EditorOptionsLoadActAndSave()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(OptionsPath));
+			File.WriteAllText(OptionsPath, "EnableWordWrap,True\r\nShowXPathFileButtons,True\r\nNoSuchOption,True\r\nIncludeXaml,True\r\n");
+			try
+			{
+				using (ProgramChain app = new ProgramChain())
+				{
+					XmlForm w = app.Window;
+					w.button19.PerformClick();
+					Assert.True(w.listView3.Height > 10);
+					Assert.Equal(11, w.listView3.Items.Count);
+					Assert.True(w.listView3.Items[(int)XmlForm.ListOptionItems.EnableWordWrap].Checked);
+					Assert.True(app.Box.WordWrap);
+					Assert.True(w.button57.Visible && w.button58.Visible);
+					Assert.False(w.listView3.Items[(int)XmlForm.ListOptionItems.IncludeXaml].Checked);
+
+					ProgramChain.Pump(1000);
+					w.listView3.Items[(int)XmlForm.ListOptionItems.IncludeXaml].Checked = true;
+					Assert.True(app.Editor.GetXmlSchemaSetFromMainForm().Contains("http://schemas.microsoft.com/winfx/2006/xaml/presentation"));
+
+					w.listView3.Items[(int)XmlForm.ListOptionItems.ShowSideExpectedParticles].Checked = true;
+					Assert.False(w.splitContainer5.Panel1Collapsed);
+					Assert.True(w.splitContainer5.Panel2Collapsed);
+
+					// trimming re-indents the next file loaded; xml:space="preserve" content is kept
+					w.listView3.Items[(int)XmlForm.ListOptionItems.TrimWhiteSpace].Checked = true;
+					app.Open(ProgramChain.WriteFile("options-trim.xml", "<r>\n<a>x</a>\n          <p xml:space=\"preserve\">  two   spaced  </p>\n</r>"));
+					Assert.Contains("<p xml:space=\"preserve\">  two   spaced  </p>", app.Box.Text);
+					Assert.DoesNotContain("          <p", app.Box.Text);
+
+					w.editorOptions.Save();
+					string[] lines = File.ReadAllLines(OptionsPath);
+					Assert.Equal(11, lines.Length);
+					Assert.Equal("TrimWhiteSpace,True", lines[0]);
+					Assert.Equal("EnableWordWrap,True", lines[2]);
+					Assert.Equal("ShowSideExpectedParticles,True", lines[7]);
+					Assert.Equal("IncludeXaml,True", lines[10]);
+				}
+			}
+			finally
+			{
+				File.Delete(OptionsPath);
+				Form1.IncludeXamlSchema = false;
 			}
 		}
 	}

@@ -9,9 +9,8 @@ using Xunit;
 
 namespace OnlyXml.Tests
 {
-	// Start, environment check, first-run resources, closing (jobs 1-4); editor options, help and
-	// print preview (jobs 40-42).
-	public class JobsIssue9Tests
+	// Start, environment check, first-run resources, closing; help and print preview.
+	public class StartTests
 	{
 		static string OptionsPath { get { return Form1.GetAdjustedAppDataDirectory() + @"\settings\options.txt"; } }
 
@@ -56,11 +55,11 @@ namespace OnlyXml.Tests
 			return File.Exists(path) ? File.ReadAllText(path) : null;
 		}
 
-		// Job 1: the program as a user starts it, on a file named relative to the current folder.
+		// The program as a user starts it, on a file named relative to the current folder.
 		[Fact]
 		public void StartsOnRelativeArgumentAndListsItsFullPath()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "onlyxml-issue9-start");
+			string dir = Path.Combine(Path.GetTempPath(), "onlyxml-start");
 			string cfg = Path.Combine(dir, "cfg");
 			if (Directory.Exists(dir)) Directory.Delete(dir, true);
 			Directory.CreateDirectory(cfg);
@@ -93,12 +92,12 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 1 in the window: the file, its tree and title; the recent list still holds it once
+		// The window: the file, its tree and title; the recent list still holds it once
 		// the start reloads the list from its file; no file gives a new empty document.
 		[Fact]
 		public void OpenedFileShowsTitleAndStaysInReloadedRecentList()
 		{
-			string path = ProgramChain.WriteFile("issue9-start.xml", "<shelf>\n  <box/>\n</shelf>");
+			string path = ProgramChain.WriteFile("start.xml", "<shelf>\n  <box/>\n</shelf>");
 			using (ProgramChain app = new ProgramChain())
 			{
 				app.Open(path);
@@ -106,7 +105,7 @@ namespace OnlyXml.Tests
 				// one settings folder: beside a case-variant twin, Mono's MONO_IOMAP loses files
 				Assert.Equal(Path.GetDirectoryName(Application.UserAppDataPath), Form1.GetAdjustedAppDataDirectory());
 				Assert.Equal("shelf", app.Window.ElementTree.Nodes[0].Text.Trim());
-				Assert.Equal("issue9-start.xml", app.Host.Text);
+				Assert.Equal("start.xml", app.Host.Text);
 				Assert.True(app.Window.RecentFilesList.Items.ContainsKey(path));
 
 				app.Main.LoadNewEmptyFile();
@@ -116,7 +115,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 2: with the InkEdit stand-in the check passes, so the window hosts the editor.
+		// With the InkEdit stand-in the check passes, so the window hosts the editor.
 		[Fact]
 		public void EnvironmentCheckPassesAndEditorIsBuilt()
 		{
@@ -132,7 +131,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 3: a start without the resource folder unpacks it all and rebuilds the schema set;
+		// A start without the resource folder unpacks it all and rebuilds the schema set;
 		// a start where only the help folder is missing unpacks only the help.
 		[Fact]
 		public void FirstStartUnpacksResourcesAndLaterOnlyMissingHelp()
@@ -148,7 +147,7 @@ namespace OnlyXml.Tests
 				Assert.True(File.Exists(res + @"\xsds\xsd-loader.txt"));
 				Assert.True(File.Exists(res + @"\xslt\export-xpath.xsl"));
 				Assert.True(Directory.Exists(res + @"\dtds"));
-				Assert.True(File.Exists(help));
+				Assert.True(File.Exists(res + @"\help\" + Path.GetFileName(help)));
 				System.Xml.Schema.XmlSchemaSet set = app.Editor.GetXmlSchemaSetFromMainForm();
 				Assert.NotNull(set);
 				Assert.True(set.Contains("http://www.w3.org/2001/XMLSchema"));
@@ -172,7 +171,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 4: closing with unsaved changes asks first; Cancel keeps the window open and saves
+		// Closing with unsaved changes asks first; Cancel keeps the window open and saves
 		// nothing, No closes it and stores the editor options.
 		[Fact]
 		public void ClosingAsksFirstAndThenStoresOptions()
@@ -181,7 +180,7 @@ namespace OnlyXml.Tests
 			ProgramChain app = new ProgramChain();
 			try
 			{
-				app.Open(ProgramChain.WriteFile("issue9-close.xml", "<a/>"));
+				app.Open(ProgramChain.WriteFile("close.xml", "<a/>"));
 				app.Editor.SetXmlIsSaved(false);
 				using (BoxAnswerer cancel = new BoxAnswerer(DialogResult.Cancel))
 				{
@@ -211,57 +210,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 40: options are read from their file when the window is shown, up to a line that is
-		// not an option; ticking an item acts on what it names; Save writes one line per item.
-		[Fact]
-		public void EditorOptionsLoadActAndSave()
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(OptionsPath));
-			File.WriteAllText(OptionsPath, "EnableWordWrap,True\r\nShowXPathFileButtons,True\r\nNoSuchOption,True\r\nIncludeXaml,True\r\n");
-			try
-			{
-				using (ProgramChain app = new ProgramChain())
-				{
-					XmlForm w = app.Window;
-					w.button19.PerformClick();
-					Assert.True(w.listView3.Height > 10);
-					Assert.Equal(11, w.listView3.Items.Count);
-					Assert.True(w.listView3.Items[(int)XmlForm.ListOptionItems.EnableWordWrap].Checked);
-					Assert.True(app.Box.WordWrap);
-					Assert.True(w.button57.Visible && w.button58.Visible);
-					Assert.False(w.listView3.Items[(int)XmlForm.ListOptionItems.IncludeXaml].Checked);
-
-					ProgramChain.Pump(1000);
-					w.listView3.Items[(int)XmlForm.ListOptionItems.IncludeXaml].Checked = true;
-					Assert.True(app.Editor.GetXmlSchemaSetFromMainForm().Contains("http://schemas.microsoft.com/winfx/2006/xaml/presentation"));
-
-					w.listView3.Items[(int)XmlForm.ListOptionItems.ShowSideExpectedParticles].Checked = true;
-					Assert.False(w.splitContainer5.Panel1Collapsed);
-					Assert.True(w.splitContainer5.Panel2Collapsed);
-
-					// trimming re-indents the next file loaded; xml:space="preserve" content is kept
-					w.listView3.Items[(int)XmlForm.ListOptionItems.TrimWhiteSpace].Checked = true;
-					app.Open(ProgramChain.WriteFile("issue9-trim.xml", "<r>\n<a>x</a>\n          <p xml:space=\"preserve\">  two   spaced  </p>\n</r>"));
-					Assert.Contains("<p xml:space=\"preserve\">  two   spaced  </p>", app.Box.Text);
-					Assert.DoesNotContain("          <p", app.Box.Text);
-
-					w.editorOptions.Save();
-					string[] lines = File.ReadAllLines(OptionsPath);
-					Assert.Equal(11, lines.Length);
-					Assert.Equal("TrimWhiteSpace,True", lines[0]);
-					Assert.Equal("EnableWordWrap,True", lines[2]);
-					Assert.Equal("ShowSideExpectedParticles,True", lines[7]);
-					Assert.Equal("IncludeXaml,True", lines[10]);
-				}
-			}
-			finally
-			{
-				File.Delete(OptionsPath);
-				Form1.IncludeXamlSchema = false;
-			}
-		}
-
-		// Job 41: F1 hands the unpacked help PDF to explorer.exe as one argument, path unchanged.
+		// F1 hands the unpacked help PDF to explorer.exe as one argument, path unchanged.
 		[Fact]
 		public void F1HandsHelpFileToExplorer()
 		{
@@ -271,7 +220,7 @@ namespace OnlyXml.Tests
 				Directory.CreateDirectory(Path.GetDirectoryName(help));
 				File.WriteAllText(help, "%PDF-1.4");
 			}
-			string bin = Path.Combine(Path.GetTempPath(), "onlyxml-issue9-bin");
+			string bin = Path.Combine(Path.GetTempPath(), "onlyxml-help-bin");
 			Directory.CreateDirectory(bin);
 			string said = Path.Combine(bin, "args.txt");
 			if (File.Exists(said)) File.Delete(said);
@@ -294,7 +243,7 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// Job 42: the preview shows the editor's text in pages without any printer installed.
+		// The preview shows the editor's text in pages without any printer installed.
 		[Fact]
 		public void PrintPreviewShowsTextInPagesWithoutPrinter()
 		{
@@ -302,7 +251,7 @@ namespace OnlyXml.Tests
 			using (ProgramChain app = new ProgramChain())
 			using (BoxAnswerer box = new BoxAnswerer(DialogResult.OK))
 			{
-				app.Open(ProgramChain.WriteFile("issue9-print.xml", text));
+				app.Open(ProgramChain.WriteFile("print.xml", text));
 				app.Main.ShowPrintPreview();
 				ProgramChain.Pump(300);
 				Assert.Equal(0, box.Answered);
