@@ -1670,16 +1670,16 @@ namespace FlexPath
                     // tag. Example: "ab<c>" splits into "ab" and "c>". After "ab", aggStringLength
                     // is 3 and the '<' is at index 2.
                     string tag = tags[i];
-                    inOptions.SetWithinRange(aggStringLength - 1 + tag.Length);
+                    inOptions.SetWithinRange(aggStringLength - 1);
                     if (inOptions.RepeatColorize && !inOptions.ReformatSpaceTrim)
                     {
                         pastedBlock = false;
                     }
                     else
                     {
-                        // aggStringLength - 1 + tag.Length is the index of this piece's last
-                        // character.
-                        pastedBlock = pasteData.IsWithinPasteBlock(aggStringLength - 1 + tag.Length);
+                        // The piece counts only when its '<', at aggStringLength - 1, and its last
+                        // character both lie in the block.
+                        pastedBlock = pasteData.IsWithinPasteBlock(aggStringLength - 1) && pasteData.IsWithinPasteBlock(aggStringLength - 1 + tag.Length);
                     }
                     if (commentTagOpen)
                     {

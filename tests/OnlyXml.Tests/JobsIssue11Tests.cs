@@ -404,6 +404,39 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
+		public void Job18_SelectedTextOnlyLeavesTheLinesAroundIt()
+		{
+			using (ProgramChain app = Open("<r>\n    <a x=\"1\"   y = \"2\">\n        <b  k = \"1\">one</b>\n" +
+				"        <b  k = \"2\">two</b>\n    </a>\n</r>\n"))
+			{
+				// the two <b> lines, from the start of the first to the end of the second
+				int from = app.Box.Text.IndexOf("        <b");
+				Select(app, from, app.Box.Text.IndexOf("\n    </a>") - from);
+				Timer ok = new Timer();
+				ok.Interval = 200;
+				ok.Tick += delegate
+				{
+					foreach (Form form in Application.OpenForms)
+					{
+						if (form is XmlTester.XmlFormatOptions)
+						{
+							ok.Stop();
+							form.DialogResult = DialogResult.OK;
+							return;
+						}
+					}
+				};
+				ok.Start();
+				FormKey(app, Keys.W | Keys.Control);
+				ok.Dispose();
+
+				Assert.Equal("    <a x=\"1\"   y = \"2\">", Line(app, 1));
+				Assert.Equal("<b k = \"2\">two</b>", Line(app, 3));
+				Assert.Equal("    </a>", Line(app, 4));
+			}
+		}
+
+		[Fact]
 		public void TypingLeavesTheNamespaceGridOutOfEditing()
 		{
 			// a namespace row being edited is committed when the grid's table is refilled on each
