@@ -743,6 +743,7 @@ namespace FlexPath
                 this.richXPathEditorBox1.Focus();
                 richXPathEditorBox1.Tag = "x";
                 richXPathEditorBox1.SelectionStart = richXPathEditorBox1.Text.Length;
+                boxPos = richXPathEditorBox1.SelectionStart;
                 richXPathEditorBox1.Tag = "";
                 inhibitScroll = true;
                 try

@@ -823,6 +823,8 @@ namespace XmlTester
         private void dataGridView4_DoubleClick(object sender, EventArgs e)
         {
             int selectedRowIndex = GetSelectedAttributeRowIndex();
+            // The path is saved into the XPath library, which is set up when its tab is first shown.
+            label44_Click(label44, null);
             flexController.attributesGrid4_DoubleClick(selectedRowIndex, toolStripMenuItem3.Checked);
         }
         private void ShowSelectedNode(KeyEventArgs e)

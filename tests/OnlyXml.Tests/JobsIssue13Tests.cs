@@ -127,6 +127,25 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
+		public void AttributeRowDoubleClickSavesItsPathAsAVariable()
+		{
+			using (ProgramChain app = OpenBooks())
+			{
+				XmlForm w = app.Window;
+				Click(app, app.Box.Text.IndexOf("<book") + 3);
+				DataGridView grid = w.AttributesGrid;
+				grid.Focus();
+				grid.Rows[0].Selected = true;
+				ProgramChain.Pump(200);
+
+				Call(w, "dataGridView4_DoubleClick", grid, EventArgs.Empty);
+				ProgramChain.Pump(500);
+				Assert.Equal("/dft:library/dft:book/@id", w.XPathEditorBox.Text);
+				Assert.NotEmpty(w.flexController.ExprHandler.ExpressionTable.Select("fullexpression = '/dft:library/dft:book/@id'"));
+			}
+		}
+
+		[Fact]
 		public void NamespacePrefixEditIsUsedByXPathThenResetAndSaved()
 		{
 			using (ProgramChain app = OpenBooks())
