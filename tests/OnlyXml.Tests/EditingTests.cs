@@ -379,6 +379,32 @@ namespace OnlyXml.Tests
 			}
 		}
 
+		// Ctrl+W with the format dialog answered OK; tells whether its first option was selected.
+		static bool FormatWithOk(ProgramChain app)
+		{
+			bool padding = false;
+			Timer ok = new Timer();
+			ok.Interval = 200;
+			ok.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					XmlTester.XmlFormatOptions options = form as XmlTester.XmlFormatOptions;
+					if (options != null)
+					{
+						ok.Stop();
+						padding = options.listView.Items[0].Selected;
+						options.DialogResult = DialogResult.OK;
+						return;
+					}
+				}
+			};
+			ok.Start();
+			FormKey(app, Keys.W | Keys.Control);
+			ok.Dispose();
+			return padding;
+		}
+
 		[Fact]
 		public void ReformatThroughTheDialogIsUndoneInOneStep()
 		{
@@ -387,29 +413,8 @@ namespace OnlyXml.Tests
 				CaretAfter(app, "Alpha");
 				Type(app, "Z");
 				string edited = app.Box.Text;
-				bool padding = false;
-				Timer ok = new Timer();
-				ok.Interval = 200;
-				ok.Tick += delegate
-				{
-					foreach (Form form in Application.OpenForms)
-					{
-						XmlTester.XmlFormatOptions options = form as XmlTester.XmlFormatOptions;
-						if (options != null)
-						{
-							ok.Stop();
-							padding = options.listView.Items[0].Selected;
-							options.DialogResult = DialogResult.OK;
-							return;
-						}
-					}
-				};
-				ok.Start();
-				FormKey(app, Keys.W | Keys.Control);
-				ok.Dispose();
-
 				// "Check all lines for padding" is offered first: the lines lose their spaces
-				Assert.True(padding);
+				Assert.True(FormatWithOk(app));
 				Assert.Equal("<book id=\"1\">", Line(app, 2));
 				Assert.Equal("<title>AlphaZ</title>", Line(app, 3));
 				Assert.True(app.Window.button13.Enabled);
@@ -421,7 +426,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void Job18_SelectedTextOnlyLeavesTheLinesAroundIt()
+		public void SelectedTextOnlyLeavesTheLinesAroundIt()
 		{
 			using (ProgramChain app = Open("<r>\n    <a x=\"1\"   y = \"2\">\n        <b  k = \"1\">one</b>\n" +
 				"        <b  k = \"2\">two</b>\n    </a>\n</r>\n"))
@@ -429,24 +434,7 @@ namespace OnlyXml.Tests
 				// the two <b> lines, from the start of the first to the end of the second
 				int from = app.Box.Text.IndexOf("        <b");
 				Select(app, from, app.Box.Text.IndexOf("\n    </a>") - from);
-				Timer ok = new Timer();
-				ok.Interval = 200;
-				ok.Tick += delegate
-				{
-					foreach (Form form in Application.OpenForms)
-					{
-						if (form is XmlTester.XmlFormatOptions)
-						{
-							ok.Stop();
-							form.DialogResult = DialogResult.OK;
-							return;
-						}
-					}
-				};
-				ok.Start();
-				FormKey(app, Keys.W | Keys.Control);
-				ok.Dispose();
-
+				FormatWithOk(app);
 				Assert.Equal("    <a x=\"1\"   y = \"2\">", Line(app, 1));
 				Assert.Equal("<b k = \"2\">two</b>", Line(app, 3));
 				Assert.Equal("    </a>", Line(app, 4));

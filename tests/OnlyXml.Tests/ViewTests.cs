@@ -105,7 +105,7 @@ namespace OnlyXml.Tests
 		}
 
 		[Fact]
-		public void AttributeRowShowsItsPredicateAndDoubleClickEvaluatesItsPath()
+		public void AttributeRowShowsItsPredicateAndDoubleClickEvaluatesAndSavesItsPath()
 		{
 			using (ProgramChain app = OpenBooks())
 			{
@@ -123,25 +123,7 @@ namespace OnlyXml.Tests
 				ProgramChain.Pump(500);
 				Assert.Equal("/dft:library/dft:book/@lang", w.XPathEditorBox.Text);
 				Assert.Equal("en", w.GridResults.Rows[0].Cells[1].Value);
-			}
-		}
-
-		[Fact]
-		public void AttributeRowDoubleClickSavesItsPathAsAVariable()
-		{
-			using (ProgramChain app = OpenBooks())
-			{
-				XmlForm w = app.Window;
-				Click(app, app.Box.Text.IndexOf("<book") + 3);
-				DataGridView grid = w.AttributesGrid;
-				grid.Focus();
-				grid.Rows[0].Selected = true;
-				ProgramChain.Pump(200);
-
-				Call(w, "dataGridView4_DoubleClick", grid, EventArgs.Empty);
-				ProgramChain.Pump(500);
-				Assert.Equal("/dft:library/dft:book/@id", w.XPathEditorBox.Text);
-				Assert.NotEmpty(w.flexController.ExprHandler.ExpressionTable.Select("fullexpression = '/dft:library/dft:book/@id'"));
+				Assert.NotEmpty(w.flexController.ExprHandler.ExpressionTable.Select("fullexpression = '/dft:library/dft:book/@lang'"));
 			}
 		}
 
