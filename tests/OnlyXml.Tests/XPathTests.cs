@@ -258,7 +258,8 @@ namespace OnlyXml.Tests
 			}
 		}
 
-		// The trace box shows the track bar at the last step; Left steps back and
+		// A double-click in the XPath box, which has selected a word there, ticks Trace as the
+		// check box does. The trace box shows the track bar at the last step; Left steps back and
 		// evaluates that step, Esc leaves; the step buttons drop and restore the last step.
 		[Fact]
 		public void TraceStepsThroughTheLocationPath()
@@ -267,7 +268,10 @@ namespace OnlyXml.Tests
 			{
 				XmlForm w = app.Window;
 				SetExpression(w, "//book/title");
-				w.chkIsTrace.Checked = true;
+				w.XPathEditorBox.Focus();
+				w.XPathEditorBox.Select(7, 5);
+				Handler(w, "richTextBox3_DoubleClick", w.XPathEditorBox, EventArgs.Empty);
+				Assert.True(w.chkIsTrace.Checked);
 				ProgramChain.Pump(150);
 				Assert.True(w.TraceTrackBar.Visible);
 				Assert.Equal(w.TraceTrackBar.Maximum, w.TraceTrackBar.Value);
@@ -285,28 +289,6 @@ namespace OnlyXml.Tests
 				Assert.Equal("//book", w.XPathEditorBox.Text.TrimEnd('/'));
 				Handler(w, "toolStripButton18_Click", w, EventArgs.Empty);
 				Assert.Equal("//book/title", w.XPathEditorBox.Text);
-			}
-		}
-
-		// A double-click in the XPath box, which has selected a word there, starts the
-		// trace as the check box does, and Left steps back.
-		[Fact]
-		public void DoubleClickStartsTheTrace()
-		{
-			using (ProgramChain app = Open())
-			{
-				XmlForm w = app.Window;
-				SetExpression(w, "//book/title");
-				w.XPathEditorBox.Focus();
-				w.XPathEditorBox.Select(7, 5);
-				Handler(w, "richTextBox3_DoubleClick", w.XPathEditorBox, EventArgs.Empty);
-				Assert.True(w.chkIsTrace.Checked);
-				Assert.True(w.TraceTrackBar.Visible);
-				Assert.Equal(w.TraceTrackBar.Maximum, w.TraceTrackBar.Value);
-				Assert.Equal("Alpha", Cell(w, 0, 1));
-
-				Key(w, Keys.Left);
-				Assert.Equal("AlphaAnnfirst", Cell(w, 0, 1));
 			}
 		}
 
