@@ -457,6 +457,8 @@ namespace   XmlTester
 
         private void button32_Click(object sender, EventArgs e)
         {
+            // Eval saves into the XPath library, which is set up when its tab is first shown.
+            label44_Click(label44, null);
             // The expression is run before the variables are refreshed from the editor's current
             // text.
             flexController.DoExpression(true);

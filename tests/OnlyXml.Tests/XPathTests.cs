@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using XmlTester;
@@ -104,6 +106,24 @@ namespace OnlyXml.Tests
 				Assert.StartsWith("<book id=\"3\"", app.Box.Text.Substring(app.Box.SelectionStart));
 				Assert.Equal("3", Attribute(w, "@id"));
 				Assert.Contains("book[3]", w.XPathLocationBox.Text);
+			}
+		}
+
+		// The library pane's Eval, before the library's tab was ever opened, sets the library up
+		// as Save does: it lists the results and saves the expression; an empty box is let be.
+		[Fact]
+		public void EvalBeforeTheLibraryTabIsOpenedListsAndSaves()
+		{
+			using (ProgramChain app = Open())
+			{
+				XmlForm w = app.Window;
+				Handler(w, "button32_Click", null, null);
+				SetExpression(w, "//book/author");
+				Handler(w, "button32_Click", null, null);
+
+				Assert.Equal(3, w.GridResults.Rows.Count);
+				Assert.Contains(w.flexController.ExprHandler.ExpressionTable.Rows.Cast<DataRow>(),
+					r => r.RowState != DataRowState.Deleted && r["fullexpression"].ToString() == "//book/author");
 			}
 		}
 
