@@ -208,6 +208,7 @@ namespace FlexPath
 			if ( textLength < 0 )
 			{
 				nextTagStart = wholeText.IndexOf( '<', tagStart );
+				if ( nextTagStart == -1 ) nextTagStart = wholeText.Length;
                 textLength = nextTagStart - tagStart;
 			}
 
@@ -665,7 +666,7 @@ namespace FlexPath
 							if ( ch != '<' ) continue; // this should never happen
 
                             int lastNodeTextLength = relEndTagOpen - curNodeEnd;
-							if ( lastNodeTextLength > 0 )
+							if ( lastNodeTextLength > 0 || ( lastNodeTextLength == 0 && myChild.Type == AllNodes.NodeType.CDATA ) )
 							{
 								string lastString = mySubText.Substring( curNodeEnd, lastNodeTextLength );
 								lastString = ResolveDtdEntites( regEntityDtdReference, lastString, dtdEntityResolver );
