@@ -63,7 +63,7 @@ namespace FlexPath
             {
                 m = matchCol[i];
                 char c = m.Value[0];
-                Int32 intValue = System.Convert.ToInt32(c);
+                Int32 intValue = unchecked((Int16)c);
 
                 // remove the character that was not supported by the unicode prefix
                 rtfUnicode = rtfUnicode.Remove(m.Index, 1);
