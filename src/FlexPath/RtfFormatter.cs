@@ -72,15 +72,25 @@ namespace FlexPath
         public static void ChangeRtf(ref string rtb, int fontSize, RtfFont fontType)
         {
             //if we already have a header rip it off and replace the data
-            int header = rtb.IndexOf("fs20") + 4;
+            int header = rtb.IndexOf("\\fs");
+            while (header >= 0 && (header + 3 >= rtb.Length || !char.IsDigit(rtb[header + 3])))
+                header = rtb.IndexOf("\\fs", header + 1);
+            if (header < 0)
+                header = 3;
+            else
+            {
+                header += 3;
+                while (header < rtb.Length && char.IsDigit(rtb[header]))
+                    header++;
+            }
 
             StringBuilder sb = new StringBuilder();
 
             AppendRtfHeader(ref sb, fontSize, fontType);
 
-            // Everything after the first "fs20" is kept, so existing colour codes survive. Without
-            // "fs20", IndexOf gives -1, header becomes 3, and all but the first three characters
-            // are kept.
+            // Everything after the first "\fs" size control word and its number is kept, so existing
+            // colour codes survive. Without one, header becomes 3, and all but the first three
+            // characters are kept.
             sb.Append(rtb.Substring(header, rtb.Length - header));
 
             rtb = sb.ToString();
@@ -90,6 +100,7 @@ namespace FlexPath
         public static string HighlightForRtf(string text)
         {
             String ret = text;
+            ret = ret.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
             
             // Brackets are drawn in colour 1, names after "<" in colour 2, and text after ">" in
             // the default colour; the trailing space ends each control word.
