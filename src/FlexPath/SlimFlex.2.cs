@@ -734,9 +734,9 @@ namespace FlexPath
             string xResult;
             bool focusX = richXmlEditorBox3.Focused;
             // save the orginal values for the source context (the active node in right pane)
-            string startSourceContext = xpEditor.XpathContext;
+            string startSourceContext = xpEditor == null ? "" : xpEditor.XpathContext;
             XPathNavigator startNav = null;
-            startNav = xpEditor.CurrentXPath1ContextNav;
+            startNav = xpEditor == null ? null : xpEditor.CurrentXPath1ContextNav;
             bool isChanged = false;
 
             DataRow[] drs;
@@ -781,6 +781,8 @@ namespace FlexPath
                         this.variableTable, this.variablePathTable,
                         this.xpHandler.ResultTable,
                         this.xhandler.AppContextLoaded.UseExtensions);
+                        startSourceContext = xpEditor.XpathContext;
+                        startNav = xpEditor.CurrentXPath1ContextNav;
                     }
 
 
