@@ -190,6 +190,7 @@ namespace FlexPath
                             if (xpEditor.IsWithinComments > 0)
                             {
                                 richXPathEditorBox1.SelectionStart = savedPos;
+                                unFreezeControl(richXPathEditorBox1);
                                 return;
                             }
 
@@ -864,7 +865,7 @@ namespace FlexPath
                 // the next '>' after 6 is at 9, so nodeStart is 10.
                 snEnd = sns.Start + sns.NameLength + 2;
             }
-            string zz = xText.Substring(snEnd, 10);
+            string zz = xText.Substring(snEnd, Math.Min(10, xText.Length - snEnd));
             int extra = 1;
             // A line break just before snEnd is stepped over when looking back for '>'.
             if (xText[snEnd - 1] == '\n')
@@ -935,7 +936,9 @@ namespace FlexPath
                 }
                 else if (typeOfResult == ResultType.ResultTypeXmlError)
                 {
-                    int lineLength = Convert.ToInt32(GetSpecificCellRow(dgv, nPos + 1, rowIndex));
+                    int lineLength;
+                    if (rowIndex < 0) lineLength = Convert.ToInt32(GetSelectedCellRow(dgv, nPos + 1));
+                    else lineLength = Convert.ToInt32(GetSpecificCellRow(dgv, nPos + 1, rowIndex));
                     if (lineLength < 1) lineLength = 1;
 
                     XmlParseError result = XmlEditor.GetParseError(richXmlEditorBox3.Text, snPos, lineLength);
@@ -1033,7 +1036,7 @@ namespace FlexPath
                 attributes = new AttributeProperties(dtdEntityResolver, true, holdingElement, richXmlEditorBox3.Text, ref xpHandler, dgvAttributes4, this.dtdEntityResolver, nodesList, this.xmlEditor, out cancelled);
 
                 // If construction was cancelled, null is returned.
-                if (cancelled) return null;
+                if (cancelled) { unFreezeControl(dgvAttributes4.Parent); return null; }
 
                 this.UpdateElementLabel();
                 int attributePropsIndex;
