@@ -497,7 +497,7 @@ namespace FlexPath
         /// </summary>
         public static void unFreezeControl(Control tpg)
         {
-            IntPtr eventMask = new IntPtr(0);
+            IntPtr eventMask = SendMessage(tpg.Handle, EM_GETEVENTMASK, 0, IntPtr.Zero);
             // set the event mask
             SendMessage(tpg.Handle, EM_SETEVENTMASK, 0, eventMask);
             // start redrawing
