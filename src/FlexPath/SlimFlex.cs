@@ -855,9 +855,13 @@ namespace FlexPath
                         previousCachedExpression = richXPathEditorBox1.Text;
                         treeView1.EndUpdate();
                     }
-                    catch
+                    catch (Exception ex)
                     {
                         treeView1.EndUpdate();
+                        XmlTester.Form1.UnRegisterXmlForm();
+                        richXPathEditorBox1.Tag = "";
+                        statusBox2.Text = ex.Message;
+                        return mode;
                     }
                     richXPathEditorBox1.Rtf = resultRtf;
                     if (caretPos > -1)
