@@ -199,7 +199,7 @@ namespace FlexPath
                     {
                         if (properties.Name.Contains("[") || properties.Name.StartsWith("comment("))
                         {							
-                            return "[starts-with("+properties.Name+", normalize-space("+quoteToUse+properties.Value + quoteToUse+"))]";
+                            return "[starts-with(normalize-space(" + properties.Name + "), " + quoteToUse + properties.Value + quoteToUse + ")]";
                         }
                         else
                         {
@@ -413,7 +413,7 @@ namespace FlexPath
                         }
                         // A segment that matches no child returns null rather than the partial
                         // result.
-                        if (tc == 0)
+                        if (tc < elementPos)
                         {
                             return null;
                         }
