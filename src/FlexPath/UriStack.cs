@@ -110,7 +110,7 @@ namespace FlexPath
         }
         public bool IsEmpty()
         {
-            return sc.Count > 0;
+            return sc.Count == 0;
         }
         public string[] ReturnArray()
         {
