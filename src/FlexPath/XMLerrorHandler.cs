@@ -45,10 +45,10 @@ namespace FlexPath
                 newLineEnd = rawText.Length - 1;
             }
             else
-                if (mc.Count - 1 < xe.LineNumber)
+                if (mc.Count < xe.LineNumber)
                 {
                     Match m = mc[mc.Count - 1];
-                    newLineStart = m.Index + m.Length + 1;
+                    newLineStart = m.Index + m.Length;
                     newLineEnd = rawText.Length - 1;
                 }
                 else
@@ -91,8 +91,8 @@ namespace FlexPath
             startPos = rtbError.Text.IndexOf("XyXy");
             stringLength = rtbError.Text.IndexOf("YxYx") - startPos;
             stringLength -= 4;
-            markedText = markedText.Remove(xyPos, 4);
-            markedText = markedText.Remove(yxPos, 4);
+            if (xyPos >= 0) markedText = markedText.Remove(xyPos, 4);
+            if (yxPos >= 0) markedText = markedText.Remove(yxPos, 4);
 
             rtbError.Rtf = markedText;
             rtbError.Focus();
