@@ -675,9 +675,10 @@ namespace FlexPath
                             // definition that refers back to itself never ends.
                             strXPath = InsertVariables(strXPath);
 
-                            // offset moves later matches in this segment by the length change from
-                            // the last replacement.
+                            // offset records the length change from the last replacement; the
+                            // recursive call has already expanded the rest of the string.
                             offset = strXPath.Length - preLength;
+                            return strXPath;
                         }
                     }
                 }
@@ -1143,10 +1144,9 @@ namespace FlexPath
                 
                 if (!(RegIsQuoted.IsMatch(element)))
                 {
-                    // Whitespace next to '/', '[' or ']' is replaced, together with that
-                    // character, by one '/'. Example: "a /b" gives "a/b", and "a[ b]" gives
-                    // "a/b]".
-                    stripElement = Regex.Replace(stripElement, @"[/\[\]]\s+|\s+[/\[\]]", "/");
+                    // Whitespace next to '/', '[' or ']' is removed, keeping that character.
+                    // Example: "a /b" gives "a/b", and "a[ b]" gives "a[b]".
+                    stripElement = Regex.Replace(stripElement, @"([/\[\]])\s+|\s+([/\[\]])", "$1$2");
                 }
                 sbuilder += stripElement;
             }
@@ -1392,6 +1392,7 @@ namespace FlexPath
                 XPathExpression myExpression;
                 XPathNodeIterator myIterator;
                 string nameStr;
+                bool updateStarted = false;
 
                 try
                 {
@@ -1403,12 +1404,13 @@ namespace FlexPath
                     result = "";
 
                     // BeginUpdate and BeginLoadData are paired with the calls after the switch,
-                    // and with EndUpdate in the XPathException handler.
+                    // and with those in the exception handlers.
                     if (addToList)
                     {
                         xmlTreeView.BeginUpdate();
                         dtResult.BeginLoadData();
                         SlimFlex.freezeControl(xmlTreeView);
+                        updateStarted = true;
                     }
 
                     if (myExpression.ReturnType != XPathResultType.NodeSet)
@@ -1674,13 +1676,18 @@ namespace FlexPath
                         treeController.ResetNodeColours(xmlTreeView.Nodes[0]);
                         xmlTreeView.EndUpdate();
                     }
+                    if (updateStarted)
+                    {
+                        dtResult.EndLoadData();
+                        SlimFlex.unFreezeControl(xmlTreeView);
+                    }
 
                     // When the caret is inside the expression, the text from the position given by
                     // BackStepThreadSafe onward is dropped, and completion works on what remains.
                     // insertPos and insertLen record the span from that position to the caret.
                     if (flex.ExpressionBoxPos != rawXPath.Length && flex.ExpressionBoxPos > 0)
                     {
-                        int backTrackedPos = flex.BackStepThreadSafe(strXpath, flex.ExpressionBoxPos);
+                        int backTrackedPos = flex.BackStepThreadSafe(rawXPath, flex.ExpressionBoxPos);
 
                         insertPos = backTrackedPos;
                         insertLen = flex.ExpressionBoxPos - backTrackedPos;
@@ -1778,6 +1785,13 @@ namespace FlexPath
                     if (addToList)
                     {
                         treeController.ResetNodeColours(xmlTreeView.Nodes[0]);
+                    }
+
+                    if (updateStarted)
+                    {
+                        xmlTreeView.EndUpdate();
+                        dtResult.EndLoadData();
+                        SlimFlex.unFreezeControl(xmlTreeView);
                     }
 
                     string per = e.Message;
@@ -2396,6 +2410,7 @@ namespace FlexPath
                     foreach (string f in findStrings)
                     {
                         tempPos = m.Value.IndexOf(f);
+                        if (tempPos > -1) tempPos += m.Index;
                         if (tempPos > -1 && posVal > -1 && tempPos < posVal) { posVal = tempPos; }
                         else if (posVal < 0) { posVal = tempPos; }
                     }
