@@ -720,7 +720,7 @@ namespace FlexPath
                         int elNameIndex = localNames[elName];
                         AllNodes firstNode = listAllNodesP[elNameIndex];
                         firstNode.UniqueName = false;
-                        s.NameNumber += 1;
+                        s.NameNumber = firstNode.NameNumber + 1;
                         localNames[elName] = i;
                     }
                     else
@@ -932,6 +932,7 @@ namespace FlexPath
             SlimFlex.freezeControl(targetRtb);
 
             Colorize(targetRtb, newText, true, true, selStartPosition, -1, -1);
+            int pastedStripped = strippedWhitespaceChars;
 
             // The stripped text now in the box is indexed again, because the first pass recorded
             // offsets of the unstripped paste.
@@ -943,7 +944,7 @@ namespace FlexPath
             ShowTree(elementTree, 2);
 
             // The caret moves back by the net number of characters removed.
-            targetRtb.Select(selStart - strippedWhitespaceChars, selLength);
+            targetRtb.Select(selStart - pastedStripped, selLength);
 
             parentEditor.RtbScroller.ResetScroll();
 
@@ -4154,9 +4155,9 @@ namespace FlexPath
                         TreeNode tChildTemp = null;
                         if (listNodeState[cIndex] != null)
                         {
-                            if (i < tn.Nodes.Count)
+                            if (tn.Nodes.ContainsKey(cIndex.ToString()))
                             {
-                                tChildTemp = tn.Nodes[i]; // same as ChildNodes[cIndex];
+                                tChildTemp = tn.Nodes[cIndex.ToString()]; // same as ChildNodes[cIndex];
                             }
                             else
                             {
