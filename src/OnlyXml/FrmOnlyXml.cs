@@ -307,6 +307,7 @@ namespace OnlyXml
 		private void FrmOnlyXml_KeyDown(object sender, KeyEventArgs e)
 		{
 			Debug.Print("keycode " + e.KeyCode + "isControl " + e.Control);
+			if (prevForm == null) return;
 
 			// Ctrl+P is not marked handled, so the focused control still receives it.
 			if (e.Control)
