@@ -1973,7 +1973,7 @@ namespace XmlTester
                     }
                     return;
                 }
-                ListViewItem lsItem = null;
+                ListViewItem lsItem = (lv.Name == "listView1") ? CreateRecentFileItem(fullPath, false) : CreateRecentXsltItem(fullPath, false);
                 lsItem.Name = fullPath;
                 lsItem.Group = lv.Groups[groupIndex];
                 lsItem.ImageIndex = imageIndex;
@@ -3310,11 +3310,9 @@ namespace XmlTester
                 if (matches[0].Index > 0)
                 {
                     string basePart = innerPath.Remove(matches[0].Index - 1);
-                    string remainder = innerPath.Substring(matches[matches.Count - 1].Index + 3);
-                    foreach (Match match in matches)
-                    {
-                        basePart = Path.GetDirectoryName(basePart);
-                    }
+                    string remainder = innerPath.Substring(matches[0].Index + 3);
+                    int lastSlash = basePart.LastIndexOf('/');
+                    basePart = (lastSlash > -1) ? basePart.Remove(lastSlash) : "";
                     if (basePart != "")
                     {
                         innerPath = basePart + "/" + remainder;
@@ -3323,6 +3321,7 @@ namespace XmlTester
                     {
                         innerPath = remainder;
                     }
+                    innerPath = ResolveDoubleDots(innerPath);
                 }
             }
             return innerPath;
@@ -3663,10 +3662,11 @@ namespace XmlTester
         /// </summary>
         public XmlSchemaSet InvokeGetSchemaSet(bool isForXsltOutput, bool forceReCompile, out Dictionary<XmlQualifiedName, List<XmlSchemaElement>> cachedSubGroup)
         {
-            if (xmlSchemasIn != null && (!forceReCompile))
+            XmlSchemaSet sideSchemas = isForXsltOutput ? xmlSchemasOut : xmlSchemasIn;
+            if (sideSchemas != null && (!forceReCompile))
             {
-                cachedSubGroup = xmlSubGroupIn;
-                return xmlSchemasIn;
+                cachedSubGroup = isForXsltOutput ? xmlSubGroupOut : xmlSubGroupIn;
+                return sideSchemas;
             }
             SchemaSetResults rawResults = new SchemaSetResults();
             cachedSubGroup = null;
@@ -3915,7 +3915,7 @@ namespace XmlTester
                                         xho.GetContainedElements(element, xsdElementList, XmlEditor.ContainedSchemaNeed.allElements);
                                     }
                                 }
-                                if (!unorderedLoadedUris.ContainsKey(strTargetNs))
+                                if (strTargetNs != null && !unorderedLoadedUris.ContainsKey(strTargetNs))
                                 {
                                     unorderedLoadedUris.Add(strTargetNs, schemaPtr);
                                 }
@@ -3998,12 +3998,12 @@ namespace XmlTester
                 // A schema exception while adding or compiling records the error for this side.
                 // The cache fields keep their earlier values, because updateCaches is not reached.
                 HandleSchemaCompileError(isForXsltOutput, xexcp);
-                xmlEditor1.xForm.XPathLocationBox.Text = xsdLocation + "\r\n" + xexcp.Message;
+                SetXPathLocationText(xsdLocation + "\r\n" + xexcp.Message);
             }
             catch (Exception exx) //temporary catch all
             {
                 string err = xsdLocation + "\r\n" + exx.Message;
-                xmlEditor1.xForm.XPathLocationBox.Text = err;
+                SetXPathLocationText(err);
                 if (isForXsltOutput)
                 {
                     schemaSetCompileErrorOut = err;
@@ -4189,6 +4189,18 @@ namespace XmlTester
             {
                 schemaSetParseErrIn = xpe;
                 schemaSetCompileErrorIn = msg;
+            }
+        }
+
+        private void SetXPathLocationText(string text)
+        {
+            if (xmlEditor1.xForm.InvokeRequired)
+            {
+                xmlEditor1.xForm.BeginInvoke(new MethodInvoker(delegate { xmlEditor1.xForm.XPathLocationBox.Text = text; }), new object[0]);
+            }
+            else
+            {
+                xmlEditor1.xForm.XPathLocationBox.Text = text;
             }
         }
 
