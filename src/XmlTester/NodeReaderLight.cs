@@ -55,6 +55,7 @@ namespace XmlTester
 								
 								if (xReader.MoveToAttribute("targetNamespace")) {
 									URI = xReader.Value;
+									xReader.MoveToElement();
 								}
 								AddToSchemaDataTable("schema:self", URI);
 							}
