@@ -760,12 +760,11 @@ namespace FlexPath
         }
 
         /// <summary>
-        /// Unlike ExpressionTable there is no null check here, so SetupVariablesDataSet must have
-        /// run first.
+        /// Null until SetupVariablesDataSet has run.
         /// </summary>
         public static DataTable StaticExpressionTable
         {
-            get { return dsExpression.Tables[0]; }
+            get { return dsExpression == null ? null : dsExpression.Tables[0]; }
         }
 
         public DataTable ResultTable

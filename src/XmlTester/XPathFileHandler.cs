@@ -189,11 +189,12 @@ namespace XmlTester
         }
         /// <summary>
         /// With no current library, the default path is used, and its folder is created if needed.
-        /// Errors are discarded.
+        /// Errors are reported to the user, and the current path is restored.
         /// </summary>
         public static void SaveCurrentLibrary(string fileConverter)
         {
             XmlSerializer dataTableSerializer = new XmlSerializer(typeof(DataTable));
+            string previousLibraryPath = currentXPathLibraryPath;
 
             try
             {
@@ -251,12 +252,13 @@ namespace XmlTester
             }
             catch (Exception ex)
             {
-                string xx = ex.Message;
+                currentXPathLibraryPath = previousLibraryPath;
+                MessageBox.Show("Unable to save XPath library.\r\n\r\n" + ex.Message, "Save XPath Library", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         /// <summary>
         /// A null expression table writes nothing and creates no file. The file is created before
-        /// the transform runs; a transform error is discarded, and the file keeps whatever was
+        /// the transform runs; a transform error is passed to the caller, and the file keeps whatever was
         /// written.
         /// </summary>
         private static void SaveXPathLibrary(XmlSerializer dataTableSerializer, string fileName, string fileConverter)
@@ -317,6 +319,7 @@ namespace XmlTester
                 catch (Exception ex)
                 {
                     string alertMgs = ex.Message;
+                    throw;
                 }
             }
         }
