@@ -115,7 +115,7 @@ namespace XmlTester
             {
                 testCount = selPos - 1;
             }
-            int prevNline = richTextBox1.Text.LastIndexOf('\n', selPos - 1, testCount);
+            int prevNline = selPos > 0 ? richTextBox1.Text.LastIndexOf('\n', selPos - 1, testCount) : -1;
             if (prevNline > -1)
             {
                 prevNline++; // step past the (\n)
@@ -580,13 +580,13 @@ namespace XmlTester
                 }
                 if (richTextBox1.Text[selStartCached] != '\n')
                 {
-                    if (passedData[passedData.Length - 1] != '\n' && richTextBox1.Text[dragEnd] == '\n')
+                    if (passedData[passedData.Length - 1] != '\n' && dragEnd < richTextBox1.TextLength && richTextBox1.Text[dragEnd] == '\n')
                     {
                         newTWS = newTWS + "\n";
                     }
                 }
                 if (richTextBox1.Text[dragStart - 1] == '\n' && 
-                    richTextBox1.Text[dragEnd]       == '\n' &&
+                    dragEnd < richTextBox1.TextLength && richTextBox1.Text[dragEnd] == '\n' &&
                     passedData[passedData.Length - 1] != '\n')
                 {
                     localLWSChangeSize = 1;
@@ -819,7 +819,7 @@ namespace XmlTester
                 // Delete keeps the caret in place, Backspace moves it left by one and typing moves
                 // it right by one; for example typing at 10 and then at 11 counts as continuous.
                 incremental  = (cachedLastKeydownSelection == LastKeydownSelection);
-                xChar = richTextBox1.Text[richTextBox1.SelectionStart];
+                xChar = richTextBox1.SelectionStart < richTextBox1.TextLength ? richTextBox1.Text[richTextBox1.SelectionStart] : '\0';
                 action = ChangedText.Action.delete;
                 switch (xChar)
                 { 
@@ -837,7 +837,7 @@ namespace XmlTester
             else if (e.KeyCode == Keys.Back)
             {
                 incremental = ((cachedLastKeydownSelection - LastKeydownSelection) == 1);
-                xChar = richTextBox1.Text[richTextBox1.SelectionStart-1];
+                xChar = richTextBox1.SelectionStart > 0 ? richTextBox1.Text[richTextBox1.SelectionStart-1] : '\0';
                 action = ChangedText.Action.back;
                 switch (xChar)
                 {
@@ -971,10 +971,11 @@ namespace XmlTester
                 // selectionColor is messed up on backspace because it gets the color from the
                 // charachter to the left of the selection
                 int selLen = richTextBox1.SelectionLength ;
+                int selStart = richTextBox1.SelectionStart;
                 // Reads the color one character to the right, then restores the selection.
                 richTextBox1.SelectionStart = richTextBox1.SelectionStart + 1;
                 clr = richTextBox1.SelectionColor;
-                richTextBox1.Select(richTextBox1.SelectionStart - 1, selLen);
+                richTextBox1.Select(selStart, selLen);
             }
             // Color.Name is the known name for named colors and a hex ARGB string for others, so
             // each match depends on how the color was created. Unmatched colors give other.
@@ -1095,6 +1096,7 @@ namespace XmlTester
                             GetDetails(row, out start, out length, out revText);
                             subStr.Append(origStr.Substring(pos, start - pos));
                             pos = start + length;
+                            repStr = replaceText;
                             if (revText != String.Empty)
                             {
                                 repStr = revText;
@@ -1145,7 +1147,6 @@ namespace XmlTester
                     int strIncr = repStr.Length - length;
                     int saveRow = xForm.GridRegexResults.FirstDisplayedScrollingRowIndex;
                     findAndReplaceIsUpdating = true;
-                    findAndReplaceIsUpdating = false;
                     // Changing values fires the grid's change event, which jumps to the
                     // first item, so we manage the scroll ourselves
                     {
