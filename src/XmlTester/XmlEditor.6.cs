@@ -297,7 +297,7 @@ namespace XmlTester
                         }//end of if (xsContent is XmlSchemaSimpleContentRestriction)
                     }//if (xsContent != null)
                 }
-                else
+                else if (scModel is XmlSchemaComplexContent)
                 {
                     XmlSchemaComplexContent xccModel = (XmlSchemaComplexContent)scModel;
                     // choose either restriction or extension
