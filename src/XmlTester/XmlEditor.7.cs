@@ -223,6 +223,7 @@ namespace XmlTester
                         // newline. pos2 is taken one more tag back so the newline count covers
                         // both nodes.
                         int pos2 = richTextBox1.Text.LastIndexOf('<', pos);
+                        if (pos2 < 0) pos2 = pos;
                         if (pos2 > 0)
                         {
                             pos = pos2;
