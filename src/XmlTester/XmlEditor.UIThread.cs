@@ -796,7 +796,7 @@ namespace XmlTester
         {
             XmlReader xr;
             string errors = "";
-            int retryCount = -1;
+            int retryCount = 0;
 
             xh.EnableChecker = true;
             XmlParseError xpe = null;
@@ -872,6 +872,10 @@ namespace XmlTester
 
                         sb.Append(xh.AppendedDtdLine());
                         frmMainLocal.UpdateReferenceList(sb.ToString());
+                    }
+                    else
+                    {
+                        retryCount = 0;
                     }
 
                     // The loop runs again only through this continue; every other path reaches the
