@@ -552,7 +552,13 @@ namespace XmlTester
             {
                 if (!splitContainer11.Panel1Collapsed)
                 {
-                    splitContainer11.SplitterDistance = 208;
+                    try
+                    {
+                        splitContainer11.SplitterDistance = 208;
+                    }
+                    catch
+                    {
+                    }
                 }
             }
             if (doFreeze)
@@ -707,6 +713,8 @@ namespace XmlTester
                         // the XPath editor's SelectionChanged handler checks.
                         xmlEditor.RichXmlBox.Tag = "x";
                         int sp = 0; int ep = 0;
+                        try
+                        {
                         xmlEditor.SFlex.UnhighlightAttribute();
                         // Column 6 holds the row's XmlAttItem.
                         xmlEditor.SFlex.TreeInstance.SelectedAttributeProperties = (FlexPath.AttributeProperties.XmlAttItem)dataGridView4.Rows[GetSelectedAttributeRowIndex()].Cells[6].Value;
@@ -723,10 +731,14 @@ namespace XmlTester
                         XPathLocationBox.Text = xmlEditor.CurrentXPathLocation + predicateText;
                         xmlEditor.SFlex.ColorXPathLocationBox();
                         flexController.HighlightWithYellow();
+                        }
+                        finally
+                        {
                         FlexPath.SlimFlex.unFreezeControl(xmlEditor.RichXmlBox);
                         mie.InhibitPaint = false;
                         xmlEditor.RichXmlBox.Refresh();
                         xmlEditor.RichXmlBox.Tag = "";
+                        }
                     }
                     else
                     {
