@@ -1832,16 +1832,16 @@ namespace XmlTester
                 encString = "error";
                 return encString;
             }
-            char[] delims = new char[] { '"' };
-            string[] workingArray = strLine.Split(delims);
-            if (workingArray.Length == 5)
+            char[] delims = new char[] { '"', '\'' };
+            string[] workingArray = strLine.Split(new string[] { "?>" }, StringSplitOptions.None)[0].Split(delims);
+            for (int i = 2; i + 1 < workingArray.Length; i += 2)
             {
 
                 try 
                 {
-                    if (workingArray[2].ToLower().EndsWith(" encoding="))
+                    if (workingArray[i].ToLower().EndsWith(" encoding="))
                     {
-                        encString = workingArray[3].ToString(); ;
+                        encString = workingArray[i + 1].ToString(); ;
                     }
                 }
                 catch { }
