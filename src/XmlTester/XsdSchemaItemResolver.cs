@@ -484,7 +484,7 @@ namespace XmlTester
                 }
             }
             if (schemaNeed != XmlEditor.ContainedSchemaNeed.childElementsAndAttributes
-                && schemaNeed != XmlEditor.ContainedSchemaNeed.childElementsAndAttributes
+                && schemaNeed != XmlEditor.ContainedSchemaNeed.childAttributes
                 && (xsc == XmlSchemaContentType.Empty
                 || xsc == XmlSchemaContentType.TextOnly))
                 return;
@@ -545,6 +545,15 @@ namespace XmlTester
                         }
                     }
                 }
+            }
+            else if (cm is XmlSchemaSimpleContent && cm.Content is XmlSchemaSimpleContentExtension
+                && (schemaNeed == XmlEditor.ContainedSchemaNeed.childAttributes
+                || schemaNeed == XmlEditor.ContainedSchemaNeed.childElementsAndAttributes))
+            {
+                if (xsCt.BaseXmlSchemaType is XmlSchemaComplexType)
+                    GetContainedElementsFromType((XmlSchemaComplexType)xsCt.BaseXmlSchemaType, xseList, schemaNeed);
+                foreach (XmlSchemaObject atObject in ((XmlSchemaSimpleContentExtension)cm.Content).Attributes)
+                    processSchemaObject(atObject, xseList, schemaNeed);
             }
         }
 
