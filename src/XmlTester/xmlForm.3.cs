@@ -123,10 +123,13 @@ namespace XmlTester
                         cell.Style.SelectionBackColor = Color.FromArgb(225, 200, 200);
                     }
                 }
+            }
+            catch { }
+            finally
+            {
                 FlexPath.SlimFlex.unFreezeControl(dataGridView2);
                 dataGridView2.Refresh();
             }
-            catch { }
         }
 
         private void checkBox1_Click(object sender, EventArgs e)
