@@ -475,7 +475,7 @@ namespace XmlTester
                                 // A count of 1 is the first press; values above 1 mean
                                 // auto-repeat.
                                 this.repeatBackKey++;
-                                if (this.repeatBackKey == 1)
+                                if (this.repeatBackKey == 1 && richTextBox1.SelectionStart > 0)
                                 {
                                     char w = richTextBox1.Text[richTextBox1.SelectionStart - 1];
                                     if (w == '\n')
@@ -895,7 +895,7 @@ namespace XmlTester
                                 }
                                 return;
                             }
-                            else if (this.repeatBackKey > 1)
+                            else if (this.repeatBackKey > 1 && richTextBox1.SelectionStart > 0)
                             {
                                 if (richTextBox1.SelectionStart == this.selectedNode.StartTagEnd)
                                 {
