@@ -204,6 +204,11 @@ namespace OnlyXml.Tests
 				CaretAfter(app, "<author>");
 				Key(app, Keys.Delete | Keys.Control);
 				Assert.Equal("        <author></author>", Line(app, 4));
+
+				// Backspace at the very end leaves the caret there, so the box takes the last newline
+				Select(app, app.Box.TextLength, 0);
+				Assert.True(Key(app, Keys.Back));
+				Assert.Equal(app.Box.TextLength, app.Box.SelectionStart);
 			}
 		}
 
@@ -288,6 +293,13 @@ namespace OnlyXml.Tests
 				Assert.Equal("        <title>Beta</title>", Line(app, 7));
 				Click(app.Window.button12);
 				Assert.Equal("        <title>BetaGamma</title>", Line(app, 7));
+
+				// Delete at the very end leaves the undo of the edit before it whole
+				Select(app, app.Box.TextLength, 0);
+				Type(app, "\x7f");
+				Key(app, Keys.Z | Keys.Control);
+				Key(app, Keys.Z | Keys.Control);
+				Assert.Equal(Library, app.Box.Text);
 			}
 		}
 

@@ -125,6 +125,14 @@ namespace OnlyXml.Tests
 				byte[] bytes = File.ReadAllBytes(u);
 				Assert.Equal(new byte[] { 0xFF, 0xFE }, bytes.Take(2).ToArray());
 				Assert.Equal(app.Box.Text, Encoding.Unicode.GetString(bytes, 2, bytes.Length - 2));
+
+				// single quotes and a standalone attribute: still the declared encoding
+				File.WriteAllText(u, "<?xml version='1.0' encoding='ISO-8859-1' standalone='yes'?>\n<w>\u00e9</w>", Encoding.GetEncoding("ISO-8859-1"));
+				app.Main.OpenNewXmlFile(u);
+				CommentLine(app, "<w>");
+				Key(app, Keys.Control | Keys.S);
+				ProgramChain.Pump(400);
+				Assert.Equal(app.Box.Text, File.ReadAllText(u, Encoding.GetEncoding("ISO-8859-1")));
 			}
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using XmlTester;
 using Xunit;
@@ -242,6 +243,17 @@ namespace OnlyXml.Tests
 				On(w, "button13_Click", w.button13, EventArgs.Empty);
 				ProgramChain.Pump(200);
 				SameText(once, app.Box.Text);
+
+				// a value edited in one row is that row's alone; an emptied row takes the replace text
+				w.textBox3.Text = "bZ";
+				Key(w, "toolStripTextBox1_KeyDown", w.textBox3, Keys.Enter);
+				t = Matches(w);
+				t.Rows[0][4] = "bY";
+				t.Rows[1][4] = "";
+				On(w, "toolStripLabel13_Click_1", w.toolStripLabel13, EventArgs.Empty);
+				ProgramChain.Pump(200);
+				int n = 0;
+				SameText(Regex.Replace(once, "book", m => n++ == 0 ? "bY" : "bZ", RegexOptions.IgnoreCase), app.Box.Text);
 			});
 		}
 

@@ -124,6 +124,11 @@ namespace OnlyXml.Tests
 				Assert.Equal("/dft:library/dft:book/@lang", w.XPathEditorBox.Text);
 				Assert.Equal("en", w.GridResults.Rows[0].Cells[1].Value);
 				Assert.NotEmpty(w.flexController.ExprHandler.ExpressionTable.Select("fullexpression = '/dft:library/dft:book/@lang'"));
+
+				// a CDATA section right before the end tag is the element's text
+				app.Open(ProgramChain.WriteFile("cdata.xml", "<r>\n  <a><![CDATA[x < y]]></a>\n</r>"));
+				Click(app, app.Box.Text.IndexOf("<a") + 1);
+				Assert.Equal(new[] { "text()", "x < y" }, new[] { grid.Rows[0].Cells[2].Value, grid.Rows[0].Cells[3].Value });
 			}
 		}
 
