@@ -106,6 +106,12 @@ namespace OnlyXml.Tests
 				Assert.StartsWith("<book id=\"3\"", app.Box.Text.Substring(app.Box.SelectionStart));
 				Assert.Equal("3", Attribute(w, "@id"));
 				Assert.Contains("book[3]", w.XPathLocationBox.Text);
+
+				// a text node near the end of a short document is itself the highlight
+				app.Open(ProgramChain.WriteFile("xpath-short.xml", "<a>hi</a>"));
+				SetExpression(w, "/a/text()");
+				int start = w.flexController.HighlightCacheStart;
+				Assert.Equal("hi", app.Box.Text.Substring(start, w.flexController.HighlightCacheEnd - start));
 			}
 		}
 
