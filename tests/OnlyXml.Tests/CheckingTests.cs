@@ -48,16 +48,16 @@ namespace OnlyXml.Tests
 			return res;
 		}
 
-		// Runs body with xsd-loader.txt listing the orders schema by its full path, then puts the
-		// list and the XAML switch back as they were.
-		static void WithSchemas(Action<ProgramChain> body)
+		// Runs body with xsd-loader.txt listing the orders schema by its full path, and any more
+		// lines, then puts the list and the XAML switch back as they were.
+		static void WithSchemas(Action<ProgramChain> body, string moreLoaderLines = "")
 		{
 			string loader = Resources() + "/xsds/xsd-loader.txt";
 			string kept = File.ReadAllText(loader);
 			// The program leaves its schema readers open, so an earlier window may still hold the file.
 			string xsd = Path.Combine(Path.GetTempPath(), "onlyxml-tests", "orders.xsd");
 			if (!File.Exists(xsd) || File.ReadAllText(xsd) != OrdersXsd) ProgramChain.WriteFile("orders.xsd", OrdersXsd);
-			File.WriteAllText(loader, kept.TrimEnd() + "\nurn:test:orders, " + xsd + "\n");
+			File.WriteAllText(loader, kept.TrimEnd() + "\nurn:test:orders, " + xsd + "\n" + moreLoaderLines);
 			try
 			{
 				using (ProgramChain app = new ProgramChain()) { body(app); }
@@ -226,6 +226,8 @@ namespace OnlyXml.Tests
 		public void XsdValidation_LoaderSchema_ErrorsListed_OptionOffClearsThem()
 		{
 			string path = ProgramChain.WriteFile("orders.xml", "<?xml version=\"1.0\"?>\n<orders xmlns=\"urn:test:orders\">\n  <order id=\"o1\" status=\"lost\"><item>pen</item><qty>0</qty></order>\n</orders>\n");
+			string plain = ProgramChain.WriteFile("plain.xsd", "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"plain\"/></xs:schema>");
+			// a schema with no target namespace listed beside it is no hindrance
 			WithSchemas(app =>
 			{
 				app.Open(path);
@@ -236,7 +238,7 @@ namespace OnlyXml.Tests
 				SetOption(app, XmlForm.ListOptionItems.XsdValidationOn, false);
 				Assert.False(ErrorShown(app));
 				Assert.Equal(0, ErrorGrid(app).Rows.Count);
-			});
+			}, ", " + plain + "\n");
 		}
 
 		// xsd-loader.txt: a bare name is in the xsds folder; a UNC path, a path with ':' and, where
