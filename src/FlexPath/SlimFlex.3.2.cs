@@ -1,8 +1,0 @@
-using System.Windows.Forms;
-
-namespace FlexPath
-{
-    public partial class SlimFlex
-    {
-    }
-}
