@@ -16,7 +16,7 @@ namespace OnlyXml
 		private enum ResourceExtractType{None=0,All=1,HelpOnly=2}
 		private Panel panel1;
 		private Label label1;
-		private XmlTester.Form1 prevForm;
+		private XmlTester.Form1 mainForm;
 		private ResourceExtractType typeOfZipExtract;
 		private System.Windows.Forms.Timer resourceTimer;
 		private System.ComponentModel.IContainer components = null;
@@ -91,25 +91,25 @@ namespace OnlyXml
 		{
 			InitializeComponent ();
 
-			bool testSuccess;
+			bool inkError;
 			string errMessage, stackMessage;
-			XmlTester.Form1.TestInkEdit(out testSuccess, out stackMessage, out errMessage);
+			XmlTester.Form1.TestInkEdit(out inkError, out stackMessage, out errMessage);
 
 			// The editor is built only when the check's out flag is false; otherwise the form
-			// stays in error-display mode and prevForm stays null.
-			if (testSuccess) ShowErrorFormMode(errMessage, stackMessage);
+			// stays in error-display mode and mainForm stays null.
+			if (inkError) ShowErrorFormMode(errMessage, stackMessage);
 			else
 			{
 				panel1.Controls.Remove(label1);
-				prevForm = new XmlTester.Form1(null);
+				mainForm = new XmlTester.Form1(null);
 				string inXmlFile = GetAnyPathArgument();
-				prevForm.NewXmlEditor(this, panel1, inXmlFile);
-				prevForm.TopLevelForm = this;
-				prevForm.LoadList();
+				mainForm.NewXmlEditor(this, panel1, inXmlFile);
+				mainForm.TopLevelForm = this;
+				mainForm.LoadList();
 				// This only schedules extraction, so InitFileWatcher is already running by the
 				// time files are unpacked on the timer tick.
 				CreateResourceCopies();
-				prevForm.InitFileWatcher();
+				mainForm.InitFileWatcher();
 			}
 		}
 
@@ -177,19 +177,18 @@ namespace OnlyXml
 		static string GetAnyPathArgument()
 		{
 			string retval = "";
-			int x = 0;
+			int argIndex = 0;
 			foreach(string str in Environment.GetCommandLineArgs())
 			{
-				string arg = str;
-				if (x == 1)
+				if (argIndex == 1)
 				{
-					retval = arg;
+					retval = str;
 					bool containsPath = (retval.Trim().StartsWith(@"\\") || retval.IndexOf(':') > -1);
 					if (!containsPath) retval = Path.Combine(Environment.CurrentDirectory, retval);
 				}
 
-				++x;
-				if (x > 1) break;
+				++argIndex;
+				if (argIndex > 1) break;
 			}
 			return retval;
 		}
@@ -236,7 +235,7 @@ namespace OnlyXml
 			{
 				InvokeExtractor();
 				//Trigger a refresh of XmlSchemaSet (forced: a load before the unpack left an error)
-				prevForm.XmlEditorForm.XmlEditorClass.GetXmlSchemaSetFromMainForm(true);  
+				mainForm.XmlEditorForm.XmlEditorClass.GetXmlSchemaSetFromMainForm(true);  
 
 			}
 			else
@@ -271,7 +270,7 @@ namespace OnlyXml
 			{
 				byte[] bytes = OnlyXml.Properties.Resources.resources;
 				string tempFile = @"\ox-resources.zip";
-				tempFile = prevForm.ExportToZip(bytes, tempFile);
+				tempFile = mainForm.ExportToZip(bytes, tempFile);
 			}
 			catch(Exception ex)
 			{
@@ -285,11 +284,11 @@ namespace OnlyXml
 		private void FrmOnlyXml_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			// In error mode there is no editor, so closing saves nothing.
-			if (prevForm != null)
+			if (mainForm != null)
 			{
-				if (! prevForm.IsXmlEditorSaved)
+				if (! mainForm.IsXmlEditorSaved)
 				{
-					DialogResult res = prevForm.CheckFileSaving();
+					DialogResult res = mainForm.CheckFileSaving();
 					if (res == DialogResult.Cancel)
 					{
 						// Cancelling returns before settings are saved, so they are only stored on
@@ -300,14 +299,14 @@ namespace OnlyXml
 				}
 				this.Visible = false;
 				XmlTester.XPathFileHandler.SaveCurrentLibrary("Standard");
-                prevForm.XmlEditorForm.editorOptions.Save();
+                mainForm.XmlEditorForm.editorOptions.Save();
             }
 		}
 
 		private void FrmOnlyXml_KeyDown(object sender, KeyEventArgs e)
 		{
 			Debug.Print("keycode " + e.KeyCode + "isControl " + e.Control);
-			if (prevForm == null) return;
+			if (mainForm == null) return;
 
 			// Ctrl+P is not marked handled, so the focused control still receives it.
 			if (e.Control)
@@ -315,7 +314,7 @@ namespace OnlyXml
 				switch (e.KeyCode)
 				{
 					case Keys.P:
-						prevForm.ShowPrintPreview();
+						mainForm.ShowPrintPreview();
 						break;
 				}
 			}
@@ -330,10 +329,10 @@ namespace OnlyXml
 					case Keys.F1:
 						// Suppressing stops the focused control from also acting on F1 and F2.
 						e.Handled = true; e.SuppressKeyPress = true;
-						prevForm.ShowHelpDocs();
+						mainForm.ShowHelpDocs();
 						break;
 					case Keys.F2:
-						prevForm.XmlEditorForm.SwitchRecentFilesList();
+						mainForm.XmlEditorForm.SwitchRecentFilesList();
 						e.Handled = true; e.SuppressKeyPress = true;
 						break;
 					}
