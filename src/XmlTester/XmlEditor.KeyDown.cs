@@ -675,9 +675,9 @@ namespace XmlTester
                             int start = richTextBox1.SelectionStart;
                             int end = start + richTextBox1.SelectionLength;
                             int i;
-                            bool found;
-                            xmlColorer.GetIndexFromCharPosition(end - 1, out i, out found);
-                            if (!found)
+                            bool cancelled;
+                            xmlColorer.GetIndexFromCharPosition(end - 1, out i, out cancelled);
+                            if (!cancelled)
                             {
                                 if (end + 1 < richTextBox1.TextLength && start > 0 && i > -1)
                                 {

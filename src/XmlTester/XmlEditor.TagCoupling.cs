@@ -271,22 +271,21 @@ namespace XmlTester
                 updateLineCount = -1;
             }
 
-            bool isRefreshed;
-            retVal = xmlColorer2.UpdateRichTextBox(doUpdate, doTree, selectionOffset, updateLineCount, -1, textOffset, out isRefreshed);
-            if (!isRefreshed)
+            bool wasCancelled;
+            retVal = xmlColorer2.UpdateRichTextBox(doUpdate, doTree, selectionOffset, updateLineCount, -1, textOffset, out wasCancelled);
+            if (!wasCancelled)
             {
-                // The new colorer replaces the current one only when the update did not end in a
-                // full refresh.
+                // The new colorer replaces the current one only when the update was not cancelled.
                 xmlColorer = xmlColorer2;
                 if (!doTree)
                 {
                     xmlColorer.ListNodeState = pvNodeStates;
                 }
             }
-            readyForNextKeydown(isRefreshed, textOffset);
+            readyForNextKeydown(wasCancelled, textOffset);
 
             bool doAutomaticUpdate = false;
-            if (isRefreshed == false)
+            if (wasCancelled == false)
             {
                 XmlParseError xpe = CheckEditedXml();
                 if (xh.EnableChecker)

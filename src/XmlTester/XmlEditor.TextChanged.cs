@@ -626,7 +626,7 @@ namespace XmlTester
                 {
                     xmlColorer.refreshLocalTextCopy();
                 }
-                bool stayInMinorTree = false;
+                bool doTree = false;
                 bool tagJustCoupled=false;
 
                 // UpdateWasDisabled forces a render even when the reason is none. The flag is
@@ -634,7 +634,7 @@ namespace XmlTester
                 if (doUpdate || xmlColorer.UpdateWasDisabled)
                 {
                     #region get line count before empty tag update
-                    tbLinesBeforeEmptyElementChange = GetLineCountFromReason(reason, out stayInMinorTree);
+                    tbLinesBeforeEmptyElementChange = GetLineCountFromReason(reason, out doTree);
                     #endregion
 
                     int adjustingSelectionStart = currentSelectionStart;
@@ -788,7 +788,7 @@ namespace XmlTester
                     }
 
                     debugBuilderAppendLine("Before InitRtfUpdate: " + tcSw.ElapsedMilliseconds);
-                    int tempVal= InitiateRtfUpdate(doUpdate, stayInMinorTree, tbLinesBeforeEmptyElementChange, adjusterOffset,
+                    int tempVal= InitiateRtfUpdate(doUpdate, doTree, tbLinesBeforeEmptyElementChange, adjusterOffset,
                             cancelString, adjustingSelectionStart);
 
                     debugBuilderAppendLine("After InitRtfUpdate: " + tcSw.ElapsedMilliseconds);
@@ -902,8 +902,8 @@ namespace XmlTester
                                 }
                                 if (!cancelUpdate)
                                 {
-                                    bool success;
-                                    xmlColorer.UpdateRichTextBox(false, false, 0, -1, -1, -1,  out success);
+                                    bool wasCancelled;
+                                    xmlColorer.UpdateRichTextBox(false, false, 0, -1, -1, -1,  out wasCancelled);
                                 }
                                 #endregion
                         }
@@ -950,13 +950,13 @@ namespace XmlTester
                 {
                     // The minor tree update runs only when all of these hold: the node is a tag or
                     // empty element outside a comment; it has no error, or only an open start tag;
-                    // a tag was just coupled; and stayInMinorTree is false. tn and selNode hold
+                    // a tag was just coupled; and doTree is false. tn and selNode hold
                     // the node captured before this change.
                     if (!selectedNode.InsideComment && (selectedNode.Type == AllNodes.NodeType.Tag || selectedNode.Type == AllNodes.NodeType.EmptyElement))
                     {
-                        if((!selectedNode.Error || selectedNode.ErrorType == AllNodes.NodeErrorType.StartTagOpen || selectedNode.InsideComment) && !stayInMinorTree)
+                        if((!selectedNode.Error || selectedNode.ErrorType == AllNodes.NodeErrorType.StartTagOpen || selectedNode.InsideComment) && !doTree)
                         {
-                            if (tagJustCoupled && !stayInMinorTree && tn != null)
+                            if (tagJustCoupled && !doTree && tn != null)
                             {
                                 MinorTreeUpdates(tn, selNode);
                             }
@@ -1187,7 +1187,7 @@ namespace XmlTester
         /// <summary>
         /// Returns -1 (no preset) unless the reason sets 2, or 1 for startElementTag. The out flag
         /// defaults to true and is cleared for indent, attribute, PI, entity, invalid-name and
-        /// follows-close-tag reasons; the caller stores it as stayInMinorTree.
+        /// follows-close-tag reasons; the caller stores it as doTree.
         /// </summary>
         private int GetLineCountFromReason(AllNodes.UpdateReason inReason, out bool doTree)
         {

@@ -807,8 +807,8 @@ namespace XmlTester
                 // and null is returned.
                 UpNodePointerList(ref selectedNodePointers, al);
                 selectedNodePointers.Reverse();
-                bool toEnd;
-                resultTreeNode = GetEditTreeNode(selectedNodePointers, xForm.ElementTree.Nodes[0], out toEnd);
+                bool addedNodes;
+                resultTreeNode = GetEditTreeNode(selectedNodePointers, xForm.ElementTree.Nodes[0], out addedNodes);
                 if (resultTreeNode.IsVisible == false)
                     resultTreeNode.EnsureVisible();
 
@@ -934,14 +934,14 @@ namespace XmlTester
                 Form1.CurrentXmlEditor = this.xForm; // needs to change
                 xForm.EnableCutButton(richTextBox1.SelectionLength != 0);
 
-                bool toEnd;
+                bool cancelled;
                 int indexOfMain = 0;
                 int indexOfSelectedNode;
                 if (inNodeIndex < 0)
                 {
-                    indexOfMain = xmlColorer.GetIndexFromCharPosition(thisSelectionStart, out indexOfSelectedNode, out toEnd);
-                    // A position flagged as past the end leaves all selection state as it was.
-                    if (toEnd)
+                    indexOfMain = xmlColorer.GetIndexFromCharPosition(thisSelectionStart, out indexOfSelectedNode, out cancelled);
+                    // A cancelled search leaves all selection state as it was.
+                    if (cancelled)
                         return;
                 }
                 else
@@ -1043,9 +1043,9 @@ namespace XmlTester
             selectedNodes.Reverse();
             selectedNodePointers = selectedNodes;
 
-            bool toEnd;
+            bool addedNodes;
             TreeNode resultantNode
-                = GetEditTreeNode(selectedNodes, xForm.ElementTree.Nodes[0], out toEnd);
+                = GetEditTreeNode(selectedNodes, xForm.ElementTree.Nodes[0], out addedNodes);
 
             return resultantNode;
         }
