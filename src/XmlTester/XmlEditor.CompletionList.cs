@@ -78,13 +78,13 @@ namespace XmlTester {
 
 					xForm.IgnoreAttributeGridSelChange = true;
 
-					bool deleteInvoked = false;
+					bool cancelled = false;
 					// Offset of the caret within the holding element.
-					selectedAttribute = sFlex.PopulateColorAttrGrid(currentSelectionStart - selectedHoldingElement.Start, selectedHoldingElement, xmlColorer.ListAllNodes, out deleteInvoked);
+					selectedAttribute = sFlex.PopulateColorAttrGrid(currentSelectionStart - selectedHoldingElement.Start, selectedHoldingElement, xmlColorer.ListAllNodes, out cancelled);
 
 					//	If unclosed quotes stopped populateAttributes scan, errors are invoked,
 					//	and further intellisense calculations should cease:
-					if (deleteInvoked) {
+					if (cancelled) {
 						return;
 					}
 
@@ -351,10 +351,10 @@ namespace XmlTester {
 
 			debugBuilderAppendLine("B4 GetAbsLineNumber: " + tcSw.ElapsedMilliseconds);
 
-			int lineCount;
-			int lineNumber = GetAbsLineNumber(currentSelectionStart, richTextBox1.Text, out lineCount);
+			int colPos;
+			int lineNumber = GetAbsLineNumber(currentSelectionStart, richTextBox1.Text, out colPos);
 
-			statusBox.Text = String.Format("Ln {0} Col {1}", lineNumber, lineCount);
+			statusBox.Text = String.Format("Ln {0} Col {1}", lineNumber, colPos);
 
 			debugBuilderAppendLine("Before Show Error Message: " + tcSw.ElapsedMilliseconds);
 

@@ -935,9 +935,9 @@ namespace XmlTester
             {
                 EnsureXPathResultsShown();
             }
-            bool textWasEdited;
-            flexController.XpathEditor_TextChanged(out textWasEdited);
-            HighlightXPathRefreshButton(textWasEdited);
+            bool isWithinQuotes;
+            flexController.XpathEditor_TextChanged(out isWithinQuotes);
+            HighlightXPathRefreshButton(isWithinQuotes);
         }
 
         private void richTextBox3_SelectionChanged(object sender, EventArgs e)
