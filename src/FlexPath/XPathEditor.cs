@@ -1391,7 +1391,7 @@ namespace FlexPath
             {
                 XPathExpression myExpression;
                 XPathNodeIterator myIterator;
-                string nameStr;
+                string typeName;
                 bool updateStarted = false;
 
                 try
@@ -1434,7 +1434,7 @@ namespace FlexPath
                                     {
                                         treeController.ResetNodeColours(xmlTreeView.Nodes[0]);
                                     }
-                                    string valuez = "";
+                                    string nodeName = "";
                                     int count = 0;
                                     int nodeIndex;
 
@@ -1447,8 +1447,8 @@ namespace FlexPath
                                         // above it, plus the comments and processing instructions
                                         // before it. Example: in <a><!--c--><b/></a>, b gets 0 + 1
                                         // + 1 = 2.
-                                        double xx = (double)tempNav1.Evaluate("count(./preceding::comment()) + count(./preceding::processing-instruction())");
-                                        double dd = (double)tempNav1.Evaluate("count(./preceding::*) + count(./ancestor::*)");
+                                        double nonElements = (double)tempNav1.Evaluate("count(./preceding::comment()) + count(./preceding::processing-instruction())");
+                                        double precedingElements = (double)tempNav1.Evaluate("count(./preceding::*) + count(./ancestor::*)");
 
                                         // An attribute's ancestors include its owner element, so
                                         // one is taken off and the attribute maps to the owner's
@@ -1456,20 +1456,20 @@ namespace FlexPath
                                         // index of a.
                                         if (tempNav1.NodeType == XPathNodeType.Attribute)
                                         {
-                                            dd--;
+                                            precedingElements--;
                                         }
 
-                                        int elementCount = (int)dd + (int)xx;
+                                        int elementCount = (int)precedingElements + (int)nonElements;
 
                                         if (count == 0) elementIndex = elementCount;
 
                                         if (tempNav1.Name == string.Empty)
                                         {
-                                            valuez = "{node}";
+                                            nodeName = "{node}";
                                         }
                                         else
                                         {
-                                            valuez = tempNav1.Name;
+                                            nodeName = tempNav1.Name;
                                         }
 
                                         nodeIndex = elementCount;
@@ -1480,19 +1480,19 @@ namespace FlexPath
                                             {
                                                 // For <a>t</a> the text node gives 1 - 1 + 0 = 0,
                                                 // the index of a.
-                                                Bookmark(xmlTreeView, dd - 1 + xx);
+                                                Bookmark(xmlTreeView, precedingElements - 1 + nonElements);
                                             }
                                             else if (tempNav1.NodeType == XPathNodeType.ProcessingInstruction | tempNav1.NodeType == XPathNodeType.Comment)
                                             {
                                                 // Comments and processing instructions are placed
                                                 // from their parent element's index plus the
                                                 // comments and PIs before them.
-                                                dd = (double)tempNav1.Evaluate("count(parent::*/preceding::*) + count(parent::*/ancestor::*)");
-                                                Bookmark(xmlTreeView, dd + xx);
+                                                precedingElements = (double)tempNav1.Evaluate("count(parent::*/preceding::*) + count(parent::*/ancestor::*)");
+                                                Bookmark(xmlTreeView, precedingElements + nonElements);
                                             }
                                             else
                                             {
-                                                Bookmark(xmlTreeView, dd + xx);
+                                                Bookmark(xmlTreeView, precedingElements + nonElements);
                                             }
                                         }
 
@@ -1500,7 +1500,7 @@ namespace FlexPath
                                         // it updates the variable row instead of the table.
                                         if (addToList || count <= 0)
                                         {
-                                            nameStr = "";
+                                            typeName = "";
 
                                             if (tempNav1.NodeType == XPathNodeType.Text)
                                             {
@@ -1514,16 +1514,16 @@ namespace FlexPath
                                                         int precSiblingsCount = System.Convert.ToInt32((double)tempNav1.Evaluate("count(./preceding-sibling::comment()) + count(./preceding-sibling::processing-instruction())"));
                                                         if (precSiblingsCount > 0)
                                                         {
-                                                            nameStr = "MixedText";
+                                                            typeName = "MixedText";
                                                         }
                                                         else
                                                         {
-                                                            nameStr = tempNav1.NodeType.ToString();
+                                                            typeName = tempNav1.NodeType.ToString();
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        nameStr = "MixedText";
+                                                        typeName = "MixedText";
                                                         // Text that is the last node of the document sits
                                                         // one place after its computed index.
                                                         if ((double)tempNav1.Evaluate("count(./following::node())") == 0)
@@ -1536,10 +1536,10 @@ namespace FlexPath
                                                             // sibling. That is the elements before it, the
                                                             // elements above the text, and the comments and PIs
                                                             // before it.
-                                                            double bb = (double)tempNav1.Evaluate("count(./preceding-sibling::*[1]/preceding::*) + count(./ancestor::*)");
-                                                            double cc = (double)tempNav1.Evaluate("count(./preceding-sibling::*[1]/preceding::processing-instruction()) + count(./preceding-sibling::*[1]/preceding::comment())");
-                                                            nodeIndex = (int)bb;
-                                                            nodeIndex += (int)cc;
+                                                            double siblingPrecedingElements = (double)tempNav1.Evaluate("count(./preceding-sibling::*[1]/preceding::*) + count(./ancestor::*)");
+                                                            double siblingNonElements = (double)tempNav1.Evaluate("count(./preceding-sibling::*[1]/preceding::processing-instruction()) + count(./preceding-sibling::*[1]/preceding::comment())");
+                                                            nodeIndex = (int)siblingPrecedingElements;
+                                                            nodeIndex += (int)siblingNonElements;
 
                                                             //Find last descent sibling:
                                                             string lastNamePrec = (string)tempNav1.Evaluate("name(./preceding-sibling::node()[1])");
@@ -1578,24 +1578,24 @@ namespace FlexPath
                                                                 nodeIndex += 2;
                                                             }
 
-                                                            // Example: in <a><b/>t<c/></a>, bb = 0 + 1 and cc =
-                                                            // 0, and nothing lies between b and the text, so the
-                                                            // text gets 1 + 1 = 2.
+                                                            // Example: in <a><b/>t<c/></a>, siblingPrecedingElements = 0 + 1
+                                                            // and siblingNonElements = 0, and nothing lies between b and the
+                                                            // text, so the text gets 1 + 1 = 2.
                                                             nodeIndex += 1;
                                                         }
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    nameStr = tempNav1.NodeType.ToString();
+                                                    typeName = tempNav1.NodeType.ToString();
                                                 }
                                             }
                                             else
                                             {
-                                                nameStr = tempNav1.NodeType.ToString();
+                                                typeName = tempNav1.NodeType.ToString();
                                             }
 
-                                            UpdateResultList(valuez, tempNav1.Value, nameStr, nodeIndex, addToList, tempNav1.BaseURI);
+                                            UpdateResultList(nodeName, tempNav1.Value, typeName, nodeIndex, addToList, tempNav1.BaseURI);
                                         }
 
                                         count++;
@@ -2519,33 +2519,33 @@ namespace FlexPath
             // Column positions move with flex.InstancePosition. Example: position 1 gives columns
             // 10, 15, 16 and 26.
             int valSelect = 9;
-            int freeLines = 13;
-            int freeChars = 14;
+            int textStartIndex = 13;
+            int textLengthIndex = 14;
             int counterPosition = 25;
 
             valSelect += flex.InstancePosition;
-            freeLines += flex.InstancePosition * 2;
-            freeChars += flex.InstancePosition * 2;
+            textStartIndex += flex.InstancePosition * 2;
+            textLengthIndex += flex.InstancePosition * 2;
             counterPosition += flex.InstancePosition;
 
             itemArray[valSelect] = strValue;
-            int blankLines;
-            int elChars;
+            int textNodeStart;
+            int textNodeLength;
             SlimFlex.ResultType returnType = flex.GetResultTypeFromString(strType);
             // returnedItems is restored around GetNodeParams, so the count written comes from this
             // evaluation.
             int totalReturned = returnedItems;
             try
             {
-                flex.GetNodeParams(index, returnType, strName, out blankLines, out elChars, xmlText);
+                flex.GetNodeParams(index, returnType, strName, out textNodeStart, out textNodeLength, xmlText);
             }
             catch (Exception e)
             {
                 throw e;
             }
             returnedItems = totalReturned;
-            itemArray[freeLines] = blankLines;
-            itemArray[freeChars] = elChars;
+            itemArray[textStartIndex] = textNodeStart;
+            itemArray[textLengthIndex] = textNodeLength;
             itemArray[counterPosition] = returnedItems;
 
             variableDataRow.ItemArray = itemArray;
