@@ -1166,8 +1166,8 @@ namespace FlexPath
                     textNodeStart = n.End;
                     int j = xText.IndexOf('<', textNodeStart);
                     textNodeLength = j - textNodeStart;
-                    string xxx = xText.Substring(textNodeStart, textNodeLength);
-                    if (xxx != strValue)
+                    string nodeText = xText.Substring(textNodeStart, textNodeLength);
+                    if (nodeText != strValue)
                     {
                         AllNodes n2 = xmlEditor.ListAllNodesXmlC[n.ParentIndex];
                         if (n2.SelfIndex > 0)

@@ -876,7 +876,7 @@ namespace FlexPath
                     {
                         try
                         {
-                            string ss = (string)dgvAttributes4.Rows[rowIndex].Cells[2].Value;
+                            string relPath = (string)dgvAttributes4.Rows[rowIndex].Cells[2].Value;
                             TreeNode selectedNode;
                             if (treeInstance.CurrentExpandedNodeisDtdExternal)
                                 selectedNode = treeInstance.CurrentExpandedDtdNode;
@@ -884,7 +884,7 @@ namespace FlexPath
                                 selectedNode = treeInstance.CurrentElementNode;
                             if (selectedNode != null)
                             {
-                                TreeNode tn1 = treeInstance.GetTreeNodeFromRelPath(selectedNode, ss);
+                                TreeNode tn1 = treeInstance.GetTreeNodeFromRelPath(selectedNode, relPath);
                                 if (tn1 != null)
                                     treeView1.SelectedNode = tn1;
                             }

@@ -939,20 +939,20 @@ namespace FlexPath
 
             string gp = drv[2].ToString();
             string nm = drv[1].ToString();
-            string tt = gp + "." + nm;
+            string recycledName = gp + "." + nm;
             if (gp != "Recycle Bin")
             {
                     DataRowCollection drc = xpHandler.ExpressionTable.Rows;
                     // The lookup takes name first, then group. A row with the same recycled name
                     // already in the bin is deleted first, so the edit below cannot collide with
                     // it.
-                    DataRow row = drc.Find(new object[] { tt, "Recycle Bin" });
+                    DataRow row = drc.Find(new object[] { recycledName, "Recycle Bin" });
                     if (row != null)
                     {
                         row.Delete();
                     }
                     drv[2] = "Recycle Bin";
-                drv[1] = tt;
+                drv[1] = recycledName;
             }
             try
             {

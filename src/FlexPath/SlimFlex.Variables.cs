@@ -23,7 +23,7 @@ namespace FlexPath
         {
             string buttonText = "";
             int pos = -1;
-            int resultStartpos = -1;
+            int resultLength = -1;
             // exit for start errors
             if (richXPathEditorBox1.TextLength < 100)
             {
@@ -48,9 +48,9 @@ namespace FlexPath
                     string rowType = xpHandler.ResultTable.Rows[0].ItemArray[2].ToString();
                     ResultType resultType = GetResultTypeFromString(rowType);
                     try {
-                        // If node lookup fails, pos and resultStartpos stay at -1 and the variable
+                        // If node lookup fails, pos and resultLength stay at -1 and the variable
                         // is still saved.
-                        GetNodeParams(rowPos, resultType, rowPath, out pos, out resultStartpos, richXmlEditorBox3.Text); 
+                        GetNodeParams(rowPos, resultType, rowPath, out pos, out resultLength, richXmlEditorBox3.Text); 
                     } catch { ; }
                     string stringType = GetStringTypeFromResult(xpHandler.ResultTable.Rows[0].ItemArray[2].ToString());
                     // Only element and attribute results get a name stub; other results pass an
@@ -72,7 +72,7 @@ namespace FlexPath
                         buttonText += "-";
                     }
                 }
-                string addedName = xpHandler.Add(buttonText, richXPathEditorBox1.Text, resultText, xpEditor.XpathContext,  ActiveFileName, pos, resultStartpos, xpEditor.ResultCount );
+                string addedName = xpHandler.Add(buttonText, richXPathEditorBox1.Text, resultText, xpEditor.XpathContext,  ActiveFileName, pos, resultLength, xpEditor.ResultCount );
                 string addedGroup = xpHandler.GroupName;
                 ManageNewVariableRowStyle(addedName, addedGroup);
             }

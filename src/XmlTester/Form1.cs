@@ -1768,28 +1768,28 @@ namespace XmlTester
             for (int counter = stopPoint; counter > -1; counter--)
             {
                 int groupIndex, imageIndex;
-                string dummy = extractFieldsFromString(storedList[counter]);
-                char dummyPrefix = ' ';
-                if (dummy[0] == '*')
+                string storedEntry = extractFieldsFromString(storedList[counter]);
+                char groupMarker = ' ';
+                if (storedEntry[0] == '*')
                 {
                     groupIndex = 0;
                     imageIndex = 10;
-                    dummyPrefix = '*';
+                    groupMarker = '*';
                 }
-                else if (dummy[0] == '!')
+                else if (storedEntry[0] == '!')
                 {
                     groupIndex = 2;
                     imageIndex = 10;
-                    dummyPrefix = '!';
+                    groupMarker = '!';
                 }
                 else
                 {
                     groupIndex = 1;
                     imageIndex = 10;
-                    dummyPrefix = '-';
+                    groupMarker = '-';
                 }
-                dummy = dummy.Substring(1);
-                AddToRecentFiles(dummy, groupIndex, imageIndex, dummyPrefix, lv);
+                storedEntry = storedEntry.Substring(1);
+                AddToRecentFiles(storedEntry, groupIndex, imageIndex, groupMarker, lv);
             }
             lv.EndUpdate();
             if (lv.Items.Count > 0)
@@ -1907,7 +1907,7 @@ namespace XmlTester
         /// The save list is chosen by ListView name. Any name other than "listView1" or
         /// "listViewP6" selects the XSLT list. The prefix must match the stored marker exactly.
         /// </summary>
-        private void RemoveFromRecentFiles(string fullPath, System.Windows.Forms.ListView lv, char dummyPrefix)
+        private void RemoveFromRecentFiles(string fullPath, System.Windows.Forms.ListView lv, char groupMarker)
         {
             List<string> currentList = null;
 
@@ -1924,13 +1924,13 @@ namespace XmlTester
                 currentList = recentXsltToSave;
 
             }
-            if (currentList.Contains(dummyPrefix + fullPath))
+            if (currentList.Contains(groupMarker + fullPath))
             {
-                currentList.Remove(dummyPrefix + fullPath);
+                currentList.Remove(groupMarker + fullPath);
             }
         }
 
-        private void AddToRecentFiles(string fullPath, int groupIndex, int imageIndex, char dummyPrefix, System.Windows.Forms.ListView lv)
+        private void AddToRecentFiles(string fullPath, int groupIndex, int imageIndex, char groupMarker, System.Windows.Forms.ListView lv)
         {
 
             if (lv == null) return;
@@ -1958,9 +1958,9 @@ namespace XmlTester
                 bool refreshItem = false;
                 // The '?' prefix comes only from the two-argument overload. That entry is stored
                 // with '-' and highlighted as the current item.
-                if (dummyPrefix == '?')
+                if (groupMarker == '?')
                 {
-                    dummyPrefix = '-';
+                    groupMarker = '-';
                     refreshItem = true;
                 }
 
@@ -1987,7 +1987,7 @@ namespace XmlTester
                     ColorizeCurrentItem(fullPath, lv);
                 }
 
-                currentList.Insert(0, dummyPrefix + fullPath);
+                currentList.Insert(0, groupMarker + fullPath);
                 ListView.ListViewItemCollection lvArray = lv.Groups[1].Items;
                 // Only group 1 is capped, at 30 items. Pinned and group-2 entries are neither
                 // counted nor removed.
