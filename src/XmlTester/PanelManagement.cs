@@ -41,22 +41,22 @@ namespace XmlTester
         SplitterPanel spActive = null;
         SplitterPanel spPassive = null;
         bool isActiveCollapsed = false;
-        bool buttonPressedIsCollapsed = false;
+        bool isOtherCollapsed = false;
         bool isInPanel1 = false;
 
-        GetOwnerSplitterPanels(ctl, panelContainer, out spActive, out spPassive, out isActiveCollapsed, out buttonPressedIsCollapsed, out isInPanel1);
+        GetOwnerSplitterPanels(ctl, panelContainer, out spActive, out spPassive, out isActiveCollapsed, out isOtherCollapsed, out isInPanel1);
 
         //outer splitcontainer that contains panelContainer
         SplitterPanel spActive6 = null;
         SplitterPanel spPassive6 = null;
         bool isActiveCollapsed6 = false;
-        bool buttonPressedIsCollapsed6 = false;
+        bool isOtherCollapsed6 = false;
         bool m_isInPanel1 = false;
 
         // Parent is the SplitterPanel holding sc1, and its parent is the outer container.
         SplitContainer spContainer6 = (SplitContainer)panelContainer.Parent.Parent;        
 
-        GetOwnerSplitterPanels(ctl, spContainer6, out spActive6, out spPassive6, out isActiveCollapsed6, out buttonPressedIsCollapsed6, out m_isInPanel1);
+        GetOwnerSplitterPanels(ctl, spContainer6, out spActive6, out spPassive6, out isActiveCollapsed6, out isOtherCollapsed6, out m_isInPanel1);
 
         // Layout is suspended on both containers so the size and collapse changes below are laid
         // out once, on ResumeLayout.
@@ -65,8 +65,8 @@ namespace XmlTester
 
         // First re-applies the recorded state of the other panel in each container, before the
         // active panel is changed.
-        collapsePanel(panelContainer, !isInPanel1, buttonPressedIsCollapsed);
-        collapsePanel(spContainer6, !m_isInPanel1, buttonPressedIsCollapsed6);
+        collapsePanel(panelContainer, !isInPanel1, isOtherCollapsed);
+        collapsePanel(spContainer6, !m_isInPanel1, isOtherCollapsed6);
         
         
         //Expand
@@ -133,7 +133,7 @@ namespace XmlTester
 
           // The other panel is already collapsed, so the outer container's panel is collapsed
           // instead. The record at the end then marks this container as Both.
-          if (buttonPressedIsCollapsed == true)
+          if (isOtherCollapsed == true)
           {
             collapsePanel(spContainer6, m_isInPanel1, true);
             SetCollapsedPanelChange(spContainer6, m_isInPanel1, true);
