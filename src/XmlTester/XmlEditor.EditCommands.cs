@@ -27,15 +27,15 @@ namespace XmlTester
             // For .Net, shift-comma gives '<', and shift-period gives '>'. 
             if (e.Shift)
             {
-                switch ((int)e.KeyCode) 
+                switch (e.KeyCode)
                 {
-                case (int)188: // comma
+                case Keys.Oemcomma:
                     type = KeydownCharType.startTag;
                     break;
-                case (int)190: // period
+                case Keys.OemPeriod:
                     type = KeydownCharType.endTag;
                     break;
-                case (int)189: // hyphen
+                case Keys.OemMinus:
                     type = KeydownCharType.unknown;
                     break;
                 default:

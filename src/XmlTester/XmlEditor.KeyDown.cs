@@ -365,11 +365,11 @@ namespace XmlTester
                         return;
                     }
                 }
-                else if ((int)e.KeyCode < 48 && (e.KeyCode != Keys.Delete && e.KeyCode != Keys.Space && e.KeyCode != Keys.Back && e.KeyCode != Keys.Tab && e.KeyCode != Keys.LineFeed && e.KeyCode != Keys.Return))
+                else if (e.KeyCode < Keys.D0 && (e.KeyCode != Keys.Delete && e.KeyCode != Keys.Space && e.KeyCode != Keys.Back && e.KeyCode != Keys.Tab && e.KeyCode != Keys.LineFeed && e.KeyCode != Keys.Return))
                 {
                     //nothing to do here
                 }
-                else if ((int)e.KeyCode > 111 && (int)e.KeyCode < 186) //these are the keycodes for punctuation
+                else if (e.KeyCode > Keys.Divide && e.KeyCode < Keys.OemSemicolon) //these are the keycodes for punctuation
                 {
                     //nothing to do here
                 }
@@ -628,7 +628,7 @@ namespace XmlTester
                                     this.LastKeydownChar = keyDownType;
                                     foundMatch = true;
                                 }
-                                else if (this.keyDownColor == TextColor.red && (int)e.KeyCode == 187)
+                                else if (this.keyDownColor == TextColor.red && e.KeyCode == Keys.Oemplus)
                                 {
                                     this.LastKeydownChar = KeydownCharType.attributeEquals;
                                     foundMatch = true;

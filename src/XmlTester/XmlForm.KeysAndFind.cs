@@ -808,7 +808,7 @@ namespace XmlTester
                     return;
 
                 bool handled = true;
-                if (e.KeyValue == 17)
+                if (e.KeyCode == Keys.ControlKey)
                     return;
 
 

@@ -841,8 +841,7 @@ namespace XmlTester
         }
         private void ShowSelectedNode(KeyEventArgs e)
         {
-            // KeyValue 13 is Enter.
-            if ((e.KeyValue == 13))
+            if ((e.KeyCode == Keys.Enter))
             {
                 e.Handled = true;
                 dataGridView4_DoubleClick(null, null);
