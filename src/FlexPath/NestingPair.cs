@@ -68,8 +68,7 @@ namespace FlexPath
         {
             get 
             {
-                bool temp = End > -1; 
-                return temp;
+                return End > -1;
             }
         }
 

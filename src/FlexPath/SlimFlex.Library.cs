@@ -73,10 +73,9 @@ namespace FlexPath
 
         public void InitialiseLibrary(string fileName)
         {
-            string libraryName = fileName;  
             
             xpHandler.InitialiseViewFromDatatable();
-            ManageImport(xpHandler.ExpressionTable, libraryName, "noModeYet");
+            ManageImport(xpHandler.ExpressionTable, fileName, "noModeYet");
             
         }
 
@@ -158,10 +157,7 @@ namespace FlexPath
         private string OpenLaunchStageLibrary()
         {
             
-            string launchStageLib = "";
-            launchStageLib = XmlTester.Form1.GetAdjustedAppDataDirectory() + "\\xpath-files\\unfiled.cwbx";           
-
-            return launchStageLib;
+            return XmlTester.Form1.GetAdjustedAppDataDirectory() + "\\xpath-files\\unfiled.cwbx";
         }
 
         public static string ResourcePath

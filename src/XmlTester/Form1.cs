@@ -1814,10 +1814,9 @@ namespace XmlTester
             }
             else
             {
-                string fullStr = str;
                 char[] fileSeparator = new char[] { (char)255 }; //we need an ascii char as our join char that no one uses
                 string strSeparator = Convert.ToString((char)255);
-                string[] strFields = fullStr.Split(fileSeparator);
+                string[] strFields = str.Split(fileSeparator);
 
                 if (str.Contains(strSeparator) == false)
                 {
@@ -2655,8 +2654,7 @@ namespace XmlTester
 
         public bool IsHelpFormVisible()
         {
-            bool isVisible = false;
-            return isVisible;
+            return false;
         }
 
         public void UpdateAnyExistingXPathHelp(string functionName)

@@ -788,7 +788,7 @@ namespace XmlTester
                     }
 
                     debugBuilderAppendLine("Before InitRtfUpdate: " + tcSw.ElapsedMilliseconds);
-                    int tempVal= InitiateRtfUpdate(doUpdate, doTree, tbLinesBeforeEmptyElementChange, adjusterOffset,
+                    InitiateRtfUpdate(doUpdate, doTree, tbLinesBeforeEmptyElementChange, adjusterOffset,
                             cancelString, adjustingSelectionStart);
 
                     debugBuilderAppendLine("After InitRtfUpdate: " + tcSw.ElapsedMilliseconds);
@@ -1093,7 +1093,7 @@ namespace XmlTester
                 }
             }
 
-            intForm.Owner = (Form)xForm;
+            intForm.Owner = xForm;
             // When AutocompletePopupOn is off, the popup is filled and placed but not shown.
             if (xForm.AutocompletePopupOn)
             {

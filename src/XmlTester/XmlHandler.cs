@@ -723,8 +723,7 @@ namespace XmlTester
         {
             get
             {
-                XmlResolver outReturn = (XmlResolver)nnr;
-                return outReturn;
+                return nnr;
             }
         }        
         private System.Text.Encoding GetEncodingFromXMLDecl(string href)
@@ -1819,8 +1818,7 @@ namespace XmlTester
         }
         private StreamReader GetZipWebStreamReader(byte[] bytes, string unCompressedFilePath, Encoding enc, bool autoDetectBom)
         {
-            StreamReader sr = null;
-            return sr;
+            return null;
         } 
 #endregion
         public string ExtractEncodingStringFromDeclaration(string strLine)
