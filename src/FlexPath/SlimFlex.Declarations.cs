@@ -329,8 +329,7 @@ namespace FlexPath
                     menuArray[cnt] = cBox;
                     cnt++;
                 }
-            }catch(Exception ex2){
-                string err = ex2.Message;
+            }catch(Exception){
                 }
 
             xForm.GroupContextMenu.Items.AddRange(menuArray);

@@ -370,9 +370,8 @@ namespace FlexPath
 			dt.AcceptChanges();
 			dt.EndLoadData();
 		}
-		catch (Exception e)
+		catch (Exception)
 		{
-			string str = e.Message;
 		}
 	}
 	public TreeViewController TreeInstance
@@ -647,10 +646,9 @@ namespace FlexPath
 			Regex r = new Regex(@"\s+");
 			expressionstep = r.Replace(expressionstep, "");
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 			isWithinQuotes = false;
-			string str = ex.Message;
 		}
 		if (expressionstep == "/")
 		{

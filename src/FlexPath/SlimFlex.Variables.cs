@@ -935,9 +935,8 @@ namespace FlexPath
                 }
 
             }
-            catch (Exception er)
+            catch (Exception)
             {
-                string xx = er.Message;
             }
         }
         public void ClearYellowHighlighting()

@@ -424,10 +424,9 @@ namespace FlexPath
                     }
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 // Any exception ends the walk and returns the node reached before it.
-                string debug = exception.Message;
             }
             return resultNode;
         }

@@ -194,7 +194,6 @@ namespace FlexPath
             }
             catch (Exception xEX)
             {
-                string msg = xEX.Message;
                 Exception newEX = new Exception("XPathEditor failed to initialise XmlReader\r\n" + xEX.Message);
                 throw newEX;
             }

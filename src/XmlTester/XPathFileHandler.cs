@@ -316,9 +316,8 @@ namespace XmlTester
                 XmlReader xrdTemp2 = XmlReader.Create(fromStream);
 
                 try { xslt.Transform(xrdTemp2, xsltList, fs); }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string alertMgs = ex.Message;
                     throw;
                 }
             }

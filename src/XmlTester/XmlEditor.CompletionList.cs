@@ -339,13 +339,11 @@ namespace XmlTester {
 						SelectFromAutoCompleteList();
 						debugBuilderAppendLine("After Complete-List Select: " + tcSw.ElapsedMilliseconds);
 
-					} catch (Exception f) {
+					} catch (Exception) {
 						// Failures are swallowed here, so the line/column status and the error
 						// message below still update.
-						string tempMessage = f.Message;
 					}
-				} catch (Exception g) {
-					string tempMessage = g.Message;
+				} catch (Exception) {
 				}
 			}
 
@@ -829,8 +827,7 @@ namespace XmlTester {
 						break;
 				}
 				xForm.XsdLabel.Text = displayText;
-			} catch (Exception e) {
-				string exc = e.Message;
+			} catch (Exception) {
 			}
 		}
 

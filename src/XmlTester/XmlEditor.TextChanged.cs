@@ -964,9 +964,8 @@ namespace XmlTester
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string err = e.Message;
             }
         }
         #endregion

@@ -534,11 +534,10 @@ namespace XmlTester
 
                 prevExpectedType = expectedType;
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // Any failure is swallowed. The caller gets whatever xsos held, possibly null,
                 // with hasChanged true, and prevExpectedType keeps its old value.
-                string s = exc.Message;
             }
             return xsos;
         }

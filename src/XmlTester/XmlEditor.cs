@@ -663,9 +663,8 @@ namespace XmlTester
                                     break;
                                 }
                 }
-                catch (Exception xexc)
+                catch (Exception)
                 {
-                    string exMessage = xexc.Message;
                 }
             }
             else

@@ -965,9 +965,8 @@ namespace XmlTester
                             {
                                 mainForm.AddToListMulti(localPath);
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
-                                string errMessage = ex.Message;
                             }
                         }
                     }

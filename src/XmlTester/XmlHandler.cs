@@ -1122,9 +1122,8 @@ namespace XmlTester
                         currentName = trimmedLine;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string dbgEx = ex.Message;
                 }
             }
             return newList;
@@ -1401,9 +1400,8 @@ namespace XmlTester
                             stream.Seek(0, SeekOrigin.Begin);
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string dbgStr = ex.Message;
                     }
                 }
                 else
