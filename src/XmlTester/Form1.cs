@@ -4194,7 +4194,7 @@ namespace XmlTester
         {
             if (xmlEditor1.xForm.InvokeRequired)
             {
-                xmlEditor1.xForm.BeginInvoke(new MethodInvoker(delegate { xmlEditor1.xForm.XPathLocationBox.Text = text; }), new object[0]);
+                xmlEditor1.xForm.BeginInvoke(new MethodInvoker(delegate { xmlEditor1.xForm.XPathLocationBox.Text = text; }));
             }
             else
             {

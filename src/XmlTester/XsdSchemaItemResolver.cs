@@ -551,9 +551,13 @@ namespace XmlTester
                 || schemaNeed == XmlEditor.ContainedSchemaNeed.childElementsAndAttributes))
             {
                 if (xsCt.BaseXmlSchemaType is XmlSchemaComplexType)
+                {
                     GetContainedElementsFromType((XmlSchemaComplexType)xsCt.BaseXmlSchemaType, xseList, schemaNeed);
+                }
                 foreach (XmlSchemaObject atObject in ((XmlSchemaSimpleContentExtension)cm.Content).Attributes)
+                {
                     processSchemaObject(atObject, xseList, schemaNeed);
+                }
             }
         }
 
