@@ -289,7 +289,7 @@ namespace FlexPath
 	private void RenameGroup(string groupName)
 	{
 		int count = xpHandler.ExpressionTable.Rows.Count;
-		string oldGroupName = "";
+		string oldGroupName = xForm.SelectedGroupText;
 		if (xpHandler.VariableGroupsList.Contains(groupName))
 		{
 			if (MessageBox.Show("Group Already Exists, Enter New Name?", "Rename Group", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) ==
