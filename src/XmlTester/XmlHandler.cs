@@ -479,9 +479,10 @@ namespace XmlTester
                 {
                     extElementIndex++;
                     sbEntityResolver.Append(inReader.ReadOuterXml());
-                    resolveEntityNestLevel--;
+                    // ReadOuterXml leaves the reader on the next node, which the read loop would pass over.
+                    HandleNode(inReader, entityList);
 
-                    if (!entityList.ContainsKey(dtdCurrentTopEntity))
+                    if (resolveEntityNestLevel < 0 && !entityList.ContainsKey(dtdCurrentTopEntity))
                     {
                         entityList.Add(dtdCurrentTopEntity, sbEntityResolver.ToString());
                     }

@@ -129,6 +129,11 @@ namespace OnlyXml.Tests
 				app.Open(ProgramChain.WriteFile("cdata.xml", "<r>\n  <a><![CDATA[x < y]]></a>\n</r>"));
 				Click(app, app.Box.Text.IndexOf("<a") + 1);
 				Assert.Equal(new[] { "text()", "x < y" }, new[] { grid.Rows[0].Cells[2].Value, grid.Rows[0].Cells[3].Value });
+
+				// an entity whose text holds an element leaves the later entities their text
+				app.Open(ProgramChain.WriteFile("entities.xml", "<!DOCTYPE r [\n<!ENTITY ee \"<b/>tail\">\n<!ENTITY ff \"fval\">\n]>\n<r>\n  <a>&ee;</a>\n  <c y=\"&ff;\"/>\n</r>"));
+				Click(app, app.Box.Text.IndexOf("<c") + 1);
+				Assert.Equal(new[] { "@y", "fval" }, new[] { grid.Rows[0].Cells[2].Value, grid.Rows[0].Cells[3].Value });
 			}
 		}
 
