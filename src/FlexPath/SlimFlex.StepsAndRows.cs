@@ -804,11 +804,11 @@ namespace FlexPath
                     int test = 0;
                     selIndex.Sort();
                     freezeControl(dgvVariables3);
-                    for (int i = 0; i < selIndex.Count; i++)
+                    for (int i = selIndex.Count - 1; i >= 0; i--)
                     {
-                        // Indices are sorted ascending. Subtracting i assumes every earlier move
-                        // took its row out of the grid, shifting each later row up by one.
-                        test = Convert.ToInt32(selIndex[i]) - i;
+                        // Indices are sorted ascending and taken from the last, so a row that
+                        // leaves the grid shifts none of those still to move.
+                        test = Convert.ToInt32(selIndex[i]);
                         if (isForRecycleBin)
                             MoveRowToRecycleBin(test);
                         else

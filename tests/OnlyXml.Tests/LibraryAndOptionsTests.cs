@@ -188,6 +188,22 @@ namespace OnlyXml.Tests
 				Call(w, "button23_Click", null, null);
 				Assert.Equal("prices", w.SelectedGroupText);
 
+				// A bin row in the "group-name" form, as the bin names a row whose "group.name"
+				// clashes, stays in the bin when restored, and the other selected rows still go back.
+				DataRow title = TableRow(app, "title-1");
+				title["name"] = "global-title-1";
+				title["group"] = "Recycle Bin";
+				SelectRow(app, GridRow(app, "price-1"));
+				Call(w, "toolStripButton11_Click", null, null);
+				Call(w, "button25_Click", null, null);
+				w.dataGridView3.SelectAll();
+				Call(w, "button26_Click", null, null);
+				Assert.Equal("Recycle Bin", TableRow(app, "global-title-1")["group"]);
+				Assert.Equal("prices", TableRow(app, "price-1")["group"]);
+				title["name"] = "title-1";
+				title["group"] = "global";
+				Call(w, "button23_Click", null, null);
+
 				// Inside the bin, Delete removes the row from the library for good.
 				SelectRow(app, GridRow(app, "price-1"));
 				Call(w, "toolStripButton11_Click", null, null);
