@@ -405,7 +405,7 @@ namespace FlexPath
             // BackStep does.
             if (sXpath != "")
             {
-                return BackStep(sXpath, false);
+                return BackStep(sXpath, false, sXpath.Length);
             }
             else
             {
@@ -460,7 +460,7 @@ namespace FlexPath
             // its length, so positions still line up with the editor text.
             strTest = strTest.Replace('\n', ' ');
             if (strTest.Length < 2)return 0;
-            if (altStartPos > -1 && altStartPos < strTest.Length)
+            if (altStartPos > -1 && altStartPos <= strTest.Length)
             {
                 strTest = strTest.Remove(altStartPos);
             }
