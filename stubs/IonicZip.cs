@@ -34,11 +34,10 @@ namespace ionic.utils.zip
         private readonly ZipArchive archive;
         private readonly List<ZipEntry> entries = new List<ZipEntry>();
 
-        private ZipFile(string zipFileName)
+        private ZipFile(string zipFileName, byte[] zipBytes)
         {
             name = zipFileName;
-            // Read from a copy in memory, so the file is not held open.
-            bytes = File.ReadAllBytes(zipFileName);
+            bytes = zipBytes;
             archive = new ZipArchive(new MemoryStream(bytes, false), ZipArchiveMode.Read);
             foreach (ZipArchiveEntry e in archive.Entries)
             {
@@ -48,7 +47,18 @@ namespace ionic.utils.zip
 
         public static ZipFile Read(string zipFileName)
         {
-            return new ZipFile(zipFileName);
+            // Read from a copy in memory, so the file is not held open.
+            return new ZipFile(zipFileName, File.ReadAllBytes(zipFileName));
+        }
+
+        /// <summary>
+        /// Reads a zip held in a stream, such as one downloaded; it has no file to Save to.
+        /// </summary>
+        public static ZipFile Read(Stream zipStream)
+        {
+            MemoryStream copy = new MemoryStream();
+            zipStream.CopyTo(copy);
+            return new ZipFile(null, copy.ToArray());
         }
 
         /// <summary>

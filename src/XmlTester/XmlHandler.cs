@@ -1391,18 +1391,19 @@ namespace XmlTester
                     byte[] bytes = null;
                     try
                     {
-                        bytes = client.DownloadData(fullPath);
                         ZipHandler.GetZipFileDetails(fullPath, ref zipFileName, ref innerPath);
+                        bytes = client.DownloadData(zipFileName);
 
-                        using (ionic.utils.zip.ZipFile zip = ionic.utils.zip.ZipFile.Read(zipFileName))
+                        using (ionic.utils.zip.ZipFile zip = ionic.utils.zip.ZipFile.Read(new MemoryStream(bytes)))
                         {
                             stream = new MemoryStream();
                             zip.Extract(innerPath, stream);
                             stream.Seek(0, SeekOrigin.Begin);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ecx)
                     {
+                        throw ecx;
                     }
                 }
                 else
